@@ -1,0 +1,70 @@
+using System;
+using renrato.Components.common;
+namespace renrato.alroto.IM
+{
+	/// <summary>
+	/// aimotpartinfoRpt 的摘要说明。
+	/// </summary>
+	public partial class aimotpartinfoRpt : NoFlowPage
+	{
+		protected string refno="";
+		protected string timess="",pagetime="",cwidth="",pagesize="",sortby="",days="",histday="",isbom="",isord="",picno="",isoutdata="";
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			// 在此处放置用户代码以初始化页面
+			refno=Request.QueryString["refno"];
+			if(Session["USERNO"]==null)
+			{
+				Session["COMPID"]=Request.QueryString["compid1"];
+				Session["USERNO"]=Request.QueryString["userno1"];
+				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
+				Session["FONTTYPE"]=Request.QueryString["fonttype1"];
+                Session["DBStr"] = global::renrato.Components.IM.VAimotpartinfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'","+"));
+				Session.Timeout=90;
+			}
+			System.Data.DataSet CurDs =com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteDataset((string)Session["DBStr"],System.Data.CommandType.Text,
+				"select times,pagetime,cwidth,pagesize,sortby,days,histday,isbom,isord,picno,isoutdata from aimotpartinfoh where refno=@refno",
+				new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@refno", refno ?? "") });
+			if(CurDs.Tables[0].Rows.Count>0)
+			{
+				timess=CurDs.Tables[0].Rows[0]["times"].ToString();
+				pagetime=CurDs.Tables[0].Rows[0]["pagetime"].ToString();
+				cwidth=CurDs.Tables[0].Rows[0]["cwidth"].ToString();
+				pagesize=CurDs.Tables[0].Rows[0]["pagesize"].ToString();
+				sortby=CurDs.Tables[0].Rows[0]["sortby"].ToString();
+				days=CurDs.Tables[0].Rows[0]["days"].ToString();
+				histday=CurDs.Tables[0].Rows[0]["histday"].ToString();
+				isbom=CurDs.Tables[0].Rows[0]["isbom"].ToString();
+				isord=CurDs.Tables[0].Rows[0]["isord"].ToString();
+				picno=CurDs.Tables[0].Rows[0]["picno"].ToString();
+				isoutdata=CurDs.Tables[0].Rows[0]["isoutdata"].ToString();
+			}
+			if(!Page.IsPostBack)
+			{
+				base.Page_Load();
+				base.LoadLanguageTags("IM");
+				Response.Write("<script language=javascript>var popup=window.showModelessDialog('../IncludeFile/logo1.htm','logo','status=0;dialogHeight=100px;dialogwidth=260px;dialogtop='+((window.screen.availHeight-100)/2-20)+'px;dialogleft='+(window.screen.availWidth-260)/2+'px;help=0')</script>");
+			}
+		}
+		
+		#region Web 窗体设计器生成的代码
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// 设计器支持所需的方法 - 不要使用代码编辑器修改
+		/// 此方法的内容。
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

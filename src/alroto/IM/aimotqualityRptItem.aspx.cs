@@ -1,0 +1,49 @@
+using System;
+
+namespace renrato.alroto.IM
+{
+	/// <summary>
+	/// aimotqualityRptitem 的摘要说明。
+	/// </summary>
+	public partial class aimotqualityRptItem : System.Web.UI.Page
+	{
+		protected string refno="",sortby="",style="",userno="";
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			refno=Request.QueryString["refno"];
+			sortby=Request.QueryString["sortby"];
+            userno = Request.QueryString["userno"];
+			style=Request.QueryString["style"];
+			Response.ContentType="text/xml";
+			if(style=="1")
+			{
+				Response.Write(global::renrato.Components.IM.VAimotqualityinfo.GetRemotePic(refno,userno,(string)Session["DBStr"]));
+			}
+			else
+			{
+                Response.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
+                Response.Write(global::renrato.Components.IM.VAimotqualityinfo.GetRpt(refno, sortby, (string)Session["DBStr"]));
+			}
+		}
+
+		#region Web 窗体设计器生成的代码
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// 设计器支持所需的方法 - 不要使用代码编辑器修改
+		/// 此方法的内容。
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

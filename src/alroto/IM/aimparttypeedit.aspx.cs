@@ -1,0 +1,42 @@
+using System;
+
+using renrato.Components.common;
+namespace renrato.alroto.IM
+{
+	/// <summary>
+	/// aimparttypeedit 的摘要说明。
+	/// </summary>
+	public partial class aimparttypeedit : NoFlowPage
+	{
+		protected string parttype="";
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+			parttype= Request.QueryString["parttype"];
+			base.Page_Load();
+			if(!IsPostBack)
+			{
+				base.LoadLanguageTags("IM");
+			}
+		}
+
+		#region Web 窗体设计器生成的代码
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: 该调用是 ASP.NET Web 窗体设计器所必需的。
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// 设计器支持所需的方法 - 不要使用代码编辑器修改
+		/// 此方法的内容。
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

@@ -1,0 +1,54 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using renrato.Components.IM;
+using com.midarex.elvavan.DataAccessLayer;
+using System.Data.SqlClient;
+
+namespace renrato.alroto.IM
+{
+	public class aimposlayoutsearch : renrato.Components.common.NoFlowPage
+	{
+    protected string layoutno = "";
+    protected string fposid = "";
+    protected string tposid = "";
+    protected string posdesc = "";
+
+    private void Page_Load(object sender, System.EventArgs e)
+		{
+      // 在此处放置用户代码以初始化页面
+       layoutno = Request.QueryString["layoutno"];
+       fposid = Request.QueryString["fposid"];
+       tposid = Request.QueryString["tposid"];
+       posdesc = Request.QueryString["posdesc"];
+
+      base.Page_Load("IM_BA_SETPOSLAYOUT");
+      LoadLanguageTags("IM");
+
+    }
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

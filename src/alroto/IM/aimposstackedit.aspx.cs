@@ -1,0 +1,48 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using renrato.Components.IM;
+using com.midarex.elvavan.DataAccessLayer;
+using System.Data.SqlClient;
+
+namespace renrato.alroto.IM
+{
+	public class aimposstackedit : renrato.Components.common.NoFlowPage
+	{
+    protected string posid = "";
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+      posid = Request.QueryString["posid"];
+      if (!IsPostBack)
+      {
+        // 在此处放置用户代码以初始化页面
+        base.Page_Load();
+        LoadLanguageTags("IM");
+      }
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

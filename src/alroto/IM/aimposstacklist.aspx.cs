@@ -1,0 +1,48 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using System.Data.SqlClient;
+using com.midarex.elvavan.DataAccessLayer;
+using renrato.Components.IM;
+
+namespace renrato.alroto.IM
+{
+	/// <summary>
+	/// 物料堆栈高度界面
+	/// </summary>
+	public class aimposstacklist : renrato.Components.common.NoFlowPage
+	{
+    private void Page_Load(object sender, System.EventArgs e)
+		{
+      // 在此处放置用户代码以初始化页面
+      if (!this.Page.IsPostBack)
+      {
+        base.Page_Load();
+        LoadLanguageTags("IM");
+      }
+		}
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}

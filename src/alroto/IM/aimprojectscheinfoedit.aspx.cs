@@ -1,0 +1,47 @@
+using System;
+using System.ComponentModel;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+using com.midarex.elvavan.DataAccessLayer;
+using System.Data.SqlClient;
+
+namespace renrato.alroto.IM
+{
+	/// <summary>
+	/// 日程达成率设定界面
+	/// </summary>
+	public class aimprojectscheinfoedit : renrato.Components.common.NoFlowPage
+	{
+    protected string refno ="";
+		private void Page_Load(object sender, System.EventArgs e)
+		{
+      refno=Request.QueryString["refno"];
+
+      base.Page_Load();
+      LoadLanguageTags("IM");
+		}
+
+		#region Web Form Designer generated code
+		override protected void OnInit(EventArgs e)
+		{
+			//
+			// CODEGEN: This call is required by the ASP.NET Web Form Designer.
+			//
+			InitializeComponent();
+			base.OnInit(e);
+		}
+		
+		/// <summary>
+		/// Required method for Designer support - do not modify
+		/// the contents of this method with the code editor.
+		/// </summary>
+		private void InitializeComponent()
+		{    
+			this.Load += new System.EventHandler(this.Page_Load);
+		}
+		#endregion
+	}
+}
