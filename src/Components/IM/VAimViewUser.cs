@@ -5,7 +5,6 @@ using System.Text;
 using System.Xml;
 using System.IO;
 using System.Security.Cryptography;
-using com.midarex.elvavan.SecureObject;
 using System.Web.SessionState;
 using renrato.Components.common;
 using com.midarex.elvavan.DataAccessLayer;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 
 using com.midarex.elvavan.DataAccessLayer;
-using com.midarex.elvavan.Exceptions;
 
 using renrato.Components.common;
 

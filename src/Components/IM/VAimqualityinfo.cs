@@ -19,7 +19,6 @@ using System.Xml.Schema;
 using System.Xml.Xsl;
 using Microsoft.Win32;
 using renrato.Components;
-using AC;
 using com.midarex.elvavan.DataAccessLayer;
 
 namespace renrato.Components.IM

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using com.midarex.elvavan.FrameworkProvider;
 using com.midarex.elvavan.DataAccessLayer;
 using System.Data;
 using System.Data.SqlClient;

@@ -9,7 +9,6 @@ using System.IO;
 
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.common;
-using Excel = Microsoft.Office.Interop.Excel;
 using System.Security.Cryptography;
 
 namespace renrato.Components.IM

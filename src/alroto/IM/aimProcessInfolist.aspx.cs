@@ -6,7 +6,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using renrato.Components.IM;
-using Excel=Microsoft.Office.Interop.Excel;
 
 namespace renrato.alroto.IM
 {

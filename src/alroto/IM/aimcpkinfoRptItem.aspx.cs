@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.UI;
 using renrato.Components.IM;
 using renrato.Components.common;
-using Excel = Microsoft.Office.Interop.Excel;
 using com.midarex.elvavan.DataAccessLayer;
 
 namespace renrato.alroto.IM

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using renrato.Components.IM;
 using renrato.Components.common;
-using Excel=Microsoft.Office.Interop.Excel;
 using com.midarex.elvavan.DataAccessLayer;
 using System.Data.SqlClient;
 

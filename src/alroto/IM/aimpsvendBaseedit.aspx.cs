@@ -7,7 +7,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using renrato.Components.common;
 using renrato.Components.IM;
-using com.midarex.elvavan.Common;
 using com.midarex.elvavan.DataAccessLayer;
 using System.Data.SqlClient;
 

@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using renrato.Components.common;
 using renrato.Components.IM;
-using com.midarex.elvavan.Common;
 
 namespace renrato.alroto.IM
 {
