@@ -281,7 +281,7 @@ namespace renrato.Components.IM
                                                  dt.Rows[j]["custno"] + "','" + dt.Rows[j]["odno"] + "','" + dt.Rows[j]["planno"] + "','" + dt.Rows[j]["batno"] + "','" +
                                                  dt.Rows[j]["partno"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["ordqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["planqty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["duedt"]).ToString("yyyy-MM-dd") + "'," +
                                                  dt.Rows[j]["sttype"] + "," + dt.Rows[j]["battype"] + "," + dt.Rows[j]["pdtype"] + "," + dt.Rows[j]["putype"] + "," + dt.Rows[j]["iqctype"] + "," +
-                                                 dt.Rows[j]["gttype"] + "," + dt.Rows[j]["pqctype"] + "," + dt.Rows[j]["ottype"] + "," + dt.Rows[j]["ottype"] + "," + dt.Rows[j]["gptype"] + ",N'" + 
+                                                 dt.Rows[j]["gttype"] + "," + dt.Rows[j]["pqctype"] + "," + dt.Rows[j]["oqctype"] + "," + dt.Rows[j]["ottype"] + "," + dt.Rows[j]["gptype"] + ",N'" + 
                                                  dt.Rows[j]["custname"] + "','" + dt.Rows[j]["partdesc"] + "','" + cseqno + "')";
                                     mySqlCommand.ExecuteNonQuery();
                                     ht.Add(dt.Rows[j]["seqno"], cseqno);

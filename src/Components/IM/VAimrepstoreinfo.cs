@@ -194,9 +194,9 @@ namespace renrato.Components.IM
 
                                 for (int i = 0; i < dt.Rows.Count; i++)
                                 {
-                                    cmd1.CommandText = "insert into apdrepstoreinfoi(refno,vendno,pdno,sdate,duedt,batno,odno,partno,partdesc,ppartno,ispremat,isnogetmat,isnomat,isbeyondmat,comment,note,remark,tmpcol1,tmpcol2,bafilename,odfilename,pdfilename,pdpicname) "
+                                    cmd1.CommandText = "insert into apdrepstoreinfoi(refno,vendno,pdno,sdate,duedt,batno,odno,partno,partdesc,ppartno,ispremat,isnogetmat,isnomat,isbeyondmat,comment,note,remark,tmpcol1,tmpcol2,tmpcol3,bafilename,odfilename,pdfilename,pdpicname) "
                                                      + "values (@refno,@vendno,@pdno,@sdate,@duedt,@batno,@odno,@partno,@partdesc,@ppartno,@ispremat,@isnogetmat,@isnomat,@isbeyondmat,"
-                                                     + "@comment,@note,@remark,@tmpcol1,@tmpcol2,@bafilename,@odfilename,@pdfilename,@pdpicname)";
+                                                     + "@comment,@note,@remark,@tmpcol1,@tmpcol2,@tmpcol3,@bafilename,@odfilename,@pdfilename,@pdpicname)";
                                     ResetParameters(cmd1, refno);
                                     cmd1.Parameters.Add(Param("@vendno", dt.Rows[i]["vendno"].ToString().ToUpper()));
                                     cmd1.Parameters.Add(Param("@pdno", Convert.ToString(dt.Rows[i]["pdno"])));
@@ -216,6 +216,7 @@ namespace renrato.Components.IM
                                     cmd1.Parameters.Add(Param("@remark", Convert.ToString(dt.Rows[i]["remark"])));
                                     cmd1.Parameters.Add(Param("@tmpcol1", Convert.ToString(dt.Rows[i]["ppartdesc"])));
                                     cmd1.Parameters.Add(Param("@tmpcol2", Convert.ToString(dt.Rows[i]["psizes"])));
+                                    cmd1.Parameters.Add(Param("@tmpcol3", Convert.ToString(dt.Rows[i]["vendname"])));
                                     cmd1.Parameters.Add(Param("@bafilename", Convert.ToString(dt.Rows[i]["bafilename"])));
                                     cmd1.Parameters.Add(Param("@odfilename", Convert.ToString(dt.Rows[i]["odfilename"])));
                                     cmd1.Parameters.Add(Param("@pdfilename", Convert.ToString(dt.Rows[i]["pdfilename"])));
