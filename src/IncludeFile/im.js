@@ -1,0 +1,105 @@
+// Shared script of the IM views: the rowset XML round trip (a form filled from a Getitem row, the edited rows posted
+// to a save page as <xml><rs:data><z:row editmode=".." ...>lines</z:row></rs:data></xml>) and the dashboards' reload.
+var RS = "urn:schemas-microsoft-com:rowset", Z = "#RowsetSchema";
+
+function imXml(text) { return new DOMParser().parseFromString(text, "text/xml"); }
+
+// The z:row elements under rs:data, or under a given row (its lines).
+function imRows(doc, parent) {
+	var p = parent || doc.getElementsByTagNameNS(RS, "data")[0];
+	return p ? Array.prototype.filter.call(p.childNodes, function (n) { return n.namespaceURI == Z && n.localName == "row"; }) : [];
+}
+
+function imAttrs(row) {
+	var o = {};
+	if (row) for (var i = 0; i < row.attributes.length; i++) o[row.attributes[i].name] = row.attributes[i].value;
+	return o;
+}
+
+function imGet(url) {
+	return fetch(url, { credentials: "same-origin" }).then(function (r) { return r.text(); });
+}
+
+function imPost(url, body) {
+	return fetch(url, { method: "POST", credentials: "same-origin", headers: { "Content-Type": "text/xml" }, body: body })
+		.then(function (r) { return r.text(); });
+}
+
+// Dates come as 2024-05-01T00:00:00+08:00: the views show the day.
+function imValue(v) { return /^\d{4}-\d\d-\d\dT/.test(v) ? v.substr(0, 10) : v; }
+
+// Fills the named fields of a form from a row's attributes (check boxes from true/1).
+function imFill(form, attrs) {
+	Array.prototype.forEach.call(form.elements, function (el) {
+		if (!el.name || !(el.name in attrs)) return;
+		var v = imValue(attrs[el.name]);
+		if (el.type == "checkbox") el.checked = (v == "true" || v == "1");
+		else if (el.type == "radio") el.checked = (el.value == v);
+		else el.value = v;
+	});
+}
+
+// The named fields of a form as attributes (check boxes as 1/0).
+function imValues(form) {
+	var o = {};
+	Array.prototype.forEach.call(form.elements, function (el) {
+		if (!el.name || (el.type == "radio" && !el.checked)) return;
+		o[el.name] = el.type == "checkbox" ? (el.checked ? "1" : "0") : el.value;
+	});
+	return o;
+}
+
+function imEscape(v) {
+	return String(v == null ? "" : v).replace(/&/g, "&amp;").replace(/"/g, "&quot;").replace(/</g, "&lt;").replace(/>/g, "&gt;");
+}
+
+function imRowXml(attrs, lines) {
+	var s = "<z:row";
+	for (var k in attrs) s += " " + k + "=\"" + imEscape(attrs[k]) + "\"";
+	if (!lines || !lines.length) return s + "/>";
+	return s + ">" + lines.map(function (l) { return imRowXml(l); }).join("") + "</z:row>";
+}
+
+// The document a save page reads: the header row with its lines as child rows.
+function imDoc(header, lines) {
+	return "<xml xmlns:rs=\"" + RS + "\" xmlns:z=\"" + Z + "\"><rs:data>" + imRowXml(header, lines) + "</rs:data></xml>";
+}
+
+// Shows a save page's answer (ok:<key>, a number or the error text) in #answer; true when it is ok.
+function imAnswer(text) {
+	var el = document.getElementById("answer");
+	if (el) el.textContent = text;
+	return /^ok/.test(text);
+}
+
+// Draws rows as a table: cols = [[attribute, caption], ...]; rowClass(attrs) gives a row's class (its colour).
+function imTable(el, rows, cols, rowClass, onclick) {
+	var h = "<table class=\"grid\"><tr>" + cols.map(function (c) { return "<th>" + imEscape(c[1]) + "</th>"; }).join("") + "</tr>";
+	rows.forEach(function (r, i) {
+		var a = r.attributes ? imAttrs(r) : r;
+		h += "<tr data-i=\"" + i + "\" class=\"" + (rowClass ? rowClass(a) : "") + "\">" +
+			cols.map(function (c) { return "<td>" + imEscape(imValue(a[c[0]])) + "</td>"; }).join("") + "</tr>";
+	});
+	el.innerHTML = h + "</table>";
+	if (onclick) Array.prototype.forEach.call(el.querySelectorAll("tr[data-i]"), function (tr) {
+		tr.onclick = function () { onclick(rows[tr.getAttribute("data-i")]); };
+	});
+}
+
+// The colour a style code means, where its switch is on: 1 green, 2 blue, 3 yellow, 4 red.
+function imStyle(style, switches) {
+	var names = ["", "green", "blue", "yellow", "red"], n = names[Number(style)] || "";
+	return n && (!switches || /^(true|1)$/i.test(switches["is" + n])) ? n : "";
+}
+
+// A dashboard: loads its RptItem XML now and every pagetime seconds, and hands it to draw(doc, text).
+function imReport(url, pagetime, draw) {
+	function load() {
+		imGet(typeof url == "function" ? url() : url).then(function (text) {
+			draw(/^\s*</.test(text) ? imXml(text) : null, text);
+		});
+	}
+	load();
+	if (Number(pagetime) > 0) setInterval(load, Number(pagetime) * 1000);
+	return load;
+}
