@@ -224,7 +224,7 @@ namespace renrato.Components.IM
 
 			try
 			{
-				ls_dir = @"\\" + servername + "/" + directoryname;
+				ls_dir = @"\\" + servername + @"\" + directoryname;
 
 				string str = "test" + System.DateTime.Now.Ticks + ".txt";
 

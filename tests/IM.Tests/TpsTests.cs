@@ -1,0 +1,47 @@
+using System;
+using System.Data;
+using System.IO;
+using com.midarex.elvavan.DataAccessLayer;
+using renrato.Components.IM;
+using Xunit;
+
+namespace IM.Tests
+{
+	/// <summary>The calls to the remote TPS service (here its stand-in) and the shared-directory check.</summary>
+	public class TpsTests
+	{
+		static string Tps
+		{
+			get { return "127.0.0.1:" + Host.Setting("TpsPort"); }
+		}
+
+		[Fact]
+		public void TheRemoteHostViewFindsTheDatabasesOfAHost()
+		{
+			string xml = Host.Get(Host.Client(), "alroto/IM/aimremotehostitem.aspx?style=1&hostip=" + Tps);
+			Assert.Contains("dbno=\"imdb\"", xml);
+			Assert.DoesNotContain("<", Host.Get(Host.Client(), "alroto/IM/aimremotehostitem.aspx?style=1&hostip=127.0.0.1:1"));
+		}
+
+		[Fact]
+		public void GetOutDataXmlRunsAStatementOnTheRemoteDatabase()
+		{
+			// the procedure the remote database has for it
+			try { SqlHelper.ExecuteDataset(Host.DBStr, CommandType.Text, "create procedure cli_atoinfo_sp @sql nvarchar(4000) as exec(@sql)"); }
+			catch (System.Data.SqlClient.SqlException) {}
+			string xml = VAimProcessInfo.GetOutDataXml(Tps, "sa", "imdb", "select userno, lname from asyuser where userno='supervisor'");
+			Assert.Contains("userno=\"supervisor\"", xml);
+			Assert.Throws<Exception>(() => VAimProcessInfo.GetOutDataXml(Tps, "sa", "imdb", "select nothing from nowhere"));
+		}
+
+		[Fact]
+		public void CheckDirWritesAndDeletesAFileInASharedDirectory()
+		{
+			string dir = "imcheck" + Guid.NewGuid().ToString("N");
+			Directory.CreateDirectory("/tmp/" + dir);
+			Assert.Equal("ok", VAimremotehost.CheckDir("tmp", dir));
+			Assert.Empty(Directory.GetFiles("/tmp/" + dir));
+			Assert.NotEqual("ok", VAimremotehost.CheckDir("tmp", dir + "-missing"));
+		}
+	}
+}
