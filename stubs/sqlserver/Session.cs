@@ -63,7 +63,11 @@ namespace SqlStandIn
 			catch (EndOfStreamException) { }
 			catch (IOException) { }
 			catch (SocketException) { }
-			finally { try { Pg?.Dispose(); } catch { } }
+			finally
+			{
+				try { if (InTx) Pg.Execute("ROLLBACK"); } catch { }
+				try { Pg?.Dispose(); } catch { }
+			}
 		}
 
 		void Reset()
