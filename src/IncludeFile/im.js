@@ -103,3 +103,55 @@ function imReport(url, pagetime, draw) {
 	if (Number(pagetime) > 0) setInterval(load, Number(pagetime) * 1000);
 	return load;
 }
+
+// A dialog hands its values to the page that opened it (that page's dialogBack(values)) and closes.
+function imBack(values) {
+	if (window.opener && window.opener.dialogBack) window.opener.dialogBack(values);
+	window.close();
+}
+
+// The pictures of a TPS answer (rows partno, url: a *RptItem?style=1 page) by part number.
+function imPicMap(text) {
+	var m = {};
+	if (/^\s*</.test(text)) imRows(imXml(text)).forEach(function (r) { var a = imAttrs(r); (m[a.partno] = m[a.partno] || []).push(a.url); });
+	return m;
+}
+
+// Fills the last cell of each row imTable drew with up to n pictures of its part (pics from imPicMap, key(row) the part).
+function imPicCells(el, rows, pics, n, key) {
+	Array.prototype.forEach.call(el.querySelectorAll("tr[data-i]"), function (tr) {
+		tr.lastChild.innerHTML = (pics[key(rows[tr.getAttribute("data-i")])] || []).slice(0, n)
+			.map(function (u) { return "<img src=\"" + imEscape(u) + "\" height=\"48\">"; }).join("");
+	});
+}
+
+// A <graph> (categories/category@name, dataset@seriesName@color with set@value, caption, yaxismin/maxvalue) as an SVG line chart.
+function imChart(g) {
+	var w = 360, h = 180, pal = ["36c", "939", "c60", "699", "960"], list = function (tag, el) { return Array.prototype.slice.call((el || g).getElementsByTagName(tag)); };
+	var cats = list("category").map(function (c) { return c.getAttribute("name"); }), sets = list("dataset").map(function (d) {
+		return { name: d.getAttribute("seriesName"), color: d.getAttribute("color"), v: list("set", d).map(function (s) { return Number(s.getAttribute("value")); }) };
+	});
+	var all = [].concat.apply([g.getAttribute("yaxisminvalue"), g.getAttribute("yaxismaxvalue")].filter(function (v) { return v; }).map(Number),
+		sets.map(function (s) { return s.v; })).filter(isFinite);
+	var lo = Math.min.apply(null, all), hi = Math.max.apply(null, all), n = Math.max(cats.length - 1, 1);
+	if (!(hi > lo)) { lo = (lo || 0) - 1; hi = lo + 2; }
+	function x(i) { return 40 + i * (w - 50) / n; }
+	function y(v) { return h - 34 - (v - lo) * (h - 56) / (hi - lo); }
+	var s = "<svg font-size='10' width='" + w + "' height='" + h + "'><text x='4' y='12'>" + imEscape(g.getAttribute("caption")) + "</text>"
+		+ "<text x='2' y='" + y(hi) + "'>" + hi + "</text><text x='2' y='" + y(lo) + "'>" + lo + "</text>";
+	cats.forEach(function (c, i) { s += "<text x='" + (x(i) - 8) + "' y='" + (h - 20) + "'>" + imEscape(c) + "</text>"; });
+	sets.forEach(function (d, k) {
+		var c = "#" + (d.color || pal[k % pal.length]);
+		s += "<polyline fill='none' stroke='" + c + "' points='" + d.v.map(function (v, i) { return x(i) + "," + y(v); }).join(" ") + "'/>"
+			+ "<text x='" + (4 + k * 70) + "' y='" + (h - 4) + "' fill='" + c + "'>" + imEscape(d.name) + "</text>";
+	});
+	return s + "</svg>";
+}
+
+// Chart panels: each row (title(attrs) as its heading) with the graphs of its item rows.
+function imCharts(el, rows, title) {
+	el.innerHTML = rows.map(function (r) {
+		return "<div class='panel'><h4>" + imEscape(title(imAttrs(r))) + "</h4>"
+			+ imRows(null, r).map(function (i) { var g = i.getElementsByTagName("graph")[0]; return g ? imChart(g) : ""; }).join("") + "</div>";
+	}).join("");
+}
