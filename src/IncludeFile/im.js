@@ -135,14 +135,15 @@ function imChart(g) {
 		sets.map(function (s) { return s.v; })).filter(isFinite);
 	var lo = Math.min.apply(null, all), hi = Math.max.apply(null, all), n = Math.max(cats.length - 1, 1);
 	if (!(hi > lo)) { lo = (lo || 0) - 1; hi = lo + 2; }
-	function x(i) { return 40 + i * (w - 50) / n; }
+	function x(i) { return 40 + i * (w - 70) / n; }
 	function y(v) { return h - 34 - (v - lo) * (h - 56) / (hi - lo); }
 	var s = "<svg font-size='10' width='" + w + "' height='" + h + "'><text x='4' y='12'>" + imEscape(g.getAttribute("caption")) + "</text>"
 		+ "<text x='2' y='" + y(hi) + "'>" + hi + "</text><text x='2' y='" + y(lo) + "'>" + lo + "</text>";
-	cats.forEach(function (c, i) { s += "<text x='" + (x(i) - 8) + "' y='" + (h - 20) + "'>" + imEscape(c) + "</text>"; });
+	cats.forEach(function (c, i) { s += "<text text-anchor='middle' x='" + x(i) + "' y='" + (h - 20) + "'>" + imEscape(c) + "</text>"; });
 	sets.forEach(function (d, k) {
 		var c = "#" + (d.color || pal[k % pal.length]);
 		s += "<polyline fill='none' stroke='" + c + "' points='" + d.v.map(function (v, i) { return x(i) + "," + y(v); }).join(" ") + "'/>"
+			+ d.v.map(function (v, i) { return "<circle r='2' fill='" + c + "' cx='" + x(i) + "' cy='" + y(v) + "'/>"; }).join("")
 			+ "<text x='" + (4 + k * 70) + "' y='" + (h - 4) + "' fill='" + c + "'>" + imEscape(d.name) + "</text>";
 	});
 	return s + "</svg>";
@@ -154,4 +155,10 @@ function imCharts(el, rows, title) {
 		return "<div class='panel'><h4>" + imEscape(title(imAttrs(r))) + "</h4>"
 			+ imRows(null, r).map(function (i) { var g = i.getElementsByTagName("graph")[0]; return g ? imChart(g) : ""; }).join("") + "</div>";
 	}).join("");
+}
+
+// The error text of a *RptItem answer (its XML declaration followed by text, e.g. error:...), else "".
+function imError(text) {
+	var m = /^\s*(<\?[^>]*\?>)?\s*([^<\s][\s\S]*)$/.exec(text);
+	return m ? m[2] : "";
 }
