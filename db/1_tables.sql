@@ -310,7 +310,7 @@ CREATE TABLE aimcpkinfoi (
     uvalue float NULL,
     chksortno int NULL,
     chkvalue float NULL,
-    oseqno nvarchar(40) NULL,
+    oseqno nvarchar(200) NULL,
     batno nvarchar(30) NULL,
     lasteditdt datetime NULL DEFAULT getdate(),
     createdt datetime NULL DEFAULT getdate()
@@ -777,6 +777,24 @@ CREATE TABLE aimprojectflowinfoh (
 CREATE TABLE aimprojectflowinfoi (
     refno nvarchar(20) NOT NULL,
     sortno int NULL,
+    oseqno varchar(40) NULL,
+    odno nvarchar(30) NULL,
+    custno nvarchar(30) NULL,
+    partno nvarchar(30) NULL,
+    partdesc nvarchar(100) NULL,
+    batno nvarchar(30) NULL,
+    duedt datetime NULL,
+    qty float NULL,
+    puqty float NULL,
+    purecqty float NULL,
+    pustyle int NULL,
+    pdqty float NULL,
+    finqty float NULL,
+    pdstyle int NULL,
+    chkqty float NULL,
+    chkstyle int NULL,
+    otqty float NULL,
+    otstyle int NULL,
     createdt datetime NULL DEFAULT getdate()
 )
 GO
@@ -821,6 +839,16 @@ CREATE TABLE aimprojectscheinfoi (
     refno nvarchar(20) NOT NULL,
     seqno uniqueidentifier NOT NULL DEFAULT newid(),
     sortno int NULL,
+    pdno nvarchar(30) NULL,
+    partno nvarchar(30) NULL,
+    partdesc nvarchar(100) NULL,
+    ppartno nvarchar(30) NULL,
+    batno nvarchar(30) NULL,
+    vendno nvarchar(30) NULL,
+    deptdesc nvarchar(100) NULL,
+    duedt datetime NULL,
+    pdqty float NULL,
+    noqty float NULL,
     createdt datetime NULL DEFAULT getdate(),
     PRIMARY KEY (refno, seqno)
 )
@@ -843,8 +871,8 @@ CREATE TABLE aimprojectscheinfoii (
 )
 GO
 
--- Supplier arrival statistics: VAimpsvendInfo; apdApsvendBaseh for the sibling pages aimpsvendBase*
--- dodt of the three vendor cache tables is yyyy-MM-dd text: the code writes it so and matches it in XPath as @dodt='yyyy-MM-dd'.
+-- Supplier arrival statistics: VAimpsvendInfo; its twin VAimpsvendBase (pages aimpsvendBase*) on apdApsvendBase*
+-- dodt of the vendor cache tables is yyyy-MM-dd text: the code writes it so and matches it in XPath as @dodt='yyyy-MM-dd'.
 CREATE TABLE apdApsvendInfoh (
     refno nvarchar(20) NOT NULL PRIMARY KEY,
     fromdate datetime NULL,
@@ -930,6 +958,41 @@ CREATE TABLE apdApsvendBaseh (
     isoutdata bit NULL,
     hostno nvarchar(30) NULL,
     docno nvarchar(30) NULL
+)
+
+CREATE TABLE apdApsvendBasei (
+    refno nvarchar(20) NOT NULL,
+    vendno nvarchar(30) NULL,
+    vendname nvarchar(100) NULL,
+    dodt varchar(10) NULL,
+    apsqty float NULL,
+    allocationqty float NULL,
+    sendqty float NULL,
+    backqty float NULL,
+    sendrate float NULL,
+    badamount float NULL,
+    sumapsqty float NULL,
+    sumallocationqty float NULL,
+    sumsendqty float NULL,
+    sumbackqty float NULL,
+    sumsendrate float NULL,
+    sumbadamount float NULL,
+    aveapsqty float NULL,
+    aveallocationqty float NULL,
+    avesendqty float NULL,
+    avebackqty float NULL,
+    avesendrate float NULL,
+    avebadamount float NULL,
+    style int NULL,
+    createdt datetime NULL DEFAULT getdate()
+)
+
+CREATE TABLE apdApsvendBaseuser (
+    refno nvarchar(20) NOT NULL,
+    sortno int NULL,
+    userno nvarchar(20) NULL,
+    display bit NULL,
+    lasteditby nvarchar(20) NULL
 )
 GO
 
@@ -1102,6 +1165,7 @@ CREATE TABLE apdrepstoreinfoh (
 
 CREATE TABLE apdrepstoreinfoi (
     refno nvarchar(20) NOT NULL,
+    seqno uniqueidentifier NOT NULL DEFAULT newid(),
     sortno int NULL,
     vendno nvarchar(30) NULL,
     pdno nvarchar(30) NULL,
@@ -1174,6 +1238,7 @@ CREATE TABLE apdscenevendInfoh (
 
 CREATE TABLE apdscenevendInfoi (
     refno nvarchar(20) NOT NULL,
+    seqno uniqueidentifier NOT NULL DEFAULT newid(),
     sortno int NULL,
     vendno nvarchar(30) NULL,
     pdno nvarchar(30) NULL,
@@ -1579,6 +1644,24 @@ CREATE TABLE apdpdlackstuffh (
     hostno nvarchar(30) NULL,
     docno nvarchar(30) NULL
 )
+
+-- its cache (VAimlackstuff.GetRpt, aimpdlackstuff_sp): the materials still to receive of the production order lines
+CREATE TABLE apdpdlackstuffi (
+    refno nvarchar(20) NOT NULL,
+    pdno nvarchar(30) NULL,
+    batno nvarchar(30) NULL,
+    vendno nvarchar(30) NULL,
+    duedt datetime NULL,
+    ppartno nvarchar(30) NULL,
+    partno nvarchar(30) NULL,
+    partdesc nvarchar(100) NULL,
+    sizes nvarchar(100) NULL,
+    reqqty float NULL,
+    recqty float NULL,
+    lackqty float NULL,
+    style int NULL,
+    createdt datetime NULL DEFAULT getdate()
+)
 GO
 
 -- ERP: users and company settings (asyuser must have no refno/funcno column: the GetUser joins name them unqualified)
@@ -1597,7 +1680,8 @@ CREATE TABLE asycompany (
 CREATE TABLE asycomppara2 (
     gthavepd bit NULL,
     getqtyoversto bit NULL,
-    bavendsel bit NULL
+    bavendsel bit NULL,
+    ifsizerun bit NULL
 )
 
 CREATE TABLE asyalert (
@@ -1637,7 +1721,11 @@ CREATE TABLE abaproddocu (
     partno nvarchar(30) NOT NULL PRIMARY KEY,
     partdesc nvarchar(100) NULL,
     sizes nvarchar(100) NULL,
-    unit nvarchar(20) NULL
+    unit nvarchar(20) NULL,
+    pdfilename nvarchar(255) NULL,
+    pdpicname nvarchar(255) NULL,
+    mattp nvarchar(20) NULL,
+    abc nvarchar(10) NULL
 )
 
 CREATE TABLE abaunit (
@@ -1652,6 +1740,7 @@ CREATE TABLE apepersdocu (
 GO
 
 -- ERP: production/outsourcing orders and purchase-in documents (GetItemByPdno, VAimsceneInfo.AddState)
+-- (receipts, inspections, store-ins and returns name the purchase-order line in oseqno; their dodt and badqty are read by the vendor delivery procedures)
 CREATE TABLE apdprodh (
     pdno nvarchar(30) NOT NULL PRIMARY KEY,
     pdref nvarchar(30) NULL,
@@ -1712,13 +1801,15 @@ CREATE TABLE apdprodmat (
 
 CREATE TABLE apiprodi (
     oseqno varchar(40) NULL,
-    sendqty float NULL
+    sendqty float NULL,
+    dodt datetime NULL
 )
 
 CREATE TABLE apigeth (
     pigetno nvarchar(20) NOT NULL PRIMARY KEY,
     tpichkno nvarchar(20) NULL,
-    tpdno nvarchar(30) NULL
+    tpdno nvarchar(30) NULL,
+    dodt datetime NULL
 )
 
 CREATE TABLE apigeti (
@@ -1729,17 +1820,20 @@ CREATE TABLE apigeti (
 
 CREATE TABLE apichkh (
     pichkno nvarchar(20) NOT NULL PRIMARY KEY,
-    tpdno nvarchar(30) NULL
+    tpdno nvarchar(30) NULL,
+    dodt datetime NULL
 )
 
 CREATE TABLE apichki (
     pichkno nvarchar(20) NOT NULL,
     oseqno varchar(40) NULL,
-    sendqty float NULL
+    sendqty float NULL,
+    badqty float NULL
 )
 
 CREATE TABLE apibacki (
     oseqno varchar(40) NULL,
-    sendqty float NULL
+    sendqty float NULL,
+    dodt datetime NULL
 )
 GO

@@ -162,3 +162,10 @@ function imError(text) {
 	var m = /^\s*(<\?[^>]*\?>)?\s*([^<\s][\s\S]*)$/.exec(text);
 	return m ? m[2] : "";
 }
+
+// The rows of a rotating dashboard's next page (state.page and state.pages are kept in state); all rows when size is 0.
+function imPage(rows, size, state) {
+	state.pages = size > 0 ? Math.ceil(rows.length / size) || 1 : 1;
+	state.page = state.page == null ? 0 : (state.page + 1) % state.pages;
+	return size > 0 ? rows.slice(state.page * size, (state.page + 1) * size) : rows;
+}

@@ -42,7 +42,7 @@ namespace renrato.alroto.IM
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
 				Session["FONTTYPE"]=Request.QueryString["fonttype1"];
-				Session["DBStr"]=VAimvendapsBase.DesDecrypt(Request.QueryString["dbstr1"].Replace("'","+"));
+				Session["DBStr"]=VAimcapacityinfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'","+"));
 				Session.Timeout=90;
 			}
 			

@@ -38,7 +38,7 @@ namespace renrato.alroto.IM
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
 				Session["FONTTYPE"]=Request.QueryString["fonttype1"];
-                Session["DBStr"] = VAimmessage.DesDecrypt(Request.QueryString["dbstr1"].Replace("'", "+"));
+                Session["DBStr"] = VAimpuindatainfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'", "+"));
 				Session.Timeout=90;
 			}
             DataSet objDSitemJS = SqlHelper.ExecuteDataset((string)Session["DBStr"], CommandType.Text, "select fduedt,tduedt,times,pagetime,days,sortby,isoutdata from aimpuindatainfoh where refno=@refno", new SqlParameter("@refno", (object)refno ?? DBNull.Value));

@@ -47,7 +47,7 @@ namespace renrato.alroto.IM
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
 				Session["FONTTYPE"]=Request.QueryString["fonttype1"];
-				Session["DBStr"]=VAimsceneInfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'","+"));
+				Session["DBStr"]=VAimqualityinfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'","+"));
 				Session.Timeout=90;
 			}
 

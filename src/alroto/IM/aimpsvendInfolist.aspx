@@ -1,0 +1,4 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.alroto.IM.aimpsvendInfolist" %>
+<% string title = "psvendinfo", page = "aimpsvendInfo", rpt = "aimpsvendInfoRpt", sql = "select refno,convert(varchar(10),fromdate,121)+' - '+convert(varchar(10),todate,121) as period,isnull(fvendno,'')+' - '+isnull(tvendno,'') as vendors,remark from apdApsvendInfoh order by refno";
+string[] cols = { "reportperiod", "fvendno" }; %>
+<!-- #include file="aimvendlist.inc" -->

@@ -1,0 +1,20 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.alroto.IM.aimpuindatainfolist" %>
+<%@ Import Namespace="System.Data" %>
+<%@ Import Namespace="com.midarex.elvavan.DataAccessLayer" %>
+<!DOCTYPE html>
+<html><head><meta charset="utf-8"><title><%=Tag("puindatainfo")%></title><link rel="stylesheet" href="../../IncludeFile/im.css"></head>
+<body>
+<h3><%=Tag("puindatainfo")%></h3>
+<p><a href="aimpuindatainfoedit.aspx"><%=Tag("new")%></a></p>
+<table class="grid" id="list">
+<tr><th><%=Tag("refno")%></th><th><%=Tag("fvendno")%></th><th><%=Tag("fduedt")%></th><th><%=Tag("remark")%></th><th></th></tr>
+<% string session = "&compid1=" + Server.UrlEncode((string)Session["COMPID"]) + "&userno1=" + Server.UrlEncode((string)Session["USERNO"]) + "&curfunc2=" + Server.UrlEncode((string)Session["CURFUNC"])
+	+ "&fonttype1=" + Server.UrlEncode((string)Session["FONTTYPE"]) + "&dbstr1=" + Server.UrlEncode(dbstr1);
+foreach (DataRow r in SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select refno,fvendno,tvendno,convert(varchar(10),fduedt,121) as fduedt,convert(varchar(10),tduedt,121) as tduedt,remark from aimpuindatainfoh order by refno").Tables[0].Rows) {
+	string refno = Server.UrlEncode(r["refno"].ToString()); %>
+<tr><td><%=Server.HtmlEncode(r["refno"].ToString())%></td><td><%=Server.HtmlEncode(r["fvendno"] + " - " + r["tvendno"])%></td><td><%=r["fduedt"] + " - " + r["tduedt"]%></td><td><%=Server.HtmlEncode(r["remark"].ToString())%></td>
+<td><a href="aimpuindatainfoedit.aspx?refno=<%=refno%>"><%=Tag("edit")%></a> <a href="aimpuindatainfoUse.aspx?refno=<%=refno%>"><%=Tag("viewers")%></a>
+<a href="aimpuindatainfoRpt.aspx?refno=<%=refno%><%=session%>" target="_blank"><%=Tag("dashboard")%></a></td></tr>
+<% } %>
+</table>
+</body></html>

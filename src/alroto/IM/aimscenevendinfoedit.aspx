@@ -1,0 +1,40 @@
+<%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.alroto.IM.aimscenevendinfoedit" %>
+<%@ Import Namespace="renrato.Components.IM" %>
+<!DOCTYPE html>
+<html><head><meta charset="utf-8"><title><%=Tag("scenevendinfo")%></title><link rel="stylesheet" href="../../IncludeFile/im.css">
+<script src="../../IncludeFile/im.js"></script></head>
+<body>
+<h3><%=Tag("scenevendinfo")%></h3>
+<form id="head" onsubmit="return false">
+<label><%=Tag("refno")%></label><input name="refno"> <button type="button" onclick="location.href='?refno=' + encodeURIComponent(this.form.refno.value)"><%=Tag("edit")%></button><br>
+<label><%=Tag("fvendno")%></label><input name="fvendno"> <%=Tag("to")%> <input name="tvendno"><br>
+<label><%=Tag("datedays")%></label><input name="fdatedays" size="5"> / <input name="tdatedays" size="5"><br>
+<label><%=Tag("remark")%></label><input name="remark" size="60"><br>
+<label><%=Tag("times")%></label><input name="times" size="5"> <%=Tag("pagetime")%> <input name="pagetime" size="5"><br>
+<label><%=Tag("sortby")%></label><select name="sortby"><option value="0"><%=Tag("sortvend")%></option><option value="1"><%=Tag("sortdue")%></option><option value="2"><%=Tag("sortorder")%></option><option value="3"><%=Tag("sortppart")%></option><option value="4"><%=Tag("sortbatch")%></option></select><br>
+<label></label><input type="checkbox" name="planmater"><%=Tag("planmater")%> <input type="checkbox" name="isgetmat"><%=Tag("isgetmat")%> <input type="checkbox" name="iscomple"><%=Tag("iscomple")%><br>
+<label><%=Tag("display")%></label><input type="checkbox" name="isbom"><%=Tag("isbom")%> <input type="checkbox" name="isord"><%=Tag("isord")%><br>
+<label><%=Tag("cwidth")%></label><input name="cwidth" size="5"> <%=Tag("pagesize")%> <input name="pagesize" size="5"> <%=Tag("picno")%> <input name="picno" size="5"><br>
+<label><%=Tag("isoutdata")%></label><input type="checkbox" name="isoutdata">
+<select name="hostno"><option value=""></option><asp:Repeater id="CurHostList" runat="server"><ItemTemplate><option value="<%# HttpUtility.HtmlEncode(Eval("strvalue")) %>"><%# HttpUtility.HtmlEncode(Eval("strtext")) %></option></ItemTemplate></asp:Repeater></select>
+<select name="docno"><option value=""></option><asp:Repeater id="CurDocList" runat="server"><ItemTemplate><option value="<%# HttpUtility.HtmlEncode(Eval("strvalue")) %>"><%# HttpUtility.HtmlEncode(Eval("strtext")) %></option></ItemTemplate></asp:Repeater></select><br>
+<label><%=Tag("isrehost")%></label><input type="checkbox" name="isrehost">
+<select name="rehostno"><option value=""></option><asp:Repeater id="CurRehostList" runat="server"><ItemTemplate><option value="<%# HttpUtility.HtmlEncode(Eval("strvalue")) %>"><%# HttpUtility.HtmlEncode(Eval("strtext")) %></option></ItemTemplate></asp:Repeater></select>
+</form>
+<p><button type="button" id="save" onclick="save(mode)"><%=Tag("save")%></button>
+<button type="button" id="delete" onclick="if (confirm('?')) save('3')"><%=Tag("delete")%></button>
+<a href="aimscenevendInfoRpt.aspx?refno=<%=Server.UrlEncode(refno)%>" target="_blank"><%=Tag("dashboard")%></a></p>
+<div id="answer"></div>
+<script>
+var user = "<%=Session["USERNO"]%>", row = imRows(imXml("<%=HttpUtility.JavaScriptStringEncode(VAimsceneInfo.Getitem(refno, DBStr))%>"))[0], mode = row ? "2" : "1";
+if (row) imFill(document.forms.head, imAttrs(row));
+document.forms.head.refno.readOnly = !!row;
+function save(editmode) {
+	var h = imValues(document.forms.head);
+	h.editmode = editmode; h.createby = user; h.lasteditby = user;
+	imPost("aimscenevendinfosave.aspx", imDoc(h)).then(function (text) {
+		if (imAnswer(text)) location.href = editmode == "3" ? "aimscenevendinfoedit.aspx" : "aimscenevendinfoedit.aspx?refno=" + encodeURIComponent(h.refno);
+	});
+}
+</script>
+</body></html>
