@@ -40,8 +40,8 @@ function step(a, n) {
 		+ (on.ifshowpdqty ? " / " + a["pdqty_" + n] : "") + (on.ifshownoqty ? " (" + a["nosendqty_" + n] + ")" : "");
 }
 function draw(doc, text) {
-	if (!doc) { imAnswer(text); return; }
-	var info = doc.getElementsByTagName("pageinfo")[0], rows = imRows(doc), h = "<table class='grid'><tr>";
+	var info = doc && doc.getElementsByTagName("pageinfo")[0], rows = info && imRows(doc), h = "<table class='grid'><tr>";
+	if (!info) { imAnswer(text.replace(/^<\?xml[^>]*>/, "")); return; }
 	pageno = Number(info.getAttribute("pageno")); pages = Math.max(1, Math.ceil(Number(info.getAttribute("recordcount")) / pagesize));
 	document.getElementById("page").textContent = (pageno + 1) + " / " + pages;
 	cols.forEach(function (c) { h += "<th>" + c[1] + "</th>"; });
