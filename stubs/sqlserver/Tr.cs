@@ -503,7 +503,7 @@ namespace SqlStandIn
 					{
 						string p = Part(ps[0]); var k = Co(A(1), "int"); string x = Co(A(2), "ts").S;
 						string unit = p == "quarter" ? "3 months" : p == "doy" || p == "dw" ? "1 day" : p == "millisecond" ? "1 millisecond" : "1 " + p;
-						return new E("(" + x + " + (" + k.S + ") * interval '" + unit + "')", "ts");
+						return new E("((" + x + ")::timestamp + (" + k.S + ") * interval '" + unit + "')", "ts");
 					}
 				case "datediff":
 					{
