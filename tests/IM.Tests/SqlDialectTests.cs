@@ -100,7 +100,7 @@ namespace IM.Tests
 				Assert.Equal("TSQL", t.Rows[0]["orefno"]);
 
 				Assert.Equal("{" + g.ToString().ToUpper() + "}", Cmd(tx, "select '{'+convert(varchar(39),seqno)+'}' from asgInstantmaini where seqno=@s", "@s", g.ToString()).ExecuteScalar());
-				Assert.Equal(1, Cmd(tx, "select count(*) from asgInstantmaini a where exists(select oseqno from asgInstantCushi where '{'+convert(varchar(38),a.seqno)+'}'=oseqno)").ExecuteScalar());
+				Assert.Equal(1, Cmd(tx, "select count(*) from asgInstantmaini a where a.refno='TSQL' and exists(select oseqno from asgInstantCushi where '{'+convert(varchar(38),a.seqno)+'}'=oseqno)").ExecuteScalar());
 
 				Assert.Equal(1, Cmd(tx, "UPDATE asgInstantmaini SET asgInstantmaini.weight3=b.weight3,asgInstantmaini.iflock=b.iflock,asgInstantmaini.remark=@cushno FROM asgInstantCushi b WHERE asgInstantmaini.seqno=b.oseqno and b.iflock<>0 and b.cushno=@cushno", "@cushno", "tc1").ExecuteNonQuery());
 				t = Fill(Cmd(tx, "select weight3,iflock,remark,lname=isnull(remark,'') from asgInstantmaini where refno='TSQL' and iflock=1"));
