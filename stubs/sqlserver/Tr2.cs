@@ -270,6 +270,8 @@ namespace SqlStandIn
 				fromSql = FromClause(from, sc);
 				var m = sc.T.FirstOrDefault(t => string.Equals(t.alias, tn, StringComparison.OrdinalIgnoreCase));
 				if (m.table == null) m = sc.T.FirstOrDefault(t => t.alias == null && string.Equals(t.table, tn, StringComparison.OrdinalIgnoreCase));
+				// a table named once in FROM under an alias is the target itself, as SQL Server takes it
+				if (m.table == null && sc.T.Count(t => string.Equals(t.table, tn, StringComparison.OrdinalIgnoreCase)) == 1) m = sc.T.First(t => string.Equals(t.table, tn, StringComparison.OrdinalIgnoreCase));
 				if (m.table != null)
 				{
 					realTable = m.table; alias = "_u";
