@@ -115,6 +115,15 @@ namespace SqlStandIn
 					{
 						List<E> c2;
 						string a = Query(b.FirstQueryExpression, up, out cols, want, lowerNames);
+						if (want == null)
+						{
+							// numbers take the type of higher precedence of both branches, as SQL Server's UNION does
+							Query(b.SecondQueryExpression, up, out c2, null, lowerNames);
+							var rank = new List<string> { "int", "bigint", "numeric", "float" };
+							var wide = cols.Select((x, i) => i < c2.Count && rank.IndexOf(c2[i].T) > rank.IndexOf(x.T) && rank.IndexOf(x.T) >= 0 ? c2[i].T : null).ToList();
+							if (wide.Any(t => t != null))
+								a = Query(b.FirstQueryExpression, up, out cols, cols.Select((x, i) => wide[i] ?? (x.T == "str" ? "text" : x.T)).ToList(), lowerNames);
+						}
 						string c = Query(b.SecondQueryExpression, up, out c2, cols.Select(x => x.T == "str" ? "text" : x.T).ToList(), lowerNames);
 						string op = b.BinaryQueryExpressionType == BinaryQueryExpressionType.Union ? " UNION " : b.BinaryQueryExpressionType == BinaryQueryExpressionType.Except ? " EXCEPT " : " INTERSECT ";
 						r = "(" + a + ")" + op + (b.All ? "ALL " : "") + "(" + c + ")";
