@@ -127,6 +127,7 @@ namespace IM.Tests
 			Bills();
 			Assert.Equal("ok:M11A1", VAimpdabilityinfo.SaveItem(Doc(Head("M11A1", "1", 0, 0, 0)), Host.DBStr));
 			var client = Host.Client();
+			Assert.Contains("aimpdabilityinfoRptItem.aspx", Host.Get(client, "alroto/IM/aimpdabilityinfoRpt.aspx?refno=M11A1"));
 			Func<string> mean = () => string.Join(",", Xml(Host.Get(client, "alroto/IM/aimpdabilityinfoRptItem.aspx?refno=M11A1&fchkdate=" + Day(-2) + "&tchkdate=" + Day(0)))
 				.SelectNodes("//graph[@caption='Diameter']/dataset[3]/set/@value").Cast<XmlNode>().Select(a => Math.Round(double.Parse(a.Value), 3)));
 			Assert.Equal("10.064,10", mean());
@@ -186,6 +187,7 @@ namespace IM.Tests
 			Orders();
 			var client = Host.Client();
 			Assert.Equal("ok:M11F1", Save(client, "aimprojectflowinfosave.aspx", Flow("1", 0, 1)));
+			Assert.Contains("aimprojectflowinfoRptItem.aspx", Host.Get(client, "alroto/IM/aimprojectflowinfoRpt.aspx?refno=M11F1"));
 			Func<int, int, string, XmlDocument> rpt = (pageno, pagesize, a) => Xml(Host.Get(client,
 				"alroto/IM/aimprojectflowinfoRptItem.aspx?refno=M11F1&fduedt=&tduedt=&pageno=" + pageno + "&pagesize=" + pagesize + "&analysistype=" + a));
 			XmlDocument doc = rpt(0, 10, "0");
@@ -237,6 +239,7 @@ namespace IM.Tests
 			ProductionOrders();
 			var client = Host.Client();
 			Assert.Equal("ok:M11S1", Save(client, "aimprojectscheinfosave.aspx", Sche("1", 1, 5)));
+			Assert.Contains("aimprojectscheinfoRptitem.aspx", Host.Get(client, "alroto/IM/aimprojectscheinfoRpt.aspx?refno=M11S1"));
 			Assert.Contains("M11S1", Host.Get(client, "alroto/IM/aimprojectscheinfolist.aspx"));
 			Assert.Contains("remark=\\\"sche1\\\"", Host.Get(client, "alroto/IM/aimprojectscheinfoedit.aspx?refno=M11S1"));
 			Func<string, XmlDocument> rpt = a => Xml(Host.Get(client, "alroto/IM/aimprojectscheinfoRptitem.aspx?refno=M11S1&fduedt=" + Day(0) + "&tduedt=" + Day(9) + "&sortby=0&pageno=0&pagesize=5&analysistype=" + a));

@@ -95,6 +95,7 @@ namespace IM.Tests
 			Orders(k);
 			var client = Host.Client();
 			Assert.Equal("ok:S9R2", Save(client, "aimscenevendinfosave.aspx", "editmode=\"1\" refno=\"S9R2\" fvendno=\"" + k + "V1\" tvendno=\"" + k + "V1\" times=\"30\" pagesize=\"2\" sortby=\"1\" isoutdata=\"0\""));
+			Assert.Contains("aimscenevendRptItem.aspx", Host.Get(client, "alroto/IM/aimscenevendInfoRpt.aspx?refno=S9R2"));
 			string xml = Rpt(client, "S9R2", "analysistype=0&pageno=0&sortby=1");
 			Assert.Equal(k + "P1," + k + "P2", Column(xml, "partno"));
 			Assert.Equal("3", Doc(xml).SelectSingleNode("//pageinfo/@recordcount").Value);

@@ -19,7 +19,7 @@ function day(n) { return new Date(Date.now() + n * 864e5).toISOString().substr(0
 if ("<%=selectmode%>" != "0") document.getElementById("dates").style.display = "none";
 else if (form.fchkdate.value < "1901") { form.fchkdate.value = day(-showdays); form.tchkdate.value = day(0); }
 function url() { return "aimcpkinfoRptItem.aspx?refno=<%=HttpUtility.UrlEncode(refno)%>&fchkdate=" + form.fchkdate.value + "&tchkdate=" + form.tchkdate.value; }
-function draw(doc, text) { imAnswer(imError(text)); rows = doc ? imRows(doc) : []; go(0); }
+function draw(doc, text) { imAnswer(imError(text)); rows = doc ? imRows(doc) : []; pageno = 0; go(0); }
 // pagesize columns (date, part, parent part) a page, one chart per check item
 function go(d) {
 	var pages = pagesize > 0 ? Math.max(1, Math.ceil(rows.length / pagesize)) : 1;
@@ -28,7 +28,7 @@ function go(d) {
 	imCharts(document.getElementById("rpt"), pagesize > 0 ? rows.slice(pageno * pagesize, (pageno + 1) * pagesize) : rows, function (a) {
 		return (a.chkdate || "") + "  " + a.partno + " " + (a.partdesc || "") + " / " + (a.ppartno || "") + " " + (a.ppartdesc || "") + " " + (a.sizes || ""); });
 }
-var load = imReport(url, 60 * Number("<%=timess%>"), draw);
-if (Number("<%=pagetime%>") > 0) setInterval(function () { go(1); }, 1000 * Number("<%=pagetime%>"));
+var load = imReport(url, 0, draw);
+if (Number("<%=pagetime%>") > 0) setInterval(function () { if (pagesize > 0 && (pageno + 1) * pagesize < rows.length) go(1); else load(); }, 1000 * Number("<%=pagetime%>"));
 </script>
 </body></html>
