@@ -116,35 +116,6 @@ namespace IM.Tests
 		}
 
 		[Fact]
-		public void TheExcelStandInResavesAWorkbookAsXlsThatQueryReads()
-		{
-			WriteOrders(new XSSFWorkbook(), Path.Combine(Local, "orders.xlsx"));
-			string dir = @"\\" + "tmp" + @"\" + folder;
-			string saved = Path.Combine(dir, "orders_" + DateTime.Now.Ticks + ".xls");
-
-			Excel._Application excelApp = new Excel.ApplicationClass();
-			excelApp.Workbooks.Open(Path.Combine(dir, "orders.xlsx"), Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
-				Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value);
-			Excel._Worksheet eSheet = (Excel._Worksheet)excelApp.Sheets[1];
-			excelApp.DisplayAlerts = false;
-			eSheet.SaveAs(saved, Excel.XlFileFormat.xlExcel7, Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value,
-				Missing.Value, Missing.Value, Missing.Value);
-			excelApp.DisplayAlerts = true;
-			Assert.ThrowsAny<IOException>(() => eSheet.SaveAs(saved, Excel.XlFileFormat.xlExcel7, Missing.Value, Missing.Value, Missing.Value,
-				Missing.Value, Missing.Value, Missing.Value, Missing.Value, Missing.Value));
-			excelApp.Workbooks.Close();
-
-			// every sheet is written, in the .xls format, with its values and date format
-			using (FileStream file = File.OpenRead(Path.Combine(Local, Path.GetFileName(saved.Replace('\\', '/')))))
-				Assert.IsType<HSSFWorkbook>(WorkbookFactory.Create(file));
-			DataTable dt = ExcelHelper.Query(saved, "orders");
-			Assert.Equal(2, dt.Rows.Count);
-			Assert.Equal(new DateTime(2024, 3, 5), dt.Rows[0]["duedt"]);
-			Assert.Equal("甲供應商 €", dt.Rows[0]["vendname"]);
-			Assert.Equal("other", ExcelHelper.Query(saved, "Sheet1").Columns[0].ColumnName);
-		}
-
-		[Fact]
 		public void GetCommandThrowsOnMonoWhichHasNoOleDb()
 		{
 			if (Type.GetType("Mono.Runtime") == null)

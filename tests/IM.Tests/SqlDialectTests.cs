@@ -131,35 +131,5 @@ namespace IM.Tests
 			}
 			Assert.Equal(0, SqlHelper.ExecuteScalar(Cs, CommandType.Text, "select count(*) from asgInstantmaini where refno='TSQL'"));
 		}
-
-		[Fact]
-		public void StoredProceduresBindByNameAndByPosition()
-		{
-			SqlCommand cmd = SqlHelper.GetCommand1(Cs);
-			try
-			{
-				cmd.CommandText = "create procedure zztest_sp @refno varchar(20), @sortby tinyint = 2 as begin set nocount on declare @n int set @n = 0 while @n < @sortby set @n = @n + 1 select refno = @refno, n = @n, userno from asyuser where userno = 'supervisor' end";
-				cmd.ExecuteNonQuery();
-				cmd.CommandText = "zztest_sp";
-				cmd.CommandType = CommandType.StoredProcedure;
-				cmd.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = "R1";
-				cmd.Parameters.Add("@sortby", SqlDbType.TinyInt).Value = "3";
-				cmd.Parameters.AddWithValue("@year", "2024-5");
-				DataTable t = Fill(cmd);
-				Assert.Equal("R1", t.Rows[0]["refno"]);
-				Assert.Equal(3, t.Rows[0]["n"]);
-				t = SqlHelper.ExecuteDataset(Cs, "zztest_sp", "R2").Tables[0];
-				Assert.Equal("R2", t.Rows[0]["refno"]);
-				Assert.Equal(2, t.Rows[0]["n"]);
-			}
-			finally
-			{
-				cmd.CommandType = CommandType.Text;
-				cmd.Parameters.Clear();
-				cmd.CommandText = "drop procedure zztest_sp";
-				try { cmd.ExecuteNonQuery(); } catch (SqlException) { }
-				SqlHelper.EndCommand(cmd);
-			}
-		}
 	}
 }

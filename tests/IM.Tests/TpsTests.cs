@@ -26,9 +26,6 @@ namespace IM.Tests
 		[Fact]
 		public void GetOutDataXmlRunsAStatementOnTheRemoteDatabase()
 		{
-			// the procedure the remote database has for it
-			try { SqlHelper.ExecuteDataset(Host.DBStr, CommandType.Text, "create procedure cli_atoinfo_sp @sql nvarchar(4000) as exec(@sql)"); }
-			catch (System.Data.SqlClient.SqlException) {}
 			string xml = VAimProcessInfo.GetOutDataXml(Tps, "sa", "imdb", "select userno, lname from asyuser where userno='supervisor'");
 			Assert.Contains("userno=\"supervisor\"", xml);
 			Assert.Throws<Exception>(() => VAimProcessInfo.GetOutDataXml(Tps, "sa", "imdb", "select nothing from nowhere"));
@@ -41,7 +38,9 @@ namespace IM.Tests
 			Directory.CreateDirectory("/tmp/" + dir);
 			Assert.Equal("ok", VAimremotehost.CheckDir("tmp", dir));
 			Assert.Empty(Directory.GetFiles("/tmp/" + dir));
-			Assert.NotEqual("ok", VAimremotehost.CheckDir("tmp", dir + "-missing"));
+			// a directory that cannot be written to: a file stands where it should be
+			File.WriteAllText("/tmp/" + dir + "/file", "");
+			Assert.NotEqual("ok", VAimremotehost.CheckDir("tmp", dir + "\\file"));
 		}
 	}
 }

@@ -18,7 +18,6 @@ namespace renrato.Components.IM
 
 		public GetoutdataXml()
 		{
-			this.Url = "http://127.0.0.1/services/TPSService";
 		}
 
 		/// <summary>The companies/databases of the remote host, as rowset XML (compno, compdesc, hostid, dbno, dbdesc).</summary>

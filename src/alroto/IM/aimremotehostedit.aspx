@@ -20,7 +20,7 @@
 <a href="aimremotehostlist.aspx"><%=Tag("hostlist")%></a></p>
 <div id="answer"></div>
 <script>
-var user = "<%=Session["USERNO"]%>", hostno = "<%=hostno%>", mode = hostno ? "2" : "1", removed = [];
+var user = "<%=HttpUtility.JavaScriptStringEncode((string)Session["USERNO"])%>", hostno = "<%=HttpUtility.JavaScriptStringEncode(hostno)%>", mode = hostno ? "2" : "1", removed = [];
 var fields = ["sortno", "compno", "compdesc", "hostid", "dbno", "dbdesc"];
 function addLine(a) {
 	var tr = document.getElementById("lines").insertRow(-1);
