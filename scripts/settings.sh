@@ -3,7 +3,7 @@ ROOT=$(cd "$(dirname "${BASH_SOURCE[0]}")/.." && pwd)
 setting() { grep -o "key=\"$1\" value=\"[^\"]*\"" "$ROOT/src/web.config" | sed 's/.*value="\(.*\)"/\1/'; }
 WEB_PORT=$(setting WebPort)
 FASTCGI_PORT=$(setting FastCgiPort)
-SQL_PORT=$(setting SqlServerPort)
+SQL_PORT=$(grep -o 'Data Source=127.0.0.1,[0-9]*' "$ROOT/src/web.config" | head -1 | cut -d, -f2)
 PG_PORT=$(setting PgPort)
 TPS_PORT=$(setting TpsPort)
 RUN=$(setting RunDir)
