@@ -46,8 +46,10 @@ function url() {
 	type = "1";
 	return u;
 }
+<% DataTable sw = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select isgreen,isblue,isyellow,isred from apdforthwithmesssageh where refno=@refno", new SqlParameter("@refno", refno ?? "")).Tables[0]; %>
+var switches = { <% foreach (DataColumn c in sw.Columns) { %><%=c.ColumnName%>: "<%=sw.Rows.Count > 0 ? sw.Rows[0][c] : ""%>", <% } %> };
 function draw(doc, text) {
-	if (!doc) { imAnswer(text); return; }
+	if (!doc || imError(text)) { imAnswer(imError(text) || text); return; }
 	var info = doc.getElementsByTagName("pageinfo")[0], n = Number(info.getAttribute("recordcount"));
 	pageno = Number(info.getAttribute("pageno"));
 	pages = Math.max(1, Math.ceil(n / (Number(f.pagesize.value) || 20)));
@@ -56,7 +58,7 @@ function draw(doc, text) {
 	imTable(document.getElementById("rpt"), rows, cols.concat(stages), null, detail);
 	// the stage cells: coloured by their status code, named by it
 	Array.prototype.forEach.call(document.querySelectorAll("#rpt tr[data-i]"), function (tr) {
-		stages.forEach(function (s, i) { var c = tr.cells[cols.length + i], v = rows[tr.getAttribute("data-i")][s[0]]; c.className = imStyle(v); c.textContent = stat[v] || ""; });
+		stages.forEach(function (s, i) { var c = tr.cells[cols.length + i], v = rows[tr.getAttribute("data-i")][s[0]]; c.className = imStyle(v, switches); c.textContent = stat[v] || ""; });
 	});
 	imAnswer("");
 }

@@ -1,4 +1,7 @@
 <%@ Page Language="C#" AutoEventWireup="false" Inherits="renrato.alroto.IM.aimorderotinfoRpt" %>
+<%@ Import Namespace="System.Data" %>
+<%@ Import Namespace="System.Data.SqlClient" %>
+<%@ Import Namespace="com.midarex.elvavan.DataAccessLayer" %>
 <!DOCTYPE html>
 <html><head><meta charset="utf-8"><title><%=Tag("orderotinfo")%></title><link rel="stylesheet" href="../../IncludeFile/im.css">
 <script src="../../IncludeFile/im.js"></script></head>
@@ -10,19 +13,21 @@
 <p><span class="green"><%=Tag("style1")%></span> <span class="blue"><%=Tag("style2")%></span> <span class="yellow"><%=Tag("style3")%></span> <span class="red"><%=Tag("style4")%></span></p>
 <div id="answer"></div><div id="rpt"></div>
 <script>
+<% DataTable sw = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select isgreen,isblue,isyellow,isred from aimorderotinfoh where refno=@refno", new SqlParameter("@refno", refno ?? "")).Tables[0]; %>
+var switches = { <% foreach (DataColumn c in sw.Columns) { %><%=c.ColumnName%>: "<%=sw.Rows.Count > 0 ? sw.Rows[0][c] : ""%>", <% } %> };
 var f = document.forms.q, hist = Number("<%=histday%>") || 0, ahead = Number("<%=days%>") || 0, load;
 f.sortby.value = "<%=sortby%>" || "0";
 // a rolling window when the configuration gives days back / ahead
 function day(n) { var d = new Date(); d.setDate(d.getDate() + n); return d.toISOString().substr(0, 10); }
 if (hist || ahead) { f.fduedt.value = day(-hist); f.tduedt.value = day(ahead); }
 function draw(doc, text) {
-	if (!doc) { imAnswer(text); return; }
+	if (!doc || imError(text)) { imAnswer(imError(text) || text); return; }
 	var rows = imRows(doc).map(imAttrs), h = "<table class=\"grid\"><tr><th><%=Tag("custno")%></th><th><%=Tag("custname")%></th><th><%=Tag("partno")%></th><th><%=Tag("partdesc")%></th><th><%=Tag("sizes")%></th>";
 	for (var i = 0; rows[0] && ("duedate_" + i) in rows[0]; i++) h += "<th>" + rows[0]["duedate_" + i].substr(5) + "</th>";
 	rows.forEach(function (a) {
 		h += "<tr>" + ["custno", "custname", "partno", "partdesc", "sizes"].map(function (c) { return "<td>" + imEscape(a[c]) + "</td>"; }).join("");
 		for (var i = 0; ("duedate_" + i) in a; i++)
-			h += "<td class=\"" + imStyle(a["style_" + i]) + "\">" + (a["style_" + i] != "0" ? a["qty_" + i] + " / " + a["nosendqty_" + i] : "") + "</td>";
+			h += "<td class=\"" + imStyle(a["style_" + i], switches) + "\">" + (a["style_" + i] != "0" ? a["qty_" + i] + " / " + a["nosendqty_" + i] : "") + "</td>";
 		h += "</tr>";
 	});
 	document.getElementById("rpt").innerHTML = h + "</table>";
