@@ -8,6 +8,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -18,7 +19,6 @@ namespace IM.Tests
 	/// </summary>
 	public class ExcelDataTests : IDisposable
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		static readonly string Key = "X7-" + DateTime.Now.Ticks % 100000000;
 		readonly string folder = "imx7" + Guid.NewGuid().ToString("N");
 

@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
@@ -11,6 +14,7 @@ namespace IM.Tests
 	/// <summary>The started program as the tests reach it: its settings, its database and its pages over HTTP.</summary>
 	public static class Host
 	{
+		public const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		public static readonly string Root = FindRoot();
 		static readonly XmlDocument config = LoadConfig();
 
@@ -54,6 +58,26 @@ namespace IM.Tests
 		public static string PostXml(HttpClient client, string url, string xml)
 		{
 			return client.PostAsync(url, new StringContent(xml, System.Text.Encoding.UTF8, "text/xml")).Result.Content.ReadAsStringAsync().Result;
+		}
+
+		/// <summary>Runs SQL on the database with the values as @p0, @p1 ...; the first column of the first row.</summary>
+		public static object Sql(string sql, params object[] values)
+		{
+			return com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteScalar(DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
+		}
+
+		/// <summary>Every z:row of a rowset document, header and lines.</summary>
+		public static XmlElement[] Rows(string xml)
+		{
+			XmlDocument doc = new XmlDocument();
+			doc.LoadXml(xml);
+			return doc.SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
+		}
+
+		/// <summary>Today plus days, as the pages write dates.</summary>
+		public static string Day(int days)
+		{
+			return DateTime.Today.AddDays(days).ToString("yyyy-MM-dd");
 		}
 
 		static string FindRoot()

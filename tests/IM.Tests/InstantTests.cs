@@ -6,6 +6,7 @@ using System.Xml;
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -15,25 +16,7 @@ namespace IM.Tests
 	/// </summary>
 	public class InstantTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		static readonly DateTime Today = DateTime.Today;
-
-		static object Sql(string sql, params object[] values)
-		{
-			return SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
-
-		static string Day(int days)
-		{
-			return Today.AddDays(days).ToString("yyyy-MM-dd");
-		}
-
-		static XmlElement[] Rows(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc.SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
-		}
 
 		// the board's rows as "section:season part=quantity/style"
 		static string Board(string xml)

@@ -8,6 +8,7 @@ using System.Xml;
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -17,26 +18,13 @@ namespace IM.Tests
 	/// </summary>
 	public class OrderTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		static readonly DateTime Today = DateTime.Today;
-
-		static object Sql(string sql, params object[] values)
-		{
-			return SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
 
 		static XmlDocument Doc(string attrs, string lines = "")
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml("<xml " + Ns + "><rs:data><z:row createby=\"supervisor\" lasteditby=\"supervisor\" " + attrs + ">" + lines + "</z:row></rs:data></xml>");
 			return doc;
-		}
-
-		static XmlElement[] Rows(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc.SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
 		}
 
 		static string Column(string xml, string name)

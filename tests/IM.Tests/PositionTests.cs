@@ -2,13 +2,13 @@ using System;
 using System.Text.RegularExpressions;
 using System.Xml;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
 	/// <summary>Storage positions through their pages: layouts (aimposlayoutlist/save), stacking lines (aimposstackedit/save, aimposqtyperedit).</summary>
 	public class PositionTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		static readonly string Key = "P6-" + DateTime.Now.Ticks % 100000000;
 
 		/// <summary>The Getitem XML a view embeds (imXml("...")), or null when it embeds none.</summary>

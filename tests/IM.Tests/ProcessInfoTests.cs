@@ -9,6 +9,7 @@ using com.midarex.elvavan.DataAccessLayer;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -18,12 +19,6 @@ namespace IM.Tests
 	/// </summary>
 	public class ProcessInfoTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
-
-		static object Sql(string sql, params object[] values)
-		{
-			return SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
 
 		/// <summary>Posts a header row to the save page: the attributes given, and for the others the values of a new view.</summary>
 		static string Save(HttpClient client, string attrs)

@@ -7,6 +7,7 @@ using System.Xml;
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -16,17 +17,6 @@ namespace IM.Tests
 	/// </summary>
 	public class ProjectTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
-
-		static void Sql(string sql, params object[] values)
-		{
-			SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
-
-		static string Day(int n)
-		{
-			return DateTime.Today.AddDays(n).ToString("yyyy-MM-dd");
-		}
 
 		static XmlDocument Doc(string row)
 		{

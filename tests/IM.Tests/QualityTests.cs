@@ -11,6 +11,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -20,23 +21,10 @@ namespace IM.Tests
 	/// </summary>
 	public class QualityTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
-
-		static void Sql(string sql, params object[] values)
-		{
-			SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
 
 		static string Save(HttpClient client, string page, string attrs)
 		{
 			return Host.PostXml(client, "alroto/IM/" + page, "<xml " + Ns + "><rs:data><z:row createby=\"supervisor\" lasteditby=\"supervisor\" " + attrs + "/></rs:data></xml>");
-		}
-
-		static XmlElement[] Rows(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc.SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
 		}
 
 		static string Column(string xml, string name)

@@ -1,12 +1,12 @@
 using System.Xml;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
 	/// <summary>Remote hosts through their pages: the list, the item XML and the save page.</summary>
 	public class RemoteHostTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 
 		static XmlDocument Item(System.Net.Http.HttpClient client, string hostno)
 		{

@@ -8,6 +8,7 @@ using System.Xml;
 using com.midarex.elvavan.DataAccessLayer;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -17,23 +18,12 @@ namespace IM.Tests
 	/// </summary>
 	public class SceneTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
-
-		static object Sql(string sql, params object[] values)
-		{
-			return SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
 
 		static XmlDocument Doc(string xml)
 		{
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(xml);
 			return doc;
-		}
-
-		static XmlElement[] Rows(string xml)
-		{
-			return Doc(xml).SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
 		}
 
 		static string Column(string xml, string name)

@@ -11,6 +11,7 @@ using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using renrato.Components.IM;
 using Xunit;
+using static IM.Tests.Host;
 
 namespace IM.Tests
 {
@@ -21,13 +22,7 @@ namespace IM.Tests
 	/// </summary>
 	public class VendorTests
 	{
-		const string Ns = "xmlns:rs=\"urn:schemas-microsoft-com:rowset\" xmlns:z=\"#RowsetSchema\"";
 		const string G1 = "{7A000000-0000-0000-0000-000000000001}", G2 = "{7A000000-0000-0000-0000-000000000002}";
-
-		static object Sql(string sql, params object[] values)
-		{
-			return SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, sql, values.Select((v, i) => new SqlParameter("@p" + i, v)).ToArray());
-		}
 
 		static string Doc(string attrs, string lines = "")
 		{
@@ -39,13 +34,6 @@ namespace IM.Tests
 			XmlDocument doc = new XmlDocument();
 			doc.LoadXml(Doc(attrs, lines));
 			return doc;
-		}
-
-		static XmlElement[] Rows(string xml)
-		{
-			XmlDocument doc = new XmlDocument();
-			doc.LoadXml(xml);
-			return doc.SelectNodes("//*[local-name()='row']").Cast<XmlElement>().ToArray();
 		}
 
 		// the attributes of a row, "a=1 b=2"
