@@ -1,9 +1,7 @@
 using System;
 using System.Data;
 using System.Xml;
-using System.Text;
 using System.IO;
-using System.Security.Cryptography;
 using System.Data.SqlClient;
 
 using com.midarex.elvavan.DataAccessLayer;
@@ -223,45 +221,10 @@ namespace renrato.Components.IM
 			return str;
 		}
 
-		//加密
-		public static string DesEncrypt(string strText)
-		{
-			try
-			{
-				DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-				byte[] inputByteArray = Encoding.UTF8.GetBytes(strText);
-				MemoryStream ms = new MemoryStream();
-				CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(Key, IV), CryptoStreamMode.Write);
-				cs.Write(inputByteArray, 0, inputByteArray.Length);
-				cs.FlushFinalBlock();
-				return Convert.ToBase64String(ms.ToArray());
-			}
-			catch (Exception ex)
-			{
-				return ex.Message;
-			}
-		}
-
-		//解密
+		// dbstr1 of the dashboard link, in the same DES pair (key and IV) as the stock watch's
 		public static string DesDecrypt(string strText)
 		{
-			try
-			{
-				DESCryptoServiceProvider des = new DESCryptoServiceProvider();
-				byte[] inputByteArray = Convert.FromBase64String(strText);
-				MemoryStream ms = new MemoryStream();
-				CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(Key, IV), CryptoStreamMode.Write);
-				cs.Write(inputByteArray, 0, inputByteArray.Length);
-				cs.FlushFinalBlock();
-				return Encoding.UTF8.GetString(ms.ToArray());
-			}
-			catch (Exception ex)
-			{
-				return ex.Message;
-			}
+			return VAimstowatch.DesDecrypt(strText);
 		}
-
-		private static readonly byte[] Key = Encoding.UTF8.GetBytes("CHANGEME");
-		private static readonly byte[] IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
 	}
 }
