@@ -31,7 +31,7 @@ namespace SqlStandIn
 		public void Open(string db)
 		{
 			Db = db.ToLowerInvariant();
-			var b = new NpgsqlConnectionStringBuilder(Program.PgConn) { Database = Db == "master" || Db == "tempdb" ? "postgres" : Db };
+			var b = new NpgsqlConnectionStringBuilder(Program.PgConn) { Database = Db == "master" || Db == "tempdb" ? "postgres" : Db, Options = "-c enable_hashagg=off" };
 			Pg = new NpgsqlConnection(b.ConnectionString);
 			Pg.Open();
 			o = new TdsOut();
@@ -174,7 +174,7 @@ namespace SqlStandIn
 					msg = pe.MessageText;
 					switch (pe.SqlState)
 					{
-						case "23505": num = 2627; msg = "Violation of PRIMARY KEY constraint '" + pe.ConstraintName + "'. Cannot insert duplicate key in object 'dbo." + pe.TableName + "'. " + pe.Detail; break;
+						case "23505": num = 2627; msg = "Violation of PRIMARY KEY constraint '" + pe.ConstraintName + "'. Cannot insert duplicate key in object 'dbo." + pe.TableName + "'."; break;
 						case "23502": num = 515; msg = "Cannot insert the value NULL into column '" + pe.ColumnName + "', table '" + pe.TableName + "'; column does not allow nulls."; break;
 						case "42P01": num = 208; break;
 						case "42703": num = 207; break;

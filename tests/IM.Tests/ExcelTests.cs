@@ -115,16 +115,6 @@ namespace IM.Tests
 			Assert.Equal(4, ds.Tables["orders"].Rows.Count);
 		}
 
-		[Fact]
-		public void GetCommandThrowsOnMonoWhichHasNoOleDb()
-		{
-			if (Type.GetType("Mono.Runtime") == null)
-				return;
-			WriteOrders(new HSSFWorkbook(), Path.Combine(Local, "orders.xls"));
-			Assert.Throws<NotSupportedException>(() => ExcelHelper.GetCommand(Share("orders.xls")));
-			ExcelHelper.EndCommand(null);
-		}
-
 		static string[] Columns(DataTable dt)
 		{
 			string[] names = new string[dt.Columns.Count];

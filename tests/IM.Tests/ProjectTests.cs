@@ -99,6 +99,10 @@ namespace IM.Tests
 			Assert.Equal("10,10.05,9.95", string.Join(",", diameter.SelectNodes("dataset[@seriesName='L1']/set/@value").Cast<XmlNode>().Select(a => a.Value)));
 			Assert.Equal("008000", ((XmlElement)diameter.SelectSingleNode("dataset[@seriesName='L2']")).GetAttribute("color"));
 			Assert.NotNull(doc.SelectSingleNode("//graph[@caption='Length']"));
+			// the columns come in date order, as the pages show them
+			doc = Xml(Host.Get(client, "alroto/IM/aimcpkinfoRptItem.aspx?refno=M11K1&fchkdate=" + Day(-2) + "&tchkdate=" + Day(0)));
+			Assert.Equal(Day(-2) + "," + Day(-1), Column(doc, "chkdate"));
+			Assert.Equal("1,2", Column(doc, "sortno"));
 			Assert.Equal(Day(-2) + "T00:00:00", Rows(Xml(VAimCPKinfo.Getitem("M11K1", Host.DBStr)))[0].GetAttribute("fchkdate").Substring(0, 19));
 
 			// count mode: the numsheets latest bills of the part, whatever their dates (the OQC bill is not of chkmode 1)
