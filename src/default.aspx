@@ -50,7 +50,7 @@
 		new string[] {"Shop-floor vendors", "", "aimscenevendinfoedit", "aimscenevendInfoRpt"},
 		new string[] {"Material requisition draft", "", "aimrepgtgetmatedit", ""},
 		new string[] {"Material shortage", "", "aimpdlackstuffedit", "aimlackstuffRpt"},
-		new string[] {"Instant materials", "", "aimInstantEdit", "aimInstantRpt"},
+		new string[] {"Instant materials", "", "aimInstantEdit", ""},
 	};
 </script>
 <html>

@@ -1,6 +1,6 @@
 -- Material shortage (VAimlackstuff.GetRpt): the materials still to receive (reqqty - recqty > 0) of the unfinished lines of
 -- the approved production orders due between fromdate and todate (no limit where a date is not set), materials in the
--- part range. style 4 (red) when the line is due within `days` days or overdue, else 3 (yellow). Full refresh, createdt = now.
+-- part range. style 4 (red) when the line is due within `days` days or overdue, else 3 (blue). Full refresh, createdt = now.
 CREATE PROCEDURE aimpdlackstuff_sp
 	@refno varchar(20)
 AS

@@ -7,7 +7,7 @@
 -- the store range and store type. With iftranvend the rows are per vendor, otherwise per season part only.
 -- @ifrun '': full refresh (createdt = now); rows held by a cushion document (iflock = 1) stay as they are.
 -- @ifrun 'yes' (the caller's NVarChar(2) parameter sends 'ye'): the rows with the header's colour switches and their style:
--- 2 blue held by a cushion document, 4 red materials required beyond the season part's stock, 3 yellow held at the
+-- 2 yellow held by a cushion document, 4 red materials required beyond the season part's stock, 3 blue held at the
 -- section's lock date, 1 green.
 CREATE PROCEDURE asgInstantmain_sp
 	@refno1 nvarchar(20),

@@ -86,9 +86,9 @@ function imTable(el, rows, cols, rowClass, onclick) {
 	});
 }
 
-// The colour a style code means, where its switch is on: 1 green, 2 blue, 3 yellow, 4 red.
+// The colour a style code means, where its switch is on: 1 green, 2 yellow, 3 blue, 4 red.
 function imStyle(style, switches) {
-	var names = ["", "green", "blue", "yellow", "red"], n = names[Number(style)] || "";
+	var names = ["", "green", "yellow", "blue", "red"], n = names[Number(style)] || "";
 	return n && (!switches || /^(true|1)$/i.test(switches["is" + n])) ? n : "";
 }
 

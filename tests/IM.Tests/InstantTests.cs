@@ -111,7 +111,7 @@ namespace IM.Tests
 		{
 			var client = Host.Client();
 			Erp("I15-L");
-			// purchased yesterday: still in section 2, held at yesterday (yellow); received today: not in section 4
+			// purchased yesterday: still in section 2, held at yesterday (blue); received today: not in section 4
 			Create(client, "I15L", "I15-L", "lockdate2=\"" + Day(-1) + "\" lockdate4=\"" + Day(-1) + "\"");
 			Assert.Equal("1:I15-LS=200/4,2:I15-LS=150/3,3:I15-LS=50/1,5:I15-LS=75/1,6:I15-LS=5/1,7:I15-LS=300/1,8:I15-LS=60/1", Show(client, "I15L"));
 		}

@@ -22,7 +22,7 @@ for (int n = 0; n < 10; n++) { DataTable t = SqlHelper.ExecuteDataset(DBStr, Com
 <%=Tag("duedtrange")%> <input name="fromduedt" type="date" value="<%=fromduedt%>"> <%=Tag("to")%> <input name="toduedt" type="date" value="<%=toduedt%>">
 <%=Tag("pagesize")%> <input name="pagesize" size="3" value="20"> <button><%=Tag("search")%></button>
 <button type="button" onclick="pageno--; load()">&lt;</button> <span id="page"></span> <button type="button" onclick="pageno++; load()">&gt;</button></form>
-<p><span class="green"><%=Tag("stat1")%></span> <span class="blue"><%=Tag("stat2")%></span> <span class="yellow"><%=Tag("stat3")%></span> <span class="red"><%=Tag("stat4")%></span></p>
+<p><span class="green"><%=Tag("stat1")%></span> <span class="yellow"><%=Tag("stat2")%></span> <span class="blue"><%=Tag("stat3")%></span> <span class="red"><%=Tag("stat4")%></span></p>
 <div id="answer"></div><div id="rpt"></div>
 <script>
 var f = document.forms.q, pageno = 0, pages = 1, type = "0", last = 0, rows = [], load;

@@ -10,7 +10,7 @@
 <form id="q" onsubmit="load(); return false"><%=Tag("duedtrange")%> <input name="fduedt" type="date" value="<%=fduedt%>"> <%=Tag("to")%> <input name="tduedt" type="date" value="<%=tduedt%>">
 <%=Tag("sortby")%> <select name="sortby"><option value="0"><%=Tag("sortcustpart")%></option><option value="2"><%=Tag("sortpartcust")%></option><option value="3"><%=Tag("sortpart")%></option></select>
 <button><%=Tag("search")%></button> | <%=Tag("times")%> <%=timess%> | <%=Tag("pagetime")%> <%=pagetime%></form>
-<p><span class="green"><%=Tag("style1")%></span> <span class="blue"><%=Tag("style2")%></span> <span class="yellow"><%=Tag("style3")%></span> <span class="red"><%=Tag("style4")%></span></p>
+<p><span class="green"><%=Tag("style1")%></span> <span class="yellow"><%=Tag("style2")%></span> <span class="blue"><%=Tag("style3")%></span> <span class="red"><%=Tag("style4")%></span></p>
 <div id="answer"></div><div id="rpt"></div>
 <script>
 <% DataTable sw = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, "select isgreen,isblue,isyellow,isred from aimorderotinfoh where refno=@refno", new SqlParameter("@refno", refno ?? "")).Tables[0]; %>

@@ -21,7 +21,7 @@ var cols = [["puno", "<%=Tag("puno")%>"], ["partno", "<%=Tag("partno")%>"], ["pa
 // the cells of each stage take the colour of its type
 var stages = { ingettype: [7, 8], inchktype: [9, 10], instotype: [11, 12] };
 function draw(doc, text) {
-	if (!doc || !doc.getElementsByTagNameNS(RS, "data").length) { imAnswer(text); return; }
+	if (!doc || !doc.getElementsByTagNameNS(RS, "data").length) { imAnswer(imError(text) || text); return; }
 	var rows = imRows(doc), el = document.getElementById("rpt");
 	imTable(el, rows, cols);
 	Array.prototype.forEach.call(el.querySelectorAll("tr[data-i]"), function (tr) {

@@ -37,10 +37,10 @@ function next() {
 // the next page every pagetime seconds, regenerated every timess minutes (rows from Excel get their numbers from a re-sort)
 function load() {
 	var u = next();
-	imGet(u).then(function (t) { return outdata && /analysistype=0/.test(u) ? imGet(url(2)) : t; }).then(function (t) { draw(/^\s*</.test(t) ? imXml(t) : null, t); });
+	imGet(u).then(function (t) { return outdata && /analysistype=0/.test(u) && !imError(t) ? imGet(url(2)) : t; }).then(function (t) { draw(/^\s*</.test(t) ? imXml(t) : null, t); });
 }
 function draw(doc, text) {
-	if (!doc) { imAnswer(text); return; }
+	if (!doc || imError(text)) { imAnswer(imError(text) || text); return; }
 	var info = doc.getElementsByTagName("pageinfo")[0];
 	count = info ? Number(info.getAttribute("recordcount")) : 0;
 	page = info ? Number(info.getAttribute("pageno")) : 0;

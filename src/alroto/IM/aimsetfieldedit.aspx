@@ -5,7 +5,7 @@
 <body>
 <h3><%=Tag("setfield")%></h3>
 <form id="head" onsubmit="location.href = 'aimsetfieldedit.aspx?refno=' + encodeURIComponent(this.refno.value); return false">
-<label><%=Tag("refno")%></label><input name="refno"><br>
+<label><%=Tag("refno")%></label><input name="refno"> <button type="button" onclick="location.href='?refno=' + encodeURIComponent(this.form.refno.value)"><%=Tag("edit")%></button><br>
 <label><%=Tag("refdesc")%></label><input name="refdesc"><br>
 <label><%=Tag("remark")%></label><input name="remark" size="60"><br>
 </form>

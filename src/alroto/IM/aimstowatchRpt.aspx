@@ -15,7 +15,7 @@
 var cols = [["partno", "<%=Tag("partno")%>"], ["partdesc", "<%=Tag("partdesc")%>"], ["sizes", "<%=Tag("sizes")%>"], ["ppartno", "<%=Tag("ppartno")%>"]];
 var thincols = [["vendno", "<%=Tag("vendno")%>"], ["vendname", "<%=Tag("vendname")%>"], ["ppartno", "<%=Tag("ppartno")%>"], ["storetpno", "<%=Tag("storetpno")%>"],
 	["storetpdesc", "<%=Tag("storetpdesc")%>"], ["indate", "<%=Tag("indate")%>"], ["qty", "<%=Tag("qty")%>"]];
-function rsData(doc, text) { return doc && doc.getElementsByTagNameNS(RS, "data").length ? true : (imAnswer(text), false); }
+function rsData(doc, text) { return doc && doc.getElementsByTagNameNS(RS, "data").length ? true : (imAnswer(imError(text) || text), false); }
 // one line per part: its vendors' stock side by side; a click on a vendor lists that vendor's stock of the part (on the part: all vendors)
 function draw(doc, text) {
 	if (!rsData(doc, text)) return;

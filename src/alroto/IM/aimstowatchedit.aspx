@@ -6,7 +6,7 @@
 <body>
 <h3><%=Tag("stowatch")%></h3>
 <form id="head" onsubmit="return false">
-<label><%=Tag("refno")%></label><input name="refno"><br>
+<label><%=Tag("refno")%></label><input name="refno"> <button type="button" onclick="location.href='?refno=' + encodeURIComponent(this.form.refno.value)"><%=Tag("edit")%></button><br>
 <label><%=Tag("fvendno")%></label><input name="fvendno"> <%=Tag("to")%> <input name="tvendno"><br>
 <label><%=Tag("fromdate")%></label><input name="fromdate" type="date"> <%=Tag("to")%> <input name="todate" type="date"><br>
 <label><%=Tag("frommattp")%></label><input name="frommattp"> <%=Tag("to")%> <input name="tomattp"><br>
