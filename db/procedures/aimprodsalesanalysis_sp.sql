@@ -1,10 +1,12 @@
 -- Instant order-status board: for the rows of one page (sortno in (@pageno*@pagesize, (@pageno+1)*@pagesize]) the plan
 -- (first production order of the part and batch, its planned quantity), the status of each stage and its details
--- (apdforthwithmesssagei0..i8, oseqno = '{'+seqno+'}'), then createdt = getdate(). A stage compares a required quantity
--- with the quantity done: 0 nothing required, 1 done, 2 partly done, 3 not started and not yet due, 4 not done and overdue.
--- Stages: stock on hand / open order quantity, batch planned / ordered, produced / planned, purchase received / bought,
--- incoming QC passed / bought, materials picked / required, in-process QC passed / planned, outgoing QC passed / ordered,
--- shipped / ordered; an unfinished stage of a shipped order is 0. Rows from Excel (isoutdata) keep their statuses: only createdt is stamped.
+-- (apdforthwithmesssagei0..i9, oseqno = '{'+seqno+'}'; i3 the purchase receipts), then createdt = getdate(). A stage
+-- compares a required quantity with the quantity done: 0 nothing required, 1 done, 2 partly done, 3 not started and not
+-- yet due, 4 not done and overdue. Stages: stock on hand / open order quantity, batch planned / ordered, produced / planned,
+-- purchase received / bought, incoming QC passed / bought, materials picked / required, in-process QC passed / planned,
+-- outgoing QC passed / ordered, shipped / ordered; an unfinished one of these is 0 once the order is shipped. Last the
+-- payment: gathered / receivable (aacgatheri), overdue past the date of a receivable still open.
+-- Rows from Excel (isoutdata) keep their statuses: only createdt is stamped.
 CREATE PROCEDURE aimprodsalesanalysis_sp
 	@refno varchar(20),
 	@pageno int,
@@ -23,7 +25,8 @@ BEGIN
 
 	CREATE TABLE #q (seqno uniqueidentifier, oseqno varchar(40), odno nvarchar(30), partno nvarchar(30), batno nvarchar(30), duedt datetime,
 		ordqty float, sendqty float, stockqty float, onpuqty float, onpdqty float, ordoutqty float, planno nvarchar(30), planqty float,
-		finqty float, puqty float, getqty float, iqcqty float, reqqty float, recqty float, pqcqty float, oqcqty float)
+		finqty float, puqty float, getqty float, iqcqty float, reqqty float, recqty float, pqcqty float, oqcqty float,
+		requm float, finum float, recdate datetime)
 	INSERT INTO #q (seqno, oseqno, odno, partno, batno, duedt, ordqty)
 	SELECT seqno, '{'+convert(varchar(36), seqno)+'}', odno, partno, isnull(batno, ''), duedt, isnull(ordqty, 0)
 	FROM apdforthwithmesssagei WHERE refno=@refno AND sortno>@f AND sortno<=@t
@@ -45,7 +48,10 @@ BEGIN
 		reqqty=isnull((SELECT sum(m.reqqty) FROM apdprodmat m INNER JOIN apdprodi p ON m.pdseqno='{'+convert(varchar(36), p.seqno)+'}' WHERE p.batno=q.batno), 0),
 		recqty=isnull((SELECT sum(m.recqty) FROM apdprodmat m INNER JOIN apdprodi p ON m.pdseqno='{'+convert(varchar(36), p.seqno)+'}' WHERE p.batno=q.batno), 0),
 		pqcqty=isnull((SELECT sum(c.qty) FROM aqcchki c INNER JOIN aqcchkh h ON c.billno=h.billno WHERE h.billnotype IN ('INPQC', 'OUTPQC') AND h.dook=1 AND h.batno=q.batno), 0),
-		oqcqty=isnull((SELECT sum(c.qty) FROM aqcchki c INNER JOIN aqcchkh h ON c.billno=h.billno WHERE h.billnotype='OQC' AND h.dook=1 AND h.odno=q.odno AND c.partno=q.partno), 0)
+		oqcqty=isnull((SELECT sum(c.qty) FROM aqcchki c INNER JOIN aqcchkh h ON c.billno=h.billno WHERE h.billnotype='OQC' AND h.dook=1 AND h.odno=q.odno AND c.partno=q.partno), 0),
+		requm=isnull((SELECT sum(r.requm) FROM aacgatheri r WHERE r.odno=q.odno AND r.partno=q.partno), 0),
+		finum=isnull((SELECT sum(r.finum) FROM aacgatheri r WHERE r.odno=q.odno AND r.partno=q.partno), 0),
+		recdate=(SELECT min(r.recdate) FROM aacgatheri r WHERE r.odno=q.odno AND r.partno=q.partno AND isnull(r.finum, 0)<isnull(r.requm, 0)-0.0001)
 	FROM #q q
 
 	UPDATE a SET planno=q.planno, planqty=q.planqty,
@@ -58,7 +64,8 @@ BEGIN
 		pqctype=CASE WHEN q.planqty<=0.0001 THEN 0 WHEN q.pqcqty>=q.planqty-0.0001 THEN 1 WHEN q.sendqty>=q.ordqty-0.0001 THEN 0 WHEN datediff(day, q.duedt, getdate())>0 THEN 4 WHEN q.pqcqty>0.0001 THEN 2 ELSE 3 END,
 		oqctype=CASE WHEN q.ordqty<=0.0001 THEN 0 WHEN q.oqcqty>=q.ordqty-0.0001 THEN 1 WHEN q.sendqty>=q.ordqty-0.0001 THEN 0 WHEN datediff(day, q.duedt, getdate())>0 THEN 4 WHEN q.oqcqty>0.0001 THEN 2 ELSE 3 END,
 		ottype=CASE WHEN q.ordqty<=0.0001 THEN 0 WHEN q.sendqty>=q.ordqty-0.0001 THEN 1 WHEN q.sendqty>=q.ordqty-0.0001 THEN 0 WHEN datediff(day, q.duedt, getdate())>0 THEN 4 WHEN q.sendqty>0.0001 THEN 2 ELSE 3 END,
-		gptype=0, createdt=getdate()
+		gptype=CASE WHEN q.requm<=0.0001 THEN 0 WHEN q.finum>=q.requm-0.0001 THEN 1 WHEN datediff(day, q.recdate, getdate())>0 THEN 4 WHEN q.finum>0.0001 THEN 2 ELSE 3 END,
+		createdt=getdate()
 	FROM apdforthwithmesssagei a INNER JOIN #q q ON a.seqno=q.seqno
 	WHERE a.refno=@refno
 
@@ -66,11 +73,13 @@ BEGIN
 	DELETE x FROM apdforthwithmesssagei0 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei1 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei2 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
+	DELETE x FROM apdforthwithmesssagei3 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei4 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei5 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei6 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei7 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 	DELETE x FROM apdforthwithmesssagei8 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
+	DELETE x FROM apdforthwithmesssagei9 x INNER JOIN #q q ON x.oseqno=q.oseqno WHERE x.refno=@refno
 
 	INSERT INTO apdforthwithmesssagei0 (refno, oseqno, batno, partno, partdesc, sizes, goodqty, onpuqty, onpdqty, ordoutqty, enetqty)
 	SELECT @refno, q.oseqno, q.batno, q.partno, p.partdesc, p.sizes, q.stockqty, q.onpuqty, q.onpdqty, q.ordoutqty,
@@ -86,6 +95,12 @@ BEGIN
 		isnull(i.pdqty, 0)-isnull(i.finqty, 0)
 	FROM #q q INNER JOIN apdprodi i ON i.batno=q.batno INNER JOIN apdprodh h ON i.pdno=h.pdno
 	LEFT OUTER JOIN aacvend v ON h.vendno=v.vendno LEFT OUTER JOIN abaproddocu pp ON i.ppartno=pp.partno
+	INSERT INTO apdforthwithmesssagei3 (refno, oseqno, partno, partdesc, sizes, qty, vendno, vendname, batno, nosendqty, indate, pudate)
+	SELECT @refno, q.oseqno, u.partno, p.partdesc, p.sizes, g.sendqty, h.vendno, v.vendname, u.batno,
+		isnull(u.qty, 0)-isnull((SELECT sum(x.sendqty) FROM apigeti x WHERE x.oseqno=g.oseqno), 0), gh.dodt, u.duedt
+	FROM #q q INNER JOIN apuordi u ON u.batno=q.batno INNER JOIN apuordh h ON u.puno=h.puno
+	INNER JOIN apigeti g ON g.oseqno='{'+convert(varchar(36), u.seqno)+'}' LEFT OUTER JOIN apigeth gh ON g.pigetno=gh.pigetno
+	LEFT OUTER JOIN aacvend v ON h.vendno=v.vendno LEFT OUTER JOIN abaproddocu p ON u.partno=p.partno
 	INSERT INTO apdforthwithmesssagei4 (refno, oseqno, batno, vendno, vendname, partno, partdesc, sizes, inqty, bkqty)
 	SELECT @refno, q.oseqno, h.batno, h.vendno, v.vendname, c.partno, p.partdesc, p.sizes, c.qty, 0
 	FROM #q q INNER JOIN aqcchkh h ON h.batno=q.batno AND h.billnotype='IQC' AND h.dook=1 INNER JOIN aqcchki c ON c.billno=h.billno
@@ -107,5 +122,8 @@ BEGIN
 	SELECT @refno, q.oseqno, h.custno, k.shortname, b.batno, b.partno, p.partdesc, p.sizes, b.qty, h.senddate, q.duedt, q.ordqty-q.sendqty, b.odno
 	FROM #q q INNER JOIN asaotnotei b ON b.odno=q.odno AND b.partno=q.partno AND isnull(b.batno, '')=q.batno INNER JOIN asaotnoteh h ON b.otnoteno=h.otnoteno
 	LEFT OUTER JOIN aaccust k ON h.custno=k.custno LEFT OUTER JOIN abaproddocu p ON b.partno=p.partno
+	INSERT INTO apdforthwithmesssagei9 (refno, oseqno, odno, partno, requm, finum, recdate, gatherdate)
+	SELECT @refno, q.oseqno, r.odno, r.partno, r.requm, r.finum, r.recdate, r.gatherdate
+	FROM #q q INNER JOIN aacgatheri r ON r.odno=q.odno AND r.partno=q.partno
 	DROP TABLE #q
 END

@@ -124,6 +124,12 @@ namespace IM.Tests
 			Sql("insert into apdprodh(pdno,vendno,dodt) values('P9-D5','',getdate())");
 			Sql("insert into apdprodi(pdno,partno,batno,pdqty,finqty) values('P9-D5','P9-PE','P9-L5',10,4)");
 			Sql("insert into apdprodmat(pdseqno,partno,reqqty,recqty) select '{'+convert(varchar(36),seqno)+'}','P9-M',20,0 from apdprodi where pdno='P9-D5'");
+			// a purchase of 8 for the batch, 5 received; 100 to gather for the order line, 40 gathered
+			Sql("insert into apuordh(puno,vendno,dodt) values('P9-U5','P9-V1',@p0)", Today.AddDays(-5));
+			Sql("insert into apuordi(puno,partno,batno,qty,duedt) values('P9-U5','P9-PB','P9-L5',8,@p0)", Today);
+			Sql("insert into apigeth(pigetno,dodt) values('P9-G5',@p0)", Today.AddDays(-1));
+			Sql("insert into apigeti(pigetno,oseqno,sendqty) select 'P9-G5','{'+convert(varchar(36),seqno)+'}',5 from apuordi where puno='P9-U5'");
+			Sql("insert into aacgatheri(odno,partno,requm,finum,recdate,gatherdate) values('P9-O5','P9-PE',100,40,@p0,@p1)", Today.AddDays(5), Today.AddDays(-1));
 			Assert.Equal("ok:P9-W1", VAimmessage.SaveItem(Doc("editmode=\"1\" lsortby=\"0\" " + Board), Host.DBStr));
 			Assert.Equal("board", Rows(VAimmessage.Getitem("P9-W1", Host.DBStr))[0].GetAttribute("remark"));
 
@@ -132,7 +138,10 @@ namespace IM.Tests
 			string xml = rpt(0, "0");
 			Assert.Equal("P9-PE,P9-PG", Column(xml, "partno"));
 			XmlElement e = Rows(xml)[0];
-			Assert.Equal("P9-D5 10 1 1 2 0 0 3 3 3 3", string.Join(" ", new[] { "planno", "planqty", "sttype", "battype", "pdtype", "putype", "iqctype", "gttype", "pqctype", "oqctype", "ottype" }.Select(a => e.GetAttribute(a))));
+			Assert.Equal("P9-D5 10 1 1 2 2 3 3 3 3 3 2", string.Join(" ", new[] { "planno", "planqty", "sttype", "battype", "pdtype", "putype", "iqctype", "gttype", "pqctype", "oqctype", "ottype", "gptype" }.Select(a => e.GetAttribute(a))));
+			string oseqno = "{" + e.GetAttribute("seqno") + "}";
+			Assert.Equal("P9-PB 5 P9-V1 P9-L5 3 " + Today.AddDays(-1).ToString("yyyy-MM-dd"), Sql("select partno+' '+convert(varchar(10),qty)+' '+vendno+' '+batno+' '+convert(varchar(10),nosendqty)+' '+convert(varchar(10),indate,121) from apdforthwithmesssagei3 where refno='P9-W1' and upper(oseqno)=upper(@p0)", oseqno));
+			Assert.Equal("P9-O5 P9-PE 100 40", Sql("select odno+' '+partno+' '+convert(varchar(10),requm)+' '+convert(varchar(10),finum) from apdforthwithmesssagei9 where refno='P9-W1' and upper(oseqno)=upper(@p0)", oseqno));
 			Assert.Contains("recordcount=\"3\"", xml);
 			Assert.Equal("P9-PF", Column(rpt(1, "1"), "partno"));
 			Assert.Contains("pageno=\"1\"", rpt(5, "1"));

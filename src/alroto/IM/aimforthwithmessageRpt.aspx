@@ -34,7 +34,7 @@ if (hist || ahead) { f.fromduedt.value = day(-hist); f.toduedt.value = day(ahead
 var cols = [["sortno", "#"], ["custno", "<%=Tag("custno")%>"], ["custname", "<%=Tag("custname")%>"], ["odno", "<%=Tag("odno")%>"], ["planno", "<%=Tag("planno")%>"],
 	["batno", "<%=Tag("batno")%>"], ["partno", "<%=Tag("partno")%>"], ["partdesc", "<%=Tag("partdesc")%>"], ["ordqty", "<%=Tag("ordqty")%>"], ["planqty", "<%=Tag("planqty")%>"], ["duedt", "<%=Tag("duedt")%>"]];
 var stages = [["sttype", "<%=Tag("sttype")%>"], ["battype", "<%=Tag("battype")%>"], ["pdtype", "<%=Tag("pdtype")%>"], ["putype", "<%=Tag("putype")%>"], ["iqctype", "<%=Tag("iqctype")%>"],
-	["gttype", "<%=Tag("gttype")%>"], ["pqctype", "<%=Tag("pqctype")%>"], ["oqctype", "<%=Tag("oqctype")%>"], ["ottype", "<%=Tag("ottype")%>"]];
+	["gttype", "<%=Tag("gttype")%>"], ["pqctype", "<%=Tag("pqctype")%>"], ["oqctype", "<%=Tag("oqctype")%>"], ["ottype", "<%=Tag("ottype")%>"], ["gptype", "<%=Tag("gptype")%>"]];
 var stat = ["", "<%=Tag("stat1")%>", "<%=Tag("stat2")%>", "<%=Tag("stat3")%>", "<%=Tag("stat4")%>"];
 function url() {
 	pageno = (pageno % pages + pages) % pages;
