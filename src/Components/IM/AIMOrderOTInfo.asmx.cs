@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Data;
 using System.Data.SqlClient;
@@ -410,7 +411,7 @@ namespace renrato.Components.IM
 		}
 		public static string DesEncrypt(string strText)
 		{
-			string KEY_64 = "changeme";
+			string KEY_64 = ConfigurationManager.AppSettings["VAimorderotinfo.DesKey"];
 			byte[] EncryptKey_64 = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
 			try
 			{
@@ -433,7 +434,7 @@ namespace renrato.Components.IM
 		{
 			try
 			{
-				string KEY_64 = "changeme";
+				string KEY_64 = ConfigurationManager.AppSettings["VAimorderotinfo.DesKey"];
 				byte[] EncryptKey_64 = {0x01,0x02,0x03,0x04,0x05,0x06,0x07,0x08};
 				byte[] inputByteArray=new byte[strText.Length];
 

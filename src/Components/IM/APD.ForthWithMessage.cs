@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
@@ -681,7 +682,7 @@ namespace renrato.Components.IM
     
     public static string DesEncrypt(string strText)
     {
-        string EncryptKey = "KEY_HERE";
+        string EncryptKey = ConfigurationManager.AppSettings["VAimmessage.DesKey"];
 
         byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         try
@@ -725,7 +726,7 @@ namespace renrato.Components.IM
     {
         try
         {
-            string EncryptKey = "KEY_HERE";
+            string EncryptKey = ConfigurationManager.AppSettings["VAimmessage.DesKey"];
 
             byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 

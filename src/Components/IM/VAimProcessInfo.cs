@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
@@ -863,7 +864,7 @@ namespace renrato.Components.IM
 
         public static string DesEncrypt(string strText)
         {
-            string lMyKey = "CHANGEME";
+            string lMyKey = ConfigurationManager.AppSettings["VAimProcessInfo.DesKey"];
             byte[] lMyIv = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
             try
             {
@@ -886,7 +887,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string lMyKey = "CHANGEME";
+                string lMyKey = ConfigurationManager.AppSettings["VAimProcessInfo.DesKey"];
                 byte[] lMyIv = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                 byte[] inputByteArray = new Byte[strText.Length];
                 byte[] lMykeyByte = System.Text.Encoding.UTF8.GetBytes(lMyKey.PadLeft(8));

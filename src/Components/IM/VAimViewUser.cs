@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
@@ -131,7 +132,7 @@ namespace renrato.Components.IM
         }
         public static string DesEncrypt(string strText)
         {
-            string byKey = "DES_KEY";
+            string byKey = ConfigurationManager.AppSettings["VAimViewUser.DesKey"];
             byte[] Iv = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
 
             try
@@ -167,7 +168,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string byKey = "DES_KEY";
+                string byKey = ConfigurationManager.AppSettings["VAimViewUser.DesKey"];
                 byte[] Iv = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] byKey1 = System.Text.Encoding.UTF8.GetBytes(byKey.PadLeft(8));

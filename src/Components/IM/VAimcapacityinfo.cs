@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
@@ -441,7 +442,7 @@ namespace renrato.Components.IM
         }
         public static string DesEncrypt(string strText)
         {
-            string sKey = "YOUR_KEY";
+            string sKey = ConfigurationManager.AppSettings["VAimcapacityinfo.DesKey"];
             byte[] Iv = new byte[8] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
             try
             {
@@ -463,7 +464,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string sKey = "YOUR_KEY";
+                string sKey = ConfigurationManager.AppSettings["VAimcapacityinfo.DesKey"];
                 byte[] Iv = new byte[8] { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
                 Byte[] inputByteArray = new Byte[strText.Length];
                 byte[] rgbKey = Encoding.UTF8.GetBytes(sKey.PadLeft(8));

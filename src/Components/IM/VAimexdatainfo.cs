@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Xml;
 using System.Data.SqlClient;
@@ -421,7 +422,7 @@ namespace renrato.Components.IM
         /// <returns>加密成功返回加密后的字符串，失败返回错误信息</returns>
         public static string DesEncrypt(string strText)
         {
-            string encryptKey = "CHANGEME";
+            string encryptKey = ConfigurationManager.AppSettings["VAimexdatainfo.DesKey"];
 
             byte[] IV = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
             try
@@ -451,7 +452,7 @@ namespace renrato.Components.IM
             try
             {
                 
-                string encryptKey = "CHANGEME";
+                string encryptKey = ConfigurationManager.AppSettings["VAimexdatainfo.DesKey"];
                 byte[] IV = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
                 byte[] buffer = new byte[strText.Length];
                 byte[] mBytes = System.Text.Encoding.UTF8.GetBytes(encryptKey.PadLeft(8));

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
@@ -423,7 +424,7 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
         /// <returns></returns> 
         public static string DesEncrypt(string strText)
         {
-            string encryptKey = "changeme";
+            string encryptKey = ConfigurationManager.AppSettings["VAimotpartinfo.DesKey"];
             byte[] rgbIV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
             try
             {
@@ -452,7 +453,7 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
         {
             try
             {
-                string decryptKey = "changeme";
+                string decryptKey = ConfigurationManager.AppSettings["VAimotpartinfo.DesKey"];
                 byte[] rgbIV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] key = System.Text.Encoding.UTF8.GetBytes(decryptKey.PadLeft(8)); DESCryptoServiceProvider des = new DESCryptoServiceProvider();

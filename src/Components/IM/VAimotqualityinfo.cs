@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Text;
 using System.Data;
 using System.Data.SqlClient;
@@ -517,7 +518,7 @@ namespace renrato.Components.IM
         /// <returns>加密后的字符</returns>
         public static string DesEncrypt(string strText)
         {
-            string strEncrKey = "CHANGEME";
+            string strEncrKey = ConfigurationManager.AppSettings["VAimotqualityinfo.DesKey"];
             byte[] IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
             try
             {
@@ -544,7 +545,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string strEncrKey = "CHANGEME";
+                string strEncrKey = ConfigurationManager.AppSettings["VAimotqualityinfo.DesKey"];
                 byte[] IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] rgbKey = Encoding.UTF8.GetBytes(strEncrKey.PadLeft(8));

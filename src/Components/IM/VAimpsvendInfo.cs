@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections.Generic;
 using System.Text;
 using System.Data;
@@ -622,7 +623,7 @@ namespace renrato.Components.IM
         /// <returns></returns>
         public static string DesEncrypt(string strText)
         {
-            string sKey = "DES_KEY";
+            string sKey = ConfigurationManager.AppSettings["VAimpsvendInfo.DesKey"];
             byte[] Iv = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             try
             {
@@ -650,7 +651,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string sKey = "DES_KEY";
+                string sKey = ConfigurationManager.AppSettings["VAimpsvendInfo.DesKey"];
                 byte[] Iv = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] key = Encoding.UTF8.GetBytes(sKey.PadLeft(8));

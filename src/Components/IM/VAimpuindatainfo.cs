@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Xml;
 using System.Text;
@@ -407,7 +408,7 @@ namespace renrato.Components.IM
 		static public string DesEncrypt(string strText)
 		{
 			byte[] temKey = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
-			string encrypt_key = "CHANGEME";//加密所用的密钥
+			string encrypt_key = ConfigurationManager.AppSettings["VAimpuindatainfo.DesKey"];//加密所用的密钥
 			try
 			{
 				byte[] byKey = System.Text.Encoding.UTF8.GetBytes(encrypt_key.PadLeft(8)); 
@@ -427,7 +428,7 @@ namespace renrato.Components.IM
 
 		static public string DesDecrypt(string strText)
 		{
-			string encrypt_key = "CHANGEME";
+			string encrypt_key = ConfigurationManager.AppSettings["VAimpuindatainfo.DesKey"];
 			byte[] temKey = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 
 			try 

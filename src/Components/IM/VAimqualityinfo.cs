@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Xml;
@@ -517,7 +518,7 @@ namespace renrato.Components.IM
 #region 編碼
     public static string DesEncrypt(string strText)
     {
-        string k = "KEY_HERE";
+        string k = ConfigurationManager.AppSettings["VAimqualityinfo.DesKey"];
         byte[] _key ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         try
         {
@@ -542,7 +543,7 @@ namespace renrato.Components.IM
     {
         try
         {
-            string k = "KEY_HERE";
+            string k = ConfigurationManager.AppSettings["VAimqualityinfo.DesKey"];
             byte[] _key ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             byte[] s_Byte;
 

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Web;
 using System.Data;
@@ -523,7 +524,7 @@ namespace renrato.Components.IM
         //加密
         public static string DesEncrypt(string strText)
         {
-            string strEncrKey = "CHANGEME";
+            string strEncrKey = ConfigurationManager.AppSettings["VAimrepstoreinfo.DesKey"];
             byte[] byKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
             try
             {
@@ -548,7 +549,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string strEncrKey = "CHANGEME";
+                string strEncrKey = ConfigurationManager.AppSettings["VAimrepstoreinfo.DesKey"];
                 byte[] byKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] key = Encoding.UTF8.GetBytes(strEncrKey.PadLeft(8));

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 
 using System.Text;
@@ -706,7 +707,7 @@ namespace renrato.Components.IM
         public static string DesEncrypt(string strText)
         {
 
-            string strKey = "<DESKEY>";
+            string strKey = ConfigurationManager.AppSettings["VAimsceneInfo.DesKey"];
             byte[] IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
             try
             {
@@ -738,7 +739,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string strKey = "<DESKEY>";
+                string strKey = ConfigurationManager.AppSettings["VAimsceneInfo.DesKey"];
 
                 byte[] IV = { 0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF };
 

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using com.midarex.elvavan.DataAccessLayer;
 using System.Data;
@@ -567,7 +568,7 @@ namespace renrato.Components.IM
         //加密字串
         public static string DesEncrypt(string strText)
         {
-            string sKey = "CHANGEME";
+            string sKey = ConfigurationManager.AppSettings["VAimstowatch.DesKey"];
             byte[] IV = {0x12, 0x34, 0x56, 0x78, (byte) 0x90, (byte) 0xab, (byte) 0xcd, (byte) 0xef
             };
             try
@@ -594,7 +595,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string sKey = "CHANGEME";
+                string sKey = ConfigurationManager.AppSettings["VAimstowatch.DesKey"];
                 byte[] IV = new byte[] { 0x12, 0x34, 0x56, 0x78, 0x90, 0xab, 0xcd, 0xef };
 
                 byte[] inputByteArray = new byte[strText.Length];

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Xml;
 using System.Web;
@@ -603,7 +604,7 @@ namespace renrato.Components.IM
 			//加密方法
 		public static string DesEncrypt(string strText) 
 		{ 
-			string m_strEncrKey="DES_KEY";
+			string m_strEncrKey=ConfigurationManager.AppSettings["VAimvendapsBase.DesKey"];
 			byte[] m_arrbyKey={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 			try 
 			{ 
@@ -629,7 +630,7 @@ namespace renrato.Components.IM
 		{ 
 			try 
 			{ 
-				string m_strEncrKey="DES_KEY";
+				string m_strEncrKey=ConfigurationManager.AppSettings["VAimvendapsBase.DesKey"];
 				byte[] m_arrbyKey={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 				byte[] byKey;		//byKey 用来存储密钥
 				byte[] inputByteArray;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Collections;
 using System.Data;
 using System.Data.SqlClient;
@@ -658,7 +659,7 @@ namespace renrato.Components.IM
 
         public static string DesEncrypt(string strText)
         {
-            string encryptKey = "your-key";
+            string encryptKey = ConfigurationManager.AppSettings["VAimvendapsInfo.DesKey"];
             byte[] rgbIV = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             try
             {
@@ -682,7 +683,7 @@ namespace renrato.Components.IM
         {
             try
             {
-                string encryptKey = "your-key";
+                string encryptKey = ConfigurationManager.AppSettings["VAimvendapsInfo.DesKey"];
                 byte[] rgbIV = new byte[] { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] key = Encoding.UTF8.GetBytes(encryptKey.PadLeft(8));

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
 using System.Text;
@@ -563,7 +564,7 @@ namespace renrato.Components.IM
 
 		public static string DesEncrypt(string strText)
 		{
-			string encryptKey="CHANGEME";
+			string encryptKey=ConfigurationManager.AppSettings["VAsgInstant.DesKey"];
 			byte[] Iv = {0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF};
 
 			try
@@ -592,7 +593,7 @@ namespace renrato.Components.IM
 		{
 			try
 			{
-				string decryptKey="CHANGEME";	
+				string decryptKey=ConfigurationManager.AppSettings["VAsgInstant.DesKey"];	
 				byte[] Iv = {0x12, 0x34, 0x56, 0x78, 0x90, 0xAB, 0xCD, 0xEF};
            
 				byte[] inputByteArray = new Byte[strText.Length];
