@@ -140,23 +140,23 @@ namespace IM.Tests
 			XmlElement stock = candidates.Single(r => r.GetAttribute("Instant") == "3");
 			string line = "<z:row editmode=\"1\" sortno=\"1\" weight3=\"999\" iflock=\"true\" createby=\"supervisor\" lasteditby=\"supervisor\""
 				+ string.Concat(new[] { "seapartno", "seapartdesc", "orefno", "seqno", "dodt", "vendno", "vendname", "unitdesc", "Instant" }.Select(a => " " + a + "=\"" + stock.GetAttribute(a) + "\"")) + "/>";
-			Func<string> save = () => VAsgInstant.SaveItemXML(Rows("<xml " + Ns + "><rs:data><z:row editmode=\"1\" cushno=\"\" dodt=\"" + Day(0) + "\" doby=\"supervisor\" remark=\"c\" createby=\"supervisor\" lasteditby=\"supervisor\">" + line + "</z:row></rs:data></xml>")[0].OwnerDocument, Host.DBStr);
+			Func<string, string> save = sortno => VAsgInstant.SaveItemXML(Rows("<xml " + Ns + "><rs:data><z:row editmode=\"1\" cushno=\"\" dodt=\"" + Day(0) + "\" doby=\"supervisor\" remark=\"c\" createby=\"supervisor\" lasteditby=\"supervisor\">" + line.Replace("sortno=\"1\"", "sortno=\"" + sortno + "\"") + "</z:row></rs:data></xml>")[0].OwnerDocument, Host.DBStr);
 
 			// no approval flow for the function: approved at once
-			string first = save();
+			string first = save("1");
 			Assert.Matches("^ok:CUSHION" + Today.ToString("yyMMdd") + "\\d{4}$", first);
 			string cushno = first.Substring(3);
 			Assert.Equal(true, Sql("select dook from asgInstantCushh where cushno=@p0", cushno));
 			XmlElement[] doc = Rows(VAsgInstant.GetitemXML(cushno, "", Host.DBStr));
 			Assert.Equal("supervisor", doc[0].GetAttribute("lname"));
-			Assert.Equal("999", doc[1].GetAttribute("weight3"));
+			Assert.Equal("999/1", doc[1].GetAttribute("weight3") + "/" + doc[1].GetAttribute("sortno"));
 
 			// with a flow: the next number, routed to the flow's first step
 			Sql("delete asyflow where funcno='IM_MANAGE_INSTANT'; insert into asyflow(funcno,sortno,dotype) values('IM_MANAGE_INSTANT',2,'I15-LAST'); insert into asyflow(funcno,sortno,dotype) values('IM_MANAGE_INSTANT',1,'I15-FIRST')");
 			string second = "";
 			try
 			{
-				second = save();
+				second = save("");  // a line without a sort number
 				Assert.Equal(long.Parse(cushno.Substring(7)) + 1, long.Parse(second.Substring(10)));
 				Assert.NotEqual(true, Sql("select dook from asgInstantCushh where cushno=@p0", second.Substring(3)));
 				Assert.Equal("I15-FIRST", Sql("select dotype from asyalert where funcno='IM_MANAGE_INSTANT' and refno=@p0", second.Substring(3)));
@@ -181,8 +181,8 @@ namespace IM.Tests
 		[Fact]
 		public void ViewersAreSavedAndCheckedForSupervisorAnAuthorisedUserAndAnyoneElse()
 		{
-			Assert.Equal("ok:I15U", VAsgInstant.SaveUser(Rows("<xml " + Ns + "><rs:data><z:row refno=\"I15U\" editmode=\"2\"><z:row sortno=\"1\" userno=\"I15-U1\" display=\"1\" lasteditby=\"supervisor\"/><z:row sortno=\"2\" userno=\"I15-U2\" display=\"0\" lasteditby=\"supervisor\"/></z:row></rs:data></xml>")[0].OwnerDocument, Host.DBStr));
-			Assert.Equal(3, Rows(VAsgInstant.GetUser("I15U", Host.DBStr)).Length);
+			Assert.Equal("ok:I15U", VAsgInstant.SaveUser(Rows("<xml " + Ns + "><rs:data><z:row refno=\"I15U\" editmode=\"2\"><z:row sortno=\"1\" userno=\"I15-U1\" display=\"1\" lasteditby=\"supervisor\"/><z:row sortno=\"2\" userno=\"I15-U2\" display=\"0\" lasteditby=\"supervisor\"/><z:row sortno=\"3\" userno=\"I15-U3\" display=\"\" lasteditby=\"supervisor\"/></z:row></rs:data></xml>")[0].OwnerDocument, Host.DBStr));
+			Assert.Equal(4, Rows(VAsgInstant.GetUser("I15U", Host.DBStr)).Length);
 			Assert.Equal("one/one/none/none", string.Join("/", new[] { "supervisor", "I15-U1", "I15-U2", "I15-U3" }.Select(u => VAsgInstant.CheckUser("I15U", u, Host.DBStr))));
 			Assert.Equal(Host.DBStr, VAsgInstant.DesDecrypt(VAsgInstant.DesEncrypt(Host.DBStr)));
 		}

@@ -1,11 +1,14 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Xml;
 using com.midarex.elvavan.DataAccessLayer;
+using NPOI.SS.UserModel;
+using NPOI.XSSF.UserModel;
 using renrato.Components.IM;
 using Xunit;
 using static IM.Tests.Host;
@@ -132,6 +135,7 @@ namespace IM.Tests
 			Sql("insert into aacgatheri(odno,partno,requm,finum,recdate,gatherdate) values('P9-O5','P9-PE',100,40,@p0,@p1)", Today.AddDays(5), Today.AddDays(-1));
 			Assert.Equal("ok:P9-W1", VAimmessage.SaveItem(Doc("editmode=\"1\" lsortby=\"0\" " + Board), Host.DBStr));
 			Assert.Equal("board", Rows(VAimmessage.Getitem("P9-W1", Host.DBStr))[0].GetAttribute("remark"));
+			Assert.Equal("true", Rows(VAimmessage.Getitem("P9-W1", Host.DBStr))[0].GetAttribute("isordoutqty"));
 
 			var client = Host.Client();
 			Func<int, string, string> rpt = (page, type) => Host.Get(client, "alroto/IM/aimforthwithmessageRptItem.aspx?refno=P9-W1&fromdate=&todate=&fromduedt=&toduedt=&pagesize=2&pageno=" + page + "&analysistype=" + type);
@@ -159,12 +163,61 @@ namespace IM.Tests
 			Assert.Null(Sql("select refno from apdforthwithmesssagei where refno='P9-W1'"));
 		}
 
+		// a sheet of a header (captions) and one row of cells (numbers as numbers, the rest as text)
+		static void Sheet(IWorkbook wb, string name, string captions, params object[] cells)
+		{
+			ISheet sheet = wb.CreateSheet(name);
+			IRow head = sheet.CreateRow(0), row = sheet.CreateRow(1);
+			string[] heads = captions.Split(' ');
+			for (int c = 0; c < heads.Length; c++)
+				head.CreateCell(c).SetCellValue(heads[c]);
+			for (int c = 0; c < cells.Length; c++)
+				if (cells[c] is double)
+					row.CreateCell(c).SetCellValue((double)cells[c]);
+				else
+					row.CreateCell(c).SetCellValue((string)cells[c]);
+		}
+
+		[Fact]
+		public void BoardImportsItsOrdersAndStageDetailsFromAWorkbookInASharedDirectory()
+		{
+			string folder = "p9xl" + Guid.NewGuid().ToString("N");
+			Directory.CreateDirectory("/tmp/" + folder);
+			try
+			{
+				// names with an apostrophe and an ampersand, an empty stage (gptype)
+				IWorkbook wb = new XSSFWorkbook();
+				Sheet(wb, "orders", "seqno custno custname odno planno batno partno partdesc ordqty planqty duedt sttype battype pdtype putype iqctype gttype pqctype oqctype ottype gptype",
+					"k1", "P9-C7", "O'Brien & Co", "P9-O7", "P9-D7", "P9-L7", "P9-PH", "Part H", 10.0, 8.0, "2030-01-02", 1.0, 1.0, 2.0, 2.0, 3.0, 3.0, 3.0, 4.0, 1.0, "");
+				Sheet(wb, "purchases", "oseqno batno vendno vendname partno partdesc ppartno ppartdesc qty pidate oddate nosendqty",
+					"k1", "P9-L7", "P9-V7", "Vendor's", "P9-M7", "Material", "P9-PH", "Part H", 5.0, "2030-01-01", "2029-12-20", 2.0);
+				using (FileStream file = File.Create("/tmp/" + folder + "/board.xlsx"))
+					wb.Write(file);
+				Sql("insert into aimdirsharedh(directoryno,hostname,directorydesc) values('P9-DIR',N'tmp',@p0)", folder);
+				Sql("insert into aimdatadocseth(docno,docname) values('P9-DOC','board')");
+				Sql("insert into aimdatadocseti(docno,sortno,style,filename,workbook) values('P9-DOC',1,0,'board.xlsx','orders'),('P9-DOC',2,2,'board.xlsx','purchases')");
+				// a configuration that leaves isordoutqty empty
+				string board = Board.Replace("P9-W1", "P9-W3").Replace("isoutdata=\"0\" hostno=\"\" docno=\"\" isordoutqty=\"1\"", "isoutdata=\"1\" hostno=\"P9-DIR\" docno=\"P9-DOC\" isordoutqty=\"\"");
+				Assert.Equal("ok:P9-W3", VAimmessage.SaveItem(Doc("editmode=\"1\" lsortby=\"1\" " + board), Host.DBStr));
+				Assert.Equal("ok:P9-W3", VAimmessage.SaveItem(Doc("editmode=\"2\" lsortby=\"0\" " + board), Host.DBStr));
+				Assert.Equal("false", Rows(VAimmessage.Getitem("P9-W3", Host.DBStr))[0].GetAttribute("isordoutqty"));
+
+				XmlElement e = Rows(Host.Get(Host.Client(), "alroto/IM/aimforthwithmessageRptItem.aspx?refno=P9-W3&fromdate=&todate=&fromduedt=&toduedt=&pagesize=2&pageno=0&analysistype=0"))[0];
+				Assert.Equal("O'Brien & Co|P9-PH|8|3|4|1|0", string.Join("|", new[] { "custname", "partno", "planqty", "pqctype", "oqctype", "ottype", "gptype" }.Select(a => e.GetAttribute(a))));
+				Assert.Equal("Vendor's 5", Sql("select vendname+' '+convert(varchar(10),qty) from apdforthwithmesssagei1 where refno='P9-W3'"));
+			}
+			finally
+			{
+				Directory.Delete("/tmp/" + folder, true);
+			}
+		}
+
 		[Fact]
 		public void BoardViewersAndKeyWorkByComponent()
 		{
 			Assert.Equal("ok:P9-W2", VAimmessage.SaveUser(Doc("refno=\"P9-W2\" editmode=\"2\"",
-				"<z:row sortno=\"1\" userno=\"P9-U1\" display=\"1\" lasteditby=\"supervisor\"/><z:row sortno=\"2\" userno=\"P9-U2\" display=\"0\" lasteditby=\"supervisor\"/>"), Host.DBStr));
-			Assert.Equal(",P9-U1,P9-U2", string.Join(",", Column(VAimmessage.GetUser("P9-W2", Host.DBStr), "userno").Split(',').OrderBy(u => u)));
+				"<z:row sortno=\"1\" userno=\"P9-U1\" display=\"1\" lasteditby=\"supervisor\"/><z:row sortno=\"2\" userno=\"P9-U2\" display=\"0\" lasteditby=\"supervisor\"/><z:row sortno=\"3\" userno=\"P9-U3\" display=\"\" lasteditby=\"supervisor\"/>"), Host.DBStr));
+			Assert.Equal(",P9-U1,P9-U2,P9-U3", string.Join(",", Column(VAimmessage.GetUser("P9-W2", Host.DBStr), "userno").Split(',').OrderBy(u => u)));
 			Assert.Equal("one,one,none,none", string.Join(",", new[] { "supervisor", "P9-U1", "P9-U2", "P9-U3" }.Select(u => VAimmessage.CheckUser("P9-W2", u, Host.DBStr))));
 			Assert.Equal(Host.DBStr, VAimmessage.DesDecrypt(VAimmessage.DesEncrypt(Host.DBStr)));
 		}

@@ -88,9 +88,10 @@ namespace renrato.Components.IM
                                    el.GetAttribute("createby") + "',N'" + el.GetAttribute("lasteditby") + "'," + TypeCheck.ToDouble(el.GetAttribute("times")) + "," + TypeCheck.ToDouble(el.GetAttribute("pagetime")) + "," +
                                    TypeCheck.ToDouble(el.GetAttribute("days")) + ","+ TypeCheck.ToDouble(el.GetAttribute("histday")) +",'"+el.GetAttribute("lsortby")+"','"+
                                    el.GetAttribute("isgreen")+"','"+el.GetAttribute("isblue")+"','"+el.GetAttribute("isyellow")+"','"+el.GetAttribute("isred")+"','"+el.GetAttribute("isoutdata")+"','"+
-                                   el.GetAttribute("hostno")+"','"+el.GetAttribute("docno")+"','"+el.GetAttribute("frombatno")+"','"+el.GetAttribute("tobatno")+"',"+el.GetAttribute("isordoutqty")+")";
+                                   el.GetAttribute("hostno")+"','"+el.GetAttribute("docno")+"','"+el.GetAttribute("frombatno")+"','"+el.GetAttribute("tobatno")+"',@isordoutqty)";
 
                         mySqlCommand.CommandText = sql;
+                        mySqlCommand.Parameters.AddWithValue("@isordoutqty", TypeCheck.ToDouble(el.GetAttribute("isordoutqty")));
                         mySqlCommand.ExecuteNonQuery();
 
                         break;
@@ -101,9 +102,10 @@ namespace renrato.Components.IM
                                el.GetAttribute("lasteditby") + "',times=" + TypeCheck.ToDouble(el.GetAttribute("times")) + ",pagetime=" + TypeCheck.ToDouble(el.GetAttribute("pagetime")) + ",days=" + TypeCheck.ToDouble(el.GetAttribute("days")) +
                                  ",sortby = '" + el.GetAttribute("lsortby") + "',histday=" + TypeCheck.ToDouble(el.GetAttribute("histday")) +
                                  ",isgreen='" + el.GetAttribute("isgreen") + "',isblue='" + el.GetAttribute("isblue") + "',isyellow='" + el.GetAttribute("isyellow") + "',isred='" + el.GetAttribute("isred") + "',isoutdata='" + el.GetAttribute("isoutdata") +
-                                 "',hostno='" + el.GetAttribute("hostno") + "',docno='" + el.GetAttribute("docno") + "',frombatno='" + el.GetAttribute("frombatno") + "',tobatno='" + el.GetAttribute("tobatno") + "',isordoutqty=" + el.GetAttribute("isordoutqty") + ",lasteditdt=getdate() where refno='" +
+                                 "',hostno='" + el.GetAttribute("hostno") + "',docno='" + el.GetAttribute("docno") + "',frombatno='" + el.GetAttribute("frombatno") + "',tobatno='" + el.GetAttribute("tobatno") + "',isordoutqty=@isordoutqty,lasteditdt=getdate() where refno='" +
                                  el.GetAttribute("refno") + "'";
                         mySqlCommand.CommandText = sql;
+                        mySqlCommand.Parameters.AddWithValue("@isordoutqty", TypeCheck.ToDouble(el.GetAttribute("isordoutqty")));
                         mySqlCommand.ExecuteNonQuery();
 
                         break;
@@ -278,13 +280,30 @@ namespace renrato.Components.IM
                                 {
                                     Guid oseqno = Guid.NewGuid();
                                     string cseqno = oseqno.ToString();
-                                    mySqlCommand.CommandText = "insert into apdforthwithmesssagei(refno,custno,odno,planno,batno,partno,ordqty,planqty,duedt,sttype,battype,pdtype,putype,iqctype,gttype,pqctype,oqctype,ottype,gptype,custname,partdesc,seqno) values (@refno,'" +
-                                                 dt.Rows[j]["custno"] + "','" + dt.Rows[j]["odno"] + "','" + dt.Rows[j]["planno"] + "','" + dt.Rows[j]["batno"] + "','" +
-                                                 dt.Rows[j]["partno"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["ordqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["planqty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["duedt"]).ToString("yyyy-MM-dd") + "'," +
-                                                 dt.Rows[j]["sttype"] + "," + dt.Rows[j]["battype"] + "," + dt.Rows[j]["pdtype"] + "," + dt.Rows[j]["putype"] + "," + dt.Rows[j]["iqctype"] + "," +
-                                                 dt.Rows[j]["gttype"] + "," + dt.Rows[j]["pqctype"] + "," + dt.Rows[j]["oqctype"] + "," + dt.Rows[j]["ottype"] + "," + dt.Rows[j]["gptype"] + ",N'" + 
-                                                 dt.Rows[j]["custname"] + "','" + dt.Rows[j]["partdesc"] + "','" + cseqno + "')";
+                                    mySqlCommand.CommandText = "insert into apdforthwithmesssagei(refno,custno,odno,planno,batno,partno,ordqty,planqty,duedt,sttype,battype,pdtype,putype,iqctype,gttype,pqctype,oqctype,ottype,gptype,custname,partdesc,seqno) values (@refno,@custno,@odno,@planno,@batno,@partno,@ordqty,@planqty,@duedt,@sttype,@battype,@pdtype,@putype,@iqctype,@gttype,@pqctype,@oqctype,@ottype,@gptype,@custname,@partdesc,'" + cseqno + "')";
+                                    mySqlCommand.Parameters.AddWithValue("@custno", dt.Rows[j]["custno"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@planno", dt.Rows[j]["planno"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@ordqty", TypeCheck.ToDouble(dt.Rows[j]["ordqty"]));
+                                    mySqlCommand.Parameters.AddWithValue("@planqty", TypeCheck.ToDouble(dt.Rows[j]["planqty"]));
+                                    mySqlCommand.Parameters.AddWithValue("@duedt", Convert.ToDateTime(dt.Rows[j]["duedt"]).ToString("yyyy-MM-dd"));
+                                    mySqlCommand.Parameters.AddWithValue("@sttype", TypeCheck.ToDouble(dt.Rows[j]["sttype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@battype", TypeCheck.ToDouble(dt.Rows[j]["battype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@pdtype", TypeCheck.ToDouble(dt.Rows[j]["pdtype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@putype", TypeCheck.ToDouble(dt.Rows[j]["putype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@iqctype", TypeCheck.ToDouble(dt.Rows[j]["iqctype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@gttype", TypeCheck.ToDouble(dt.Rows[j]["gttype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@pqctype", TypeCheck.ToDouble(dt.Rows[j]["pqctype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@oqctype", TypeCheck.ToDouble(dt.Rows[j]["oqctype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@ottype", TypeCheck.ToDouble(dt.Rows[j]["ottype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@gptype", TypeCheck.ToDouble(dt.Rows[j]["gptype"]));
+                                    mySqlCommand.Parameters.AddWithValue("@custname", dt.Rows[j]["custname"].ToString());
+                                    mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
                                     mySqlCommand.ExecuteNonQuery();
+                                    while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                        mySqlCommand.Parameters.RemoveAt(1);
                                     ht.Add(dt.Rows[j]["seqno"], cseqno);
                                 }
                             }
@@ -304,11 +323,19 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei0(refno,batno,partno,partdesc,sizes,goodqty,onpuqty,onpdqty,ordoutqty,enetqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" +
-                                                          dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["goodqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["onpuqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["onpdqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["ordoutqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["enetqty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString() )+ "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei0(refno,batno,partno,partdesc,sizes,goodqty,onpuqty,onpdqty,ordoutqty,enetqty,oseqno) values (@refno,@batno,@partno,@partdesc,@sizes,@goodqty,@onpuqty,@onpdqty,@ordoutqty,@enetqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@goodqty", TypeCheck.ToDouble(dt.Rows[j]["goodqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@onpuqty", TypeCheck.ToDouble(dt.Rows[j]["onpuqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@onpdqty", TypeCheck.ToDouble(dt.Rows[j]["onpdqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@ordoutqty", TypeCheck.ToDouble(dt.Rows[j]["ordoutqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@enetqty", TypeCheck.ToDouble(dt.Rows[j]["enetqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -319,11 +346,21 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei1(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,qty,pidate,oddate,nosendqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "','" + dt.Rows[j]["ppartno"] + "',N'" + dt.Rows[j]["ppartdesc"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["qty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["pidate"]).ToString("yyyy-MM-dd") + "','" + Convert.ToDateTime(dt.Rows[j]["oddate"]).ToString("yyyy-MM-dd") + "'," + TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]) + ",'" +
-                                                           TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString())+ "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei1(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,qty,pidate,oddate,nosendqty,oseqno) values (@refno,@batno,@vendno,@vendname,@partno,@partdesc,@ppartno,@ppartdesc,@qty,@pidate,@oddate,@nosendqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartno", dt.Rows[j]["ppartno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartdesc", dt.Rows[j]["ppartdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@pidate", Convert.ToDateTime(dt.Rows[j]["pidate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@oddate", Convert.ToDateTime(dt.Rows[j]["oddate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -334,11 +371,21 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei2(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,qty,pidate,pddate,nosendqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "','" + dt.Rows[j]["ppartno"] + "',N'" + dt.Rows[j]["ppartdesc"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["qty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["pidate"]).ToString("yyyy-MM-dd") + "','" + Convert.ToDateTime(dt.Rows[j]["pddate"]).ToString("yyyy-MM-dd") + "'," + TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei2(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,qty,pidate,pddate,nosendqty,oseqno) values (@refno,@batno,@vendno,@vendname,@partno,@partdesc,@ppartno,@ppartdesc,@qty,@pidate,@pddate,@nosendqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartno", dt.Rows[j]["ppartno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartdesc", dt.Rows[j]["ppartdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@pidate", Convert.ToDateTime(dt.Rows[j]["pidate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@pddate", Convert.ToDateTime(dt.Rows[j]["pddate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -349,11 +396,20 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei3(refno,partno,partdesc,sizes,qty,vendno,vendname,batno,nosendqty,indate,pudate,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" + dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["qty"]) + ",'" +
-                                                          dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" + dt.Rows[j]["batno"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["indate"]).ToString("yyyy-MM-dd") + "','" + Convert.ToDateTime(dt.Rows[j]["pudate"]).ToString("yyyy-MM-dd") + "','" +
-                                                           TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei3(refno,partno,partdesc,sizes,qty,vendno,vendname,batno,nosendqty,indate,pudate,oseqno) values (@refno,@partno,@partdesc,@sizes,@qty,@vendno,@vendname,@batno,@nosendqty,@indate,@pudate,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@indate", Convert.ToDateTime(dt.Rows[j]["indate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@pudate", Convert.ToDateTime(dt.Rows[j]["pudate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -364,11 +420,18 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei4(refno,batno,vendno,vendname,partno,partdesc,sizes,inqty,bkqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" + dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["inqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["bkqty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei4(refno,batno,vendno,vendname,partno,partdesc,sizes,inqty,bkqty,oseqno) values (@refno,@batno,@vendno,@vendname,@partno,@partdesc,@sizes,@inqty,@bkqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@inqty", TypeCheck.ToDouble(dt.Rows[j]["inqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@bkqty", TypeCheck.ToDouble(dt.Rows[j]["bkqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -379,11 +442,18 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei5(refno,batno,vendno,vendname,partno,partdesc,sizes,reqqty,recqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" + dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["reqqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["recqty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei5(refno,batno,vendno,vendname,partno,partdesc,sizes,reqqty,recqty,oseqno) values (@refno,@batno,@vendno,@vendname,@partno,@partdesc,@sizes,@reqqty,@recqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@reqqty", TypeCheck.ToDouble(dt.Rows[j]["reqqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@recqty", TypeCheck.ToDouble(dt.Rows[j]["recqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -394,11 +464,19 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei6(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,piqty,pibkqty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["vendno"] + "',N'" + dt.Rows[j]["vendname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "','" + dt.Rows[j]["ppartno"] + "',N'" + dt.Rows[j]["ppartdesc"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["piqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["pibkqty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei6(refno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,piqty,pibkqty,oseqno) values (@refno,@batno,@vendno,@vendname,@partno,@partdesc,@ppartno,@ppartdesc,@piqty,@pibkqty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendno", dt.Rows[j]["vendno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartno", dt.Rows[j]["ppartno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@ppartdesc", dt.Rows[j]["ppartdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@piqty", TypeCheck.ToDouble(dt.Rows[j]["piqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@pibkqty", TypeCheck.ToDouble(dt.Rows[j]["pibkqty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -409,11 +487,18 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei7(refno,batno,custno,custnoname,partno,partdesc,sizes,badqty,qty,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["batno"] + "','" + dt.Rows[j]["custno"] + "',N'" + dt.Rows[j]["custnoname"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" + dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["badqty"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["qty"]) + ",'" + 
-                                                          TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei7(refno,batno,custno,custnoname,partno,partdesc,sizes,badqty,qty,oseqno) values (@refno,@batno,@custno,@custnoname,@partno,@partdesc,@sizes,@badqty,@qty,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@custno", dt.Rows[j]["custno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@custnoname", dt.Rows[j]["custnoname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@badqty", TypeCheck.ToDouble(dt.Rows[j]["badqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -424,11 +509,21 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei8(refno,custno,custnoname,batno,partno,partdesc,sizes,qty,otdate,odduedt,nosendqty,odno,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["custno"] + "',N'" + dt.Rows[j]["custnoname"] + "','" + dt.Rows[j]["batno"] + "','" +
-                                                          dt.Rows[j]["partno"] + "',N'" + dt.Rows[j]["partdesc"] + "',N'" + dt.Rows[j]["sizes"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["qty"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["otdate"]).ToString("yyyy-MM-dd") + "','" + Convert.ToDateTime(dt.Rows[j]["odduedt"]).ToString("yyyy-MM-dd") + "'," + TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]) + ",'" + dt.Rows[j]["odno"] + "','" + 
-                                                           TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei8(refno,custno,custnoname,batno,partno,partdesc,sizes,qty,otdate,odduedt,nosendqty,odno,oseqno) values (@refno,@custno,@custnoname,@batno,@partno,@partdesc,@sizes,@qty,@otdate,@odduedt,@nosendqty,@odno,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@custno", dt.Rows[j]["custno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@custnoname", dt.Rows[j]["custnoname"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@otdate", Convert.ToDateTime(dt.Rows[j]["otdate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@odduedt", Convert.ToDateTime(dt.Rows[j]["odduedt"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
+                                            mySqlCommand.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -439,10 +534,16 @@ namespace renrato.Components.IM
                                     {
                                         if (ht.ContainsKey(dt.Rows[j]["oseqno"]))
                                         {
-                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei9(refno,odno,partno,requm,finum,recdate,gatherdate,oseqno) values (@refno,'" +
-                                                          dt.Rows[j]["odno"] + "','" + dt.Rows[j]["partno"] + "'," + TypeCheck.ToDouble(dt.Rows[j]["requm"]) + "," + TypeCheck.ToDouble(dt.Rows[j]["finum"]) + ",'" + Convert.ToDateTime(dt.Rows[j]["recdate"]).ToString("yyyy-MM-dd") + "','" + Convert.ToDateTime(dt.Rows[j]["gatherdate"]).ToString("yyyy-MM-dd") + "','" + 
-                                                           TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.CommandText = "insert into apdforthwithmesssagei9(refno,odno,partno,requm,finum,recdate,gatherdate,oseqno) values (@refno,@odno,@partno,@requm,@finum,@recdate,@gatherdate,'" + TypeCheck.ChkSeqno(ht[dt.Rows[j]["oseqno"]].ToString()) + "')";
+                                            mySqlCommand.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
+                                            mySqlCommand.Parameters.AddWithValue("@requm", TypeCheck.ToDouble(dt.Rows[j]["requm"]));
+                                            mySqlCommand.Parameters.AddWithValue("@finum", TypeCheck.ToDouble(dt.Rows[j]["finum"]));
+                                            mySqlCommand.Parameters.AddWithValue("@recdate", Convert.ToDateTime(dt.Rows[j]["recdate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@gatherdate", Convert.ToDateTime(dt.Rows[j]["gatherdate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.ExecuteNonQuery();
+                                            while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
+                                                mySqlCommand.Parameters.RemoveAt(1);
                                         }
                                     }
                                     break;
@@ -616,10 +717,11 @@ namespace renrato.Components.IM
 
                         mySqlCommand.CommandText = "insert apdforthwithuser(refno,sortno,userno,display,lasteditby)values( '" + refno + 
                             "',N'" +el.GetAttribute("sortno") +
-                            "',N'" + el.GetAttribute("userno") + "'," +
-                                         el.GetAttribute("display") + ",N'" +
+                            "',N'" + el.GetAttribute("userno") + "',@display,N'" +
                                          el.GetAttribute("lasteditby") + "')";
+                        mySqlCommand.Parameters.AddWithValue("@display", TypeCheck.ToDouble(el.GetAttribute("display")));
                         mySqlCommand.ExecuteNonQuery();
+                        mySqlCommand.Parameters.Clear();
 
                     }
                 }

@@ -506,8 +506,10 @@ namespace renrato.Components.IM
 					{
 						root=(XmlElement)childnodes[i];
 						command.CommandText="insert asgInstanthuser(refno,sortno,userno,display,lasteditby)"
-							+"values( '"+refno+"',N'"+root.GetAttribute("sortno")+"',N'"+root.GetAttribute("userno")+"',"+root.GetAttribute("display")+",N'"+root.GetAttribute("lasteditby")+"')";
+							+"values( '"+refno+"',N'"+root.GetAttribute("sortno")+"',N'"+root.GetAttribute("userno")+"',@display,N'"+root.GetAttribute("lasteditby")+"')";
+						command.Parameters.AddWithValue("@display",TypeCheck.ToDouble(root.GetAttribute("display")));
 						command.ExecuteNonQuery();
+						command.Parameters.Clear();
 					}
 				}
 
@@ -722,13 +724,15 @@ namespace renrato.Components.IM
 					{
 						case "1":
 							sql="insert asgInstantCushi (cushno,seapartno,seapartdesc,sortno,orefno,oseqno,lockdate,weight3,vendno,vendname,unitdesc,curdesc,remark,Instant,createby,lasteditby,iflock) values ('"
-								+ seqno+"','"+child.GetAttribute("seapartno")+"',N'"+child.GetAttribute("seapartdesc")+"',"+child.GetAttribute("sortno")
+								+ seqno+"','"+child.GetAttribute("seapartno")+"',N'"+child.GetAttribute("seapartdesc")+"',@sortno"
 								+ ",'"+child.GetAttribute("orefno")+"','"+TypeCheck.ChkSeqno(child.GetAttribute("seqno"))+"','"+TypeCheck.SubString(child.GetAttribute("dodt"),0,10)
 								+ "',"+TypeCheck.ToDouble(child.GetAttribute("weight3"))+",'"+child.GetAttribute("vendno")+"'"+",N'"+child.GetAttribute("vendname")+"'"+",N'"+child.GetAttribute("unitdesc")+"'"+",N'"+child.GetAttribute("curdesc")+"'"+",N'"+child.GetAttribute("remark")
 								+ "','"+child.GetAttribute("Instant")+"','"+child.GetAttribute("createby")+"','"+child.GetAttribute("lasteditby")+"',"+Convert.ToInt16(Convert.ToBoolean(child.GetAttribute("iflock")))+")";
 
 							command.CommandText=sql;
+							command.Parameters.AddWithValue("@sortno",TypeCheck.ToDouble(child.GetAttribute("sortno")));
 							command.ExecuteNonQuery();
+							command.Parameters.Clear();
 							break;
 						case "2":
 							sql="update asgInstantCushi set weight3="+TypeCheck.ToDouble(child.GetAttribute("weight3"))+",remark=N'"+child.GetAttribute("remark")+"',lasteditby=N'"+child.GetAttribute("lasteditby")+"',iflock="+Convert.ToInt16(Convert.ToBoolean(child.GetAttribute("iflock")))+",lasteditdt=getdate() where seqno='"+child.GetAttribute("seqno")+"'";
