@@ -66,7 +66,7 @@ namespace IM.Tests
 			if (SqlHelper.ExecuteScalar(Host.DBStr, CommandType.Text, "select billno from aqcchkh where billno='M11-B1'") != null)
 				return;
 			Sql("insert into abaproddocu(partno,partdesc,sizes) values('M11-P1','Shaft','10mm'),('M11-P9','Motor','')");
-			Bill("M11-B1", "IQC", -2, "L1", "2024-01-01 10:00", "Diameter 9.9 10.1 10 10.05 9.95", "Length 49 51 50 50.5");
+			Bill("M11-B1", "IQC", -2, "L1", "2024-01-01 10:00", "Diameter 9.9 10.1 10 10.05 9.95", "Length 49 51 50 50.5", "Gap<1&\"A\" 0 1 0.5");
 			Bill("M11-B2", "IQC", -2, "L2", "2024-01-02 10:00", "Diameter 9.9 10.1 10.02 10.3");
 			Bill("M11-B3", "IQC", -1, "L3", "2024-01-03 10:00", "Diameter 9.9 10.1 10");
 			Bill("M11-B4", "OQC", -1, "L4", "2024-01-04 10:00", "Diameter 9.9 10.1 11");
@@ -99,6 +99,7 @@ namespace IM.Tests
 			Assert.Equal("10,10.05,9.95", string.Join(",", diameter.SelectNodes("dataset[@seriesName='L1']/set/@value").Cast<XmlNode>().Select(a => a.Value)));
 			Assert.Equal("008000", ((XmlElement)diameter.SelectSingleNode("dataset[@seriesName='L2']")).GetAttribute("color"));
 			Assert.NotNull(doc.SelectSingleNode("//graph[@caption='Length']"));
+			Assert.NotNull(doc.SelectSingleNode("//graph[@caption='Gap<1&\"A\"']"));
 			// the columns come in date order, as the pages show them
 			doc = Xml(Host.Get(client, "alroto/IM/aimcpkinfoRptItem.aspx?refno=M11K1&fchkdate=" + Day(-2) + "&tchkdate=" + Day(0)));
 			Assert.Equal(Day(-2) + "," + Day(-1), Column(doc, "chkdate"));
@@ -129,6 +130,7 @@ namespace IM.Tests
 			Assert.Equal(string.Join(",", new[] { -2, -1 }.Select(n => DateTime.Today.AddDays(n)).Select(d => d.Month + "/" + d.Day)),
 				string.Join(",", doc.SelectNodes("//graph[@caption='Diameter']/categories/category/@name").Cast<XmlNode>().Select(a => a.Value)));
 			Assert.Equal("M11-P1", Column(doc, "partno"));
+			Assert.NotNull(doc.SelectSingleNode("//graph[@caption='Gap<1&\"A\"']"));
 
 			Assert.Equal("ok:M11A1", VAimpdabilityinfo.SaveItem(Doc(Head("M11A1", "2", 0, 0, 1)), Host.DBStr));
 			Assert.Equal("True", Rows(Xml(VAimpdabilityinfo.Getitem("M11A1", Host.DBStr)))[0].GetAttribute("isremovelusl"), true);

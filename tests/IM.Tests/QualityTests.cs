@@ -232,7 +232,7 @@ namespace IM.Tests
 			Sheet(wb, "bills", "vendno,billno,billnotype,batno,odno,partno,partdesc,ppartno,qty,comment,note,remark,ppartdesc,psizes,vendname",
 				"q5x-v1", "Q5X-B1", "iqc", "Q5X-L1", "Q5X-O1", "Q5X-P1", "Part", "", 3.0, "c", "n", "r", "Finished", "XL", "Excel vendor");
 			Sheet(wb, "notes", "custno,custname,partno,partdesc,sizes,otnoteno,senddate,odno,batno,qty,unitdesc,flowstate,flowdate,comment,note,remark,goodqty,bafilename,odfilename,pdfilename,pdpicname",
-				"Q5X-C1", "Excel customer", "Q5X-P1", "Part", "M", "Q5X-N1", "2024-05-01", "Q5X-O1", "Q5X-L1", 4.0, "pcs", "approved", "2024-05-02", "", "", "", 4.0, "", "", "", "p.png");
+				"Q5X-C1", "Excel customer", "Q5X-P1", "Part", "M", "Q5X-N1", "2024-05-01", "Q5X-O1", "Q5X-L1", 4.0, "pcs", "", "", "", "", "", 4.0, "", "", "", "p.png");
 			Sheet(wb, "oqc", "custno,custname,billno,billnotype,batno,odno,partno,partdesc,sizes,qty,unitdesc,comment,note,remark,bafilename,odfilename,pdfilename,pdpicname",
 				"q5x-c1", "Excel customer", "Q5X-B2", "oqc", "Q5X-L1", "Q5X-O1", "Q5X-P1", "Part", "M", 2.0, "pcs", "", "", "", "ba.pdf", "", "", "");
 			using (FileStream file = File.Create("/tmp/" + folder + "/q5.xlsx"))
@@ -248,6 +248,8 @@ namespace IM.Tests
 			Assert.Equal("ok:Q5R8", Save(client, "aimotpartinfosave.aspx", "editmode=\"1\" refno=\"Q5R8\" histday=\"1\" days=\"1\" times=\"60\" pagetime=\"5\" sortby=\"0\" isoutdata=\"1\" hostno=\"Q5XD\" docno=\"Q5X2\" isbom=\"0\" isord=\"0\" isgreen=\"0\" isblue=\"0\" isyellow=\"0\" isred=\"0\" picno=\"0\" cwidth=\"0\" pagesize=\"0\""));
 			row = Assert.Single(Rows(Host.Get(client, "alroto/IM/aimotpartinfoRptitem.aspx?refno=Q5R8&sortby=0")));
 			Assert.Equal("Q5X-N1|Excel customer|true|false", string.Join("|", new[] { "otnoteno", "custname", "ispdpic", "ispdfile" }.Select(a => row.GetAttribute(a))));
+			// a note not yet in its flow: no flow date
+			Assert.Equal("2024-05-01|", row.GetAttribute("senddate").Substring(0, 10) + "|" + row.GetAttribute("flowdate"));
 
 			Assert.Equal("ok:Q5R8", Save(client, "aimotqualityinfosave.aspx", "editmode=\"1\" refno=\"Q5R8\" fcustno=\"\" tcustno=\"\" times=\"60\" pagetime=\"5\" sortby=\"0\" isbom=\"0\" isord=\"0\" cwidth=\"0\" pagesize=\"0\" picno=\"0\" isoutdata=\"1\" hostno=\"Q5XD\" docno=\"Q5X3\" isrehost=\"0\""));
 			row = Assert.Single(Rows(Host.Get(client, "alroto/IM/aimotqualityRptItem.aspx?refno=Q5R8&sortby=0")));

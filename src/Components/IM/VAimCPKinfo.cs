@@ -13,6 +13,11 @@ namespace renrato.Components.IM
 		public VAimCPKinfo()
 		{
 		}
+		// A value as an XPath string literal: in double quotes when it holds an apostrophe.
+		private static string XPathStr(string value)
+		{
+			return value.IndexOf('\'')<0?"'"+value+"'":"\""+value+"\"";
+		}
 		#region getItem 取得数据
 		/// <summary>
 		/// 取得数据
@@ -265,10 +270,10 @@ namespace renrato.Components.IM
 					// Columns are numbered from 1 in the order the grouped query returned them.
 					sortno2=i+1;
 					xmlelem.SetAttribute("sortno",sortno2.ToString());
-					// The filter is built by joining attribute values into an XPath string, so a
-					// value with an apostrophe breaks the expression.
+					// The filter is built by joining attribute values into an XPath string; XPathStr
+					// quotes a part number that holds an apostrophe.
 					xnlseriesname=s_xmldap.SelectNodes("//rs:data/z:row[@chkdate='"+xmlelem.GetAttribute("chkdate")+"' and "+
-						"@partno='"+xmlelem.GetAttribute("partno")+"' and @ppartno='"+xmlelem.GetAttribute("ppartno")+"']",
+						"@partno="+XPathStr(xmlelem.GetAttribute("partno"))+" and @ppartno="+XPathStr(xmlelem.GetAttribute("ppartno"))+"]",
 						ConvertXml.getNamespaceManager_rsz(s_xmldap.NameTable));
 					//图表，用于生成图表内容
 					for(n=0;n<xnlseriesname.Count;n++)
@@ -277,7 +282,7 @@ namespace renrato.Components.IM
 						// The graph root is rebuilt for each item; LoadXml discards the previous
 						// document, so each chart is copied out below before the next one is
 						// built.
-						s_xmldsetchild.LoadXml("<graph caption=\""+xmlelemx.GetAttribute("chkdesc")+"\" yaxisminvalue=\""+xmlelemx.GetAttribute("minvalue")+"\" yaxismaxvalue=\""+xmlelemx.GetAttribute("maxvalue")+"\" />");
+						s_xmldsetchild.LoadXml("<graph caption=\""+System.Security.SecurityElement.Escape(xmlelemx.GetAttribute("chkdesc"))+"\" yaxisminvalue=\""+xmlelemx.GetAttribute("minvalue")+"\" yaxismaxvalue=\""+xmlelemx.GetAttribute("maxvalue")+"\" />");
 						xmlelemp=s_xmldsetchild.CreateElement("categories");
 						s_xmldsetchild.DocumentElement.AppendChild(xmlelemp);
 						xnode=s_xmldsetchild.SelectSingleNode("//graph/categories");
@@ -332,9 +337,9 @@ namespace renrato.Components.IM
 						cmd.CommandText="select lasteditdt=max(lasteditdt) from aimcpkinfoi where refno=@refno and chkdate=@chkdate"+
 							" and partno=@partno and ppartno=@ppartno and chkdesc=@chkdesc";
 						// max() always returns one row, so the scalar is DBNull rather than null
-						// when nothing matches, and ToDateTime then throws.
+						// when nothing matches or no row has a lasteditdt; currentdt then stays empty.
 						oscalar=cmd.ExecuteScalar();
-						if(oscalar!=null)
+						if(oscalar!=null&&oscalar!=DBNull.Value)
 						{
 							currentdt=System.Convert.ToDateTime(oscalar);
 						}
@@ -355,10 +360,9 @@ namespace renrato.Components.IM
 							xmlelemii.SetAttribute("color","");
 							xmlelemii.SetAttribute("anchorBorderColor","");
 							xnode.AppendChild(xmlelemii);
-							// Rows are matched by oseqno and date only, not by part or item, so a
-							// batch number shared across parts or items pulls in all of their
-							// values here.
-							xnlchild=s_xmldset.SelectNodes("//z:row[@oseqno='"+ds2.Tables[0].Rows[j]["oseqno"]+"' and @chkdt='"+xmlelemx.GetAttribute("chkdate")
+							// Rows are matched by oseqno and date; oseqno is bill/line/item
+							// (aimcpkinfo_sp), so only this item's values of the bill come in.
+							xnlchild=s_xmldset.SelectNodes("//z:row[@oseqno="+XPathStr(ds2.Tables[0].Rows[j]["oseqno"].ToString())+" and @chkdt='"+xmlelemx.GetAttribute("chkdate")
 								+"']",ConvertXml.getNamespaceManager_rsz(s_xmldset.NameTable));
 							for(k=0;k<xnlchild.Count;k++)
 							{
@@ -368,8 +372,9 @@ namespace renrato.Components.IM
 								xmlelemii.SetAttribute("seriesName",xmlelemp.GetAttribute("batno"));
 								// A batch is drawn green when one of its rows has the latest
 								// lasteditdt of its item; currentdt stays at DateTime.MinValue
-								// when no row matched, so nothing is highlighted.
-								if(currentdt==System.Convert.ToDateTime(xmlelemp.GetAttribute("lasteditdt")))
+								// when no row matched, so nothing is highlighted; a row without
+								// lasteditdt is never green.
+								if(xmlelemp.GetAttribute("lasteditdt")!=""&&currentdt==System.Convert.ToDateTime(xmlelemp.GetAttribute("lasteditdt")))
 								{
 									xmlelemii.SetAttribute("color","008000");
 									xmlelemii.SetAttribute("anchorBorderColor","008000");

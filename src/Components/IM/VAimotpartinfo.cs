@@ -259,13 +259,13 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
                                         icm.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
                                         icm.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
                                         icm.Parameters.AddWithValue("@otnoteno", dt.Rows[j]["otnoteno"].ToString());
-                                        icm.Parameters.AddWithValue("@senddate", Convert.ToDateTime(dt.Rows[j]["senddate"]).ToString("yyyy-MM-dd"));
+                                        icm.Parameters.AddWithValue("@senddate", dt.Rows[j]["senddate"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(dt.Rows[j]["senddate"]).ToString("yyyy-MM-dd"));
                                         icm.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
                                         icm.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
                                         icm.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
                                         icm.Parameters.AddWithValue("@unitdesc", dt.Rows[j]["unitdesc"].ToString());
                                         icm.Parameters.AddWithValue("@flowstate", dt.Rows[j]["flowstate"].ToString());
-                                        icm.Parameters.AddWithValue("@flowdate", Convert.ToDateTime(dt.Rows[j]["flowdate"]).ToString("yyyy-MM-dd"));
+                                        icm.Parameters.AddWithValue("@flowdate", dt.Rows[j]["flowdate"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(dt.Rows[j]["flowdate"]).ToString("yyyy-MM-dd"));
                                         icm.Parameters.AddWithValue("@comment", dt.Rows[j]["comment"].ToString());
                                         icm.Parameters.AddWithValue("@note", dt.Rows[j]["note"].ToString());
                                         icm.Parameters.AddWithValue("@remark", dt.Rows[j]["remark"].ToString());
