@@ -86,6 +86,9 @@ namespace IM.Tests
 			var client = Host.Client();
 			Assert.Equal("ok:S9R2", Save(client, "aimscenevendinfosave.aspx", "editmode=\"1\" refno=\"S9R2\" fvendno=\"" + k + "V1\" tvendno=\"" + k + "V1\" times=\"30\" pagesize=\"2\" sortby=\"1\" isoutdata=\"0\""));
 			Assert.Contains("aimscenevendRptItem.aspx", Host.Get(client, "alroto/IM/aimscenevendInfoRpt.aspx?refno=S9R2"));
+			// opened without a session by a dashboard user who is not in asyuser
+			string session = "&compid1=01&userno1=" + k + "U1&curfunc2=&fonttype1=&dbstr1=" + Uri.EscapeDataString(VAimsceneInfo.DesEncrypt(Host.DBStr).Replace("+", "'"));
+			Assert.Contains("aimscenevendRptItem.aspx", Host.Get(Host.Client(null), "alroto/IM/aimscenevendInfoRpt.aspx?refno=S9R2" + session));
 			string xml = Rpt(client, "S9R2", "analysistype=0&pageno=0&sortby=1");
 			Assert.Equal(k + "P1," + k + "P2", Column(xml, "partno"));
 			Assert.Equal("3", Doc(xml).SelectSingleNode("//pageinfo/@recordcount").Value);

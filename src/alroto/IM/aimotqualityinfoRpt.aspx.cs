@@ -15,6 +15,8 @@ namespace renrato.alroto.IM
 			refno=Request.QueryString["refno"];
 			if(Session["USERNO"]==null)
 			{
+				if(Request.QueryString["dbstr1"]==null)
+					base.Page_Load();
 				Session["COMPID"]=Request.QueryString["compid1"];
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
@@ -43,13 +45,13 @@ namespace renrato.alroto.IM
 			}
 
             CurDs = com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteDataset((string)Session["DBStr"], System.Data.CommandType.Text, "select sub4 from asycompany");
-            if (CurDs.Tables.Count == 1)
+            if (CurDs.Tables[0].Rows.Count > 0 && CurDs.Tables[0].Rows[0][0].ToString() != "")
             {
                 isdms = "True";
                 dmsurl = CurDs.Tables[0].Rows[0][0].ToString();
                 object pwdx = com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteScalar((string)Session["DBStr"], System.Data.CommandType.Text, "select password from asyuser where userno=@userno",
                     new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@userno", (string)Session["userno"] ?? "") });
-                pwd = pwdx.ToString();
+                pwd = Convert.ToString(pwdx);
                 pwd = renrato.Components.common.ConvertXml.DeCode(pwd);
             }
 			if(!Page.IsPostBack)

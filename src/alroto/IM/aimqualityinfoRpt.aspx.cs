@@ -43,6 +43,8 @@ namespace renrato.alroto.IM
 
 			if(Session["USERNO"]==null)
 			{
+				if(Request.QueryString["dbstr1"]==null)
+					base.Page_Load();
 				Session["COMPID"]=Request.QueryString["compid1"];
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];
@@ -75,12 +77,12 @@ namespace renrato.alroto.IM
 			}
 
 			objDSitemJS = SqlHelper.ExecuteDataset((string)Session["DBStr"], CommandType.Text, "select sub4 from asycompany");
-			if(objDSitemJS.Tables.Count==1)
+			if(objDSitemJS.Tables[0].Rows.Count>0 && objDSitemJS.Tables[0].Rows[0][0].ToString()!="")
 			{
 				isdms="True";
 				dmsurl=objDSitemJS.Tables[0].Rows[0][0].ToString();
                 object obj_sj = SqlHelper.ExecuteScalar((string)Session["DBStr"], CommandType.Text, "select password from asyuser where userno=@userno", new SqlParameter("@userno", (object)(string)Session["userno"] ?? DBNull.Value));
-				pwd=obj_sj.ToString() ;
+				pwd=Convert.ToString(obj_sj) ;
 				pwd=ConvertXml.DeCode(pwd);
 			}
 

@@ -44,6 +44,8 @@ namespace renrato.alroto.IM
 
 			if (this.Session["USERNO"]==null)
 			{
+				if (Request.QueryString["dbstr1"]==null)
+					base.Page_Load();
 				this.Session["COMPID"] = Request.QueryString["compid1"];
 				this.Session["USERNO"] = Request.QueryString["userno1"];
 				this.Session["CURFUNC1"] = Request.QueryString["curfunc2"];
@@ -71,13 +73,13 @@ namespace renrato.alroto.IM
 				rehostno=ds.Tables[0].Rows[0]["rehostno"].ToString();
 			}
 			ds=SqlHelper.ExecuteDataset((string)this.Session["DBStr"],CommandType.Text,"select sub4 from asycompany");
-			if (ds.Tables.Count==1)
+			if (ds.Tables[0].Rows.Count>0 && ds.Tables[0].Rows[0][0].ToString()!="")
 			{
 				isdms="True";
 				dmsurl=ds.Tables[0].Rows[0][0].ToString();
 				string userno=(string)this.Session["userno"];
 				object obj1=SqlHelper.ExecuteScalar((string)this.Session["DBStr"],CommandType.Text,"select password from asyuser where userno=@userno",new SqlParameter("@userno",userno==null?"":userno));
-				pwd=obj1.ToString();
+				pwd=Convert.ToString(obj1);
 				pwd=renrato.Components.common.ConvertXml.DeCode(pwd);
 			}
 
