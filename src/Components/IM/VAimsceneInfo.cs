@@ -1076,7 +1076,7 @@ namespace renrato.Components.IM
             catch
             {
                 SqlHelper.SqlRollback(Cmd);
-                return "9";
+                return "error";
             }
 
         }
