@@ -18,11 +18,6 @@ namespace renrato.Components.IM
 	public class VAimorderotinfo
 	{
 		protected const string Funcno="IM_MANAGE_ORDEROTINFO";
-		// A value as an XPath string literal: in double quotes when it holds an apostrophe.
-		private static string XPathStr(string value)
-		{
-			return value.IndexOf('\'')<0?"'"+value+"'":"\""+value+"\"";
-		}
 		//生产订单查询记录信息
 		public static string Getitem(string refno,string dbstr)
 		{
@@ -281,7 +276,7 @@ namespace renrato.Components.IM
 						for(;f_date<=t_date;f_date=f_date.AddDays(1))
 						{
 							node3.SetAttribute("duedate_"+rsrow,f_date.ToString("yyyy-MM-dd"));
-							node2=(XmlElement)doc2.SelectSingleNode("//rs:data/z:row[@custno="+XPathStr(node.GetAttribute("custno"))+" and @partno="+XPathStr(node.GetAttribute("partno"))+" and @duedate='"+f_date.ToString("yyyy-MM-dd")+"']",ConvertXml.getNamespaceManager_rsz(doc2.NameTable));
+							node2=(XmlElement)doc2.SelectSingleNode("//rs:data/z:row[@custno="+ConvertXml.XPathStr(node.GetAttribute("custno"))+" and @partno="+ConvertXml.XPathStr(node.GetAttribute("partno"))+" and @duedate='"+f_date.ToString("yyyy-MM-dd")+"']",ConvertXml.getNamespaceManager_rsz(doc2.NameTable));
 							if(node2!=null)
 							{
 								node3.SetAttribute("qty_"+rsrow,node2.GetAttribute("qty"));

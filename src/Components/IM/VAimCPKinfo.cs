@@ -13,11 +13,6 @@ namespace renrato.Components.IM
 		public VAimCPKinfo()
 		{
 		}
-		// A value as an XPath string literal: in double quotes when it holds an apostrophe.
-		private static string XPathStr(string value)
-		{
-			return value.IndexOf('\'')<0?"'"+value+"'":"\""+value+"\"";
-		}
 		#region getItem 取得数据
 		/// <summary>
 		/// 取得数据
@@ -273,7 +268,7 @@ namespace renrato.Components.IM
 					// The filter is built by joining attribute values into an XPath string; XPathStr
 					// quotes a part number that holds an apostrophe.
 					xnlseriesname=s_xmldap.SelectNodes("//rs:data/z:row[@chkdate='"+xmlelem.GetAttribute("chkdate")+"' and "+
-						"@partno="+XPathStr(xmlelem.GetAttribute("partno"))+" and @ppartno="+XPathStr(xmlelem.GetAttribute("ppartno"))+"]",
+						"@partno="+ConvertXml.XPathStr(xmlelem.GetAttribute("partno"))+" and @ppartno="+ConvertXml.XPathStr(xmlelem.GetAttribute("ppartno"))+"]",
 						ConvertXml.getNamespaceManager_rsz(s_xmldap.NameTable));
 					//图表，用于生成图表内容
 					for(n=0;n<xnlseriesname.Count;n++)
@@ -362,7 +357,7 @@ namespace renrato.Components.IM
 							xnode.AppendChild(xmlelemii);
 							// Rows are matched by oseqno and date; oseqno is bill/line/item
 							// (aimcpkinfo_sp), so only this item's values of the bill come in.
-							xnlchild=s_xmldset.SelectNodes("//z:row[@oseqno="+XPathStr(ds2.Tables[0].Rows[j]["oseqno"].ToString())+" and @chkdt='"+xmlelemx.GetAttribute("chkdate")
+							xnlchild=s_xmldset.SelectNodes("//z:row[@oseqno="+ConvertXml.XPathStr(ds2.Tables[0].Rows[j]["oseqno"].ToString())+" and @chkdt='"+xmlelemx.GetAttribute("chkdate")
 								+"']",ConvertXml.getNamespaceManager_rsz(s_xmldset.NameTable));
 							for(k=0;k<xnlchild.Count;k++)
 							{

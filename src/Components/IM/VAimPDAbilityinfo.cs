@@ -20,11 +20,6 @@ namespace renrato.Components.IM
    public VAimpdabilityinfo()
     {
     }
-    // A value as an XPath string literal: in double quotes when it holds an apostrophe.
-    private static string XPathStr(string value)
-    {
-        return value.IndexOf('\'') < 0 ? "'" + value + "'" : "\"" + value + "\"";
-    }
     /// <summary>
     /// 抓取單筆資料
     /// </summary>
@@ -200,7 +195,7 @@ namespace renrato.Components.IM
                 k1 = k2 + 1;
                 ele4e.SetAttribute("sortno", k1.ToString());
                 //多圖表
-                valuenodes = backDocPartno.SelectNodes("//rs:data/z:row[@partno=" + XPathStr(ele4e.GetAttribute("partno")) + " and @ppartno=" + XPathStr(ele4e.GetAttribute("ppartno")) + "]", ConvertXml.getNamespaceManager_rsz(backDocPartno.NameTable));//搜尋行數，依料號
+                valuenodes = backDocPartno.SelectNodes("//rs:data/z:row[@partno=" + ConvertXml.XPathStr(ele4e.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele4e.GetAttribute("ppartno")) + "]", ConvertXml.getNamespaceManager_rsz(backDocPartno.NameTable));//搜尋行數，依料號
                 for (k3 = 0; k3 < valuenodes.Count; k3++)//多圖表
                 {
                     ele5e = (XmlElement)valuenodes[k3];
@@ -261,7 +256,7 @@ namespace renrato.Components.IM
                     ele.SetAttribute("color", "");//均值顏色
                     ele.SetAttribute("anchorBorderColor", "");//均值顏色
                     graphNode.AppendChild(ele);
-                    valuenodes2 = backDocAvg.SelectNodes("//z:row[@partno=" + XPathStr(ele5e.GetAttribute("partno")) + " and @ppartno=" + XPathStr(ele5e.GetAttribute("ppartno")) + " and @chkdesc=" + XPathStr(ele5e.GetAttribute("chkdesc")) + "]", ConvertXml.getNamespaceManager_rsz(backDocAvg.NameTable));//搜尋行數，依料號
+                    valuenodes2 = backDocAvg.SelectNodes("//z:row[@partno=" + ConvertXml.XPathStr(ele5e.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele5e.GetAttribute("ppartno")) + " and @chkdesc=" + ConvertXml.XPathStr(ele5e.GetAttribute("chkdesc")) + "]", ConvertXml.getNamespaceManager_rsz(backDocAvg.NameTable));//搜尋行數，依料號
                     for (k1 = 0; k1 < valuenodes2.Count; k1++)
                     {
                         ele3 = (XmlElement)valuenodes2[k1];

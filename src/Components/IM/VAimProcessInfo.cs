@@ -719,7 +719,7 @@ namespace renrato.Components.IM
                     strservice = strservice.Substring(1);
                 }
 
-                if (!strservice.ToLower().StartsWith("http"))
+                if (!strservice.ToLower().StartsWith("http://") && !strservice.ToLower().StartsWith("https://"))
                 {
                     strservice = "http://" + strservice;
                 }

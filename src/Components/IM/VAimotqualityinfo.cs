@@ -365,7 +365,7 @@ namespace renrato.Components.IM
                     {
                         sUrl = sUrl.Substring(1);
                     }
-                    if (!(sUrl.ToLower().StartsWith("http")))
+                    if (!(sUrl.ToLower().StartsWith("http://") || sUrl.ToLower().StartsWith("https://")))
                     {
                         sUrl = "http://" + sUrl;
                     }

@@ -385,7 +385,7 @@ namespace renrato.Components.IM
                     apiwebString = apiwebString.Substring(1);
 
 
-                if (!apiwebString.ToLower().StartsWith("http"))
+                if (!apiwebString.ToLower().StartsWith("http://") && !apiwebString.ToLower().StartsWith("https://"))
                     apiwebString = "http://" + apiwebString;
 
 

@@ -42,7 +42,7 @@ namespace renrato.Components.IM
 					ls_wsdl = ls_wsdl.Substring(1);
 				}
 
-				if(!ls_wsdl.ToLower().StartsWith("http"))
+				if(!ls_wsdl.ToLower().StartsWith("http://") && !ls_wsdl.ToLower().StartsWith("https://"))
 				{
 					ls_wsdl = "http://" + ls_wsdl;
 				}

@@ -499,7 +499,7 @@ namespace renrato.Components.IM
                         tWebUrl = webUrl.ToString().Trim();
                     if (tWebUrl.StartsWith("/"))
                         tWebUrl = tWebUrl.Substring(1);
-                    if (tWebUrl.ToLower().StartsWith("http") == false)
+                    if (tWebUrl.ToLower().StartsWith("http://") == false && tWebUrl.ToLower().StartsWith("https://") == false)
                         tWebUrl = "http://" + tWebUrl;
                     if (tWebUrl.EndsWith("/"))
                         tWebUrl = tWebUrl + "services/TPSService?wsdl";

@@ -26,6 +26,12 @@ namespace renrato.Components.common
 			return nsmgr;
 		}
 
+		/// <summary>A value as an XPath string literal: in double quotes when it holds an apostrophe.</summary>
+		public static string XPathStr(string value)
+		{
+			return value.IndexOf('\'') < 0 ? "'" + value + "'" : "\"" + value + "\"";
+		}
+
 		public static XmlNamespaceManager getNamespaceManager(XmlNameTable nameTable)
 		{
 			return getNamespaceManager_rsz(nameTable);
