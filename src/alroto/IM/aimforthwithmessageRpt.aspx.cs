@@ -37,6 +37,8 @@ namespace renrato.alroto.IM
 			refno=Request.QueryString["refno"];
 			if (Session["USERNO"]==null)
 			{
+				if (Request.QueryString["dbstr1"]==null)
+					base.Page_Load();
 				Session["COMPID"]=Request.QueryString["compid1"];
 				Session["USERNO"]=Request.QueryString["userno1"];
 				Session["CURFUNC1"]=Request.QueryString["curfunc2"];

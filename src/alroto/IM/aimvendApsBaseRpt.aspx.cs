@@ -37,6 +37,8 @@ namespace renrato.alroto.IM
 
 			if (this.Session["USERNO"]==null)
 			{
+				if (Request.QueryString["dbstr1"]==null)
+					base.Page_Load();
 				this.Session["COMPID"] = Request.QueryString["compid1"];
 				this.Session["USERNO"] = Request.QueryString["userno1"];
 				this.Session["CURFUNC1"] = Request.QueryString["curfunc2"];
