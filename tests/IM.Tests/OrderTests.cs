@@ -191,11 +191,13 @@ namespace IM.Tests
 					"k1", "P9-C7", "O'Brien & Co", "P9-O7", "P9-D7", "P9-L7", "P9-PH", "Part H", 10.0, 8.0, "2030-01-02", 1.0, 1.0, 2.0, 2.0, 3.0, 3.0, 3.0, 4.0, 1.0, "");
 				Sheet(wb, "purchases", "oseqno batno vendno vendname partno partdesc ppartno ppartdesc qty pidate oddate nosendqty",
 					"k1", "P9-L7", "P9-V7", "Vendor's", "P9-M7", "Material", "P9-PH", "Part H", 5.0, "2030-01-01", "2029-12-20", 2.0);
+				// a receivable not yet gathered: no gather date
+				Sheet(wb, "payments", "oseqno odno partno requm finum recdate gatherdate", "k1", "P9-O7", "P9-PH", 100.0, 0.0, "2030-01-05", "");
 				using (FileStream file = File.Create("/tmp/" + folder + "/board.xlsx"))
 					wb.Write(file);
 				Sql("insert into aimdirsharedh(directoryno,hostname,directorydesc) values('P9-DIR',N'tmp',@p0)", folder);
 				Sql("insert into aimdatadocseth(docno,docname) values('P9-DOC','board')");
-				Sql("insert into aimdatadocseti(docno,sortno,style,filename,workbook) values('P9-DOC',1,0,'board.xlsx','orders'),('P9-DOC',2,2,'board.xlsx','purchases')");
+				Sql("insert into aimdatadocseti(docno,sortno,style,filename,workbook) values('P9-DOC',1,0,'board.xlsx','orders'),('P9-DOC',2,2,'board.xlsx','purchases'),('P9-DOC',3,10,'board.xlsx','payments')");
 				// a configuration that leaves isordoutqty empty
 				string board = Board.Replace("P9-W1", "P9-W3").Replace("isoutdata=\"0\" hostno=\"\" docno=\"\" isordoutqty=\"1\"", "isoutdata=\"1\" hostno=\"P9-DIR\" docno=\"P9-DOC\" isordoutqty=\"\"");
 				Assert.Equal("ok:P9-W3", VAimmessage.SaveItem(Doc("editmode=\"1\" lsortby=\"1\" " + board), Host.DBStr));
@@ -205,6 +207,7 @@ namespace IM.Tests
 				XmlElement e = Rows(Host.Get(Host.Client(), "alroto/IM/aimforthwithmessageRptItem.aspx?refno=P9-W3&fromdate=&todate=&fromduedt=&toduedt=&pagesize=2&pageno=0&analysistype=0"))[0];
 				Assert.Equal("O'Brien & Co|P9-PH|8|3|4|1|0", string.Join("|", new[] { "custname", "partno", "planqty", "pqctype", "oqctype", "ottype", "gptype" }.Select(a => e.GetAttribute(a))));
 				Assert.Equal("Vendor's 5", Sql("select vendname+' '+convert(varchar(10),qty) from apdforthwithmesssagei1 where refno='P9-W3'"));
+				Assert.Equal("P9-O7 100", Sql("select odno+' '+convert(varchar(10),requm) from apdforthwithmesssagei9 where refno='P9-W3' and gatherdate is null"));
 			}
 			finally
 			{

@@ -405,7 +405,7 @@ namespace renrato.Components.IM
                                             mySqlCommand.Parameters.AddWithValue("@vendname", dt.Rows[j]["vendname"].ToString());
                                             mySqlCommand.Parameters.AddWithValue("@batno", dt.Rows[j]["batno"].ToString());
                                             mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
-                                            mySqlCommand.Parameters.AddWithValue("@indate", Convert.ToDateTime(dt.Rows[j]["indate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@indate", dt.Rows[j]["indate"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(dt.Rows[j]["indate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.Parameters.AddWithValue("@pudate", Convert.ToDateTime(dt.Rows[j]["pudate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.ExecuteNonQuery();
                                             while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
@@ -517,7 +517,7 @@ namespace renrato.Components.IM
                                             mySqlCommand.Parameters.AddWithValue("@partdesc", dt.Rows[j]["partdesc"].ToString());
                                             mySqlCommand.Parameters.AddWithValue("@sizes", dt.Rows[j]["sizes"].ToString());
                                             mySqlCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(dt.Rows[j]["qty"]));
-                                            mySqlCommand.Parameters.AddWithValue("@otdate", Convert.ToDateTime(dt.Rows[j]["otdate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@otdate", dt.Rows[j]["otdate"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(dt.Rows[j]["otdate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.Parameters.AddWithValue("@odduedt", Convert.ToDateTime(dt.Rows[j]["odduedt"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.Parameters.AddWithValue("@nosendqty", TypeCheck.ToDouble(dt.Rows[j]["nosendqty"]));
                                             mySqlCommand.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
@@ -540,7 +540,7 @@ namespace renrato.Components.IM
                                             mySqlCommand.Parameters.AddWithValue("@requm", TypeCheck.ToDouble(dt.Rows[j]["requm"]));
                                             mySqlCommand.Parameters.AddWithValue("@finum", TypeCheck.ToDouble(dt.Rows[j]["finum"]));
                                             mySqlCommand.Parameters.AddWithValue("@recdate", Convert.ToDateTime(dt.Rows[j]["recdate"]).ToString("yyyy-MM-dd"));
-                                            mySqlCommand.Parameters.AddWithValue("@gatherdate", Convert.ToDateTime(dt.Rows[j]["gatherdate"]).ToString("yyyy-MM-dd"));
+                                            mySqlCommand.Parameters.AddWithValue("@gatherdate", dt.Rows[j]["gatherdate"] == DBNull.Value ? (object)DBNull.Value : Convert.ToDateTime(dt.Rows[j]["gatherdate"]).ToString("yyyy-MM-dd"));
                                             mySqlCommand.ExecuteNonQuery();
                                             while (mySqlCommand.Parameters.Count > 1)   // the row's values go, @refno stays
                                                 mySqlCommand.Parameters.RemoveAt(1);
