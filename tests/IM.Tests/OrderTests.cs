@@ -163,21 +163,6 @@ namespace IM.Tests
 			Assert.Null(Sql("select refno from apdforthwithmesssagei where refno='P9-W1'"));
 		}
 
-		// a sheet of a header (captions) and one row of cells (numbers as numbers, the rest as text)
-		static void Sheet(IWorkbook wb, string name, string captions, params object[] cells)
-		{
-			ISheet sheet = wb.CreateSheet(name);
-			IRow head = sheet.CreateRow(0), row = sheet.CreateRow(1);
-			string[] heads = captions.Split(' ');
-			for (int c = 0; c < heads.Length; c++)
-				head.CreateCell(c).SetCellValue(heads[c]);
-			for (int c = 0; c < cells.Length; c++)
-				if (cells[c] is double)
-					row.CreateCell(c).SetCellValue((double)cells[c]);
-				else
-					row.CreateCell(c).SetCellValue((string)cells[c]);
-		}
-
 		[Fact]
 		public void BoardImportsItsOrdersAndStageDetailsFromAWorkbookInASharedDirectory()
 		{
@@ -187,12 +172,12 @@ namespace IM.Tests
 			{
 				// names with an apostrophe and an ampersand, an empty stage (gptype)
 				IWorkbook wb = new XSSFWorkbook();
-				Sheet(wb, "orders", "seqno custno custname odno planno batno partno partdesc ordqty planqty duedt sttype battype pdtype putype iqctype gttype pqctype oqctype ottype gptype",
+				QualityTests.Sheet(wb, "orders", "seqno,custno,custname,odno,planno,batno,partno,partdesc,ordqty,planqty,duedt,sttype,battype,pdtype,putype,iqctype,gttype,pqctype,oqctype,ottype,gptype",
 					"k1", "P9-C7", "O'Brien & Co", "P9-O7", "P9-D7", "P9-L7", "P9-PH", "Part H", 10.0, 8.0, "2030-01-02", 1.0, 1.0, 2.0, 2.0, 3.0, 3.0, 3.0, 4.0, 1.0, "");
-				Sheet(wb, "purchases", "oseqno batno vendno vendname partno partdesc ppartno ppartdesc qty pidate oddate nosendqty",
+				QualityTests.Sheet(wb, "purchases", "oseqno,batno,vendno,vendname,partno,partdesc,ppartno,ppartdesc,qty,pidate,oddate,nosendqty",
 					"k1", "P9-L7", "P9-V7", "Vendor's", "P9-M7", "Material", "P9-PH", "Part H", 5.0, "2030-01-01", "2029-12-20", 2.0);
 				// a receivable not yet gathered: no gather date
-				Sheet(wb, "payments", "oseqno odno partno requm finum recdate gatherdate", "k1", "P9-O7", "P9-PH", 100.0, 0.0, "2030-01-05", "");
+				QualityTests.Sheet(wb, "payments", "oseqno,odno,partno,requm,finum,recdate,gatherdate", "k1", "P9-O7", "P9-PH", 100.0, 0.0, "2030-01-05", "");
 				using (FileStream file = File.Create("/tmp/" + folder + "/board.xlsx"))
 					wb.Write(file);
 				Sql("insert into aimdirsharedh(directoryno,hostname,directorydesc) values('P9-DIR',N'tmp',@p0)", folder);

@@ -211,7 +211,7 @@ namespace IM.Tests
 			}
 		}
 
-		static void Sheet(IWorkbook wb, string name, string captions, params object[] values)
+		internal static void Sheet(IWorkbook wb, string name, string captions, params object[] values)
 		{
 			ISheet sheet = wb.CreateSheet(name);
 			string[] c = captions.Split(',');
