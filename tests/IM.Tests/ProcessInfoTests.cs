@@ -85,6 +85,12 @@ namespace IM.Tests
 			Assert.Contains("remark=\\\"changed\\\"", edit);
 			Assert.Equal(1900, ((DateTime)Sql("select createdt from apdProcessInfoi where refno='P8R1'")).Year);
 
+			// a session that a dashboard link without a user opened has the connection but no user: the save page saves nothing
+			var visitor = Host.Client(null);
+			Host.Get(visitor, "alroto/IM/aimProcessInfoRpt.aspx?refno=P8R1&dbstr1=" + Uri.EscapeDataString(renrato.Components.IM.VAimProcessInfo.DesEncrypt(Host.DBStr).Replace("+", "'")));
+			Assert.NotEqual("ok:P8R1", Save(visitor, "editmode=\"3\" refno=\"P8R1\""));
+			Assert.Contains("P8R1", Host.Get(client, "alroto/IM/aimProcessInfolist.aspx"));
+
 			Assert.Equal("ok:P8R1", Save(client, "editmode=\"3\" refno=\"P8R1\""));
 			Assert.DoesNotContain("P8R1", Host.Get(client, "alroto/IM/aimProcessInfolist.aspx"));
 			Assert.Null(Sql("select refno from apdProcessInfoi where refno='P8R1'"));

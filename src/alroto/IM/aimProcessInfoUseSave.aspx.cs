@@ -7,10 +7,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// 人员授权开关实体保存界面
 	/// </summary>
-	public class aimProcessInfoUseSave : System.Web.UI.Page
+	public class aimProcessInfoUseSave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+      base.Page_Load();
       // 放置必需的代码以初始化页面
       XmlDocument inxmldoc = new XmlDocument();
       inxmldoc.Load(Request.InputStream);

@@ -8,10 +8,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// 生产进度跟踪开关参数实体保存界面
 	/// </summary>
-	public class aimProcessInfosave : System.Web.UI.Page
+	public class aimProcessInfosave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+      base.Page_Load();
       XmlDocument inxmldoc = new XmlDocument();
       inxmldoc.Load(Request.InputStream);
 			Response.ContentType = "text/xml";

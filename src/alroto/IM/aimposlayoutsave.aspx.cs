@@ -8,11 +8,12 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-	public class aimposlayoutsave : System.Web.UI.Page
+	public class aimposlayoutsave : renrato.Components.common.NoFlowPage
 	{
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+      base.Page_Load();
       // 放置必需的代码以初始化页面
       XmlDocument inxmldoc = new XmlDocument();
       inxmldoc.Load(Request.InputStream);

@@ -8,10 +8,11 @@ using System.Xml;
 
 namespace renrato.alroto.IM
 {
-	public class aimposstacksave : System.Web.UI.Page
+	public class aimposstacksave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+      base.Page_Load();
       // 放置必需的代码以初始化页面
       XmlDocument inxmldoc = new XmlDocument();
       inxmldoc.Load(Request.InputStream);

@@ -11,11 +11,12 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// Summary description for aimprojectflowinfosave.
 	/// </summary>
-	public class aimprojectflowinfosave : System.Web.UI.Page
+	public class aimprojectflowinfosave : renrato.Components.common.NoFlowPage
 	{
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+      base.Page_Load();
 			// 放置必需的代码以初始化页面
       XmlDocument inxmldoc = new XmlDocument();
       inxmldoc.Load(Request.InputStream);

@@ -13,10 +13,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// aimprojectscheinfosave 的摘要说明。
 	/// </summary>
-	public class aimprojectscheinfosave : System.Web.UI.Page
+	public class aimprojectscheinfosave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

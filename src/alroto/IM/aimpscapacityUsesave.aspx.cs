@@ -13,10 +13,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// aimpscapacityUsesave 的摘要说明。
 	/// </summary>
-	public class aimpscapacityUsesave : System.Web.UI.Page
+	public class aimpscapacityUsesave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

@@ -11,10 +11,11 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-	public class aimpscapacitysave : System.Web.UI.Page
+	public class aimpscapacitysave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

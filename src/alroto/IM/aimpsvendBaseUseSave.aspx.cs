@@ -5,10 +5,11 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-	public class aimpsvendBaseUseSave : System.Web.UI.Page
+	public class aimpsvendBaseUseSave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

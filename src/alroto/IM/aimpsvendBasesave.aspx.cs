@@ -10,10 +10,11 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-	public class aimpsvendBasesave : System.Web.UI.Page
+	public class aimpsvendBasesave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

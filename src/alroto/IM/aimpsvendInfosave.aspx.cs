@@ -14,10 +14,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// aimpsvendInfosave 的摘要说明。
 	/// </summary>
-	public class aimpsvendInfosave : System.Web.UI.Page
+	public class aimpsvendInfosave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);

@@ -10,11 +10,12 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-    public class aimpuindatainfoUsesave : System.Web.UI.Page
+    public class aimpuindatainfoUsesave : renrato.Components.common.NoFlowPage
     {
 
         private void Page_Load(object sender, System.EventArgs e)
         {
+            base.Page_Load();
 
             //在此处放置用户代码以初始化页面
             XmlDocument Doc = new XmlDocument();

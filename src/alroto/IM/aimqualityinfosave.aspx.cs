@@ -10,10 +10,11 @@ using renrato.Components.IM;
 
 namespace renrato.alroto.IM
 {
-	public class aimqualityinfosave : System.Web.UI.Page
+	public class aimqualityinfosave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 
 			//在此处放置用户代码以初始化页面
 			XmlDocument Doc = new XmlDocument();

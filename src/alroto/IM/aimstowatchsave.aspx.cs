@@ -8,10 +8,11 @@ using System.Xml;
 
 namespace renrato.alroto.IM
 {
-	public class aimstowatchsave : System.Web.UI.Page
+	public class aimstowatchsave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument Doc = new XmlDocument();
 			Doc.Load(Request.InputStream);
 			Response.ContentType = "text/xml";

@@ -14,10 +14,11 @@ namespace renrato.alroto.IM
 	/// <summary>
 	/// aimvendApsBasesave: saves the configuration that aimvendApsBaseedit posts (editmode 1, 2, 3).
 	/// </summary>
-	public class aimvendApsBasesave : System.Web.UI.Page
+	public class aimvendApsBasesave : renrato.Components.common.NoFlowPage
 	{
 		private void Page_Load(object sender, System.EventArgs e)
 		{
+			base.Page_Load();
 			XmlDocument doc=new XmlDocument();
 			doc.XmlResolver=null;
 			doc.Load(Request.InputStream);
