@@ -143,7 +143,7 @@ namespace renrato.Components.IM
     public static string GetRpt(string refno, string fvendno, string tvendno, string sortby, string isoutdata, string dbstr)
     {
         SqlDataAdapter tmpda = null;
-        string sortenbstr = "";
+        string sortbystr = "";
         double times = 0;
         bool needimport = true;
        
@@ -206,17 +206,17 @@ namespace renrato.Components.IM
                             if (tmpds.Tables[0].Rows.Count > 0 && tmpds.Tables[0].Rows[0]["hostno"].ToString() == "")
                             {
                                 SqlHelper.SqlRollback(cmd);
-                                sortenbstr = "error:請先選擇共享目錄!";
+                                sortbystr = "error:請先選擇共享目錄!";
 
-                                return sortenbstr;
+                                return sortbystr;
                             }
 
                             if (tmpds.Tables[0].Rows.Count > 0 && tmpds.Tables[0].Rows[0]["docno"].ToString() == "")
                             {
                                 SqlHelper.SqlRollback(cmd);
-                                sortenbstr = "error:請先選擇數據文檔!";
+                                sortbystr = "error:請先選擇數據文檔!";
 
-                                return sortenbstr;
+                                return sortbystr;
                             }
 
                             if (tmpds.Tables[0].Rows.Count > 0)
@@ -231,9 +231,9 @@ namespace renrato.Components.IM
                                 if (hostds.Tables[0].Rows.Count == 0)
                                 {
                                     SqlHelper.SqlRollback(cmd);
-                                    sortenbstr = "error:共享目錄信息不存在!";
+                                    sortbystr = "error:共享目錄信息不存在!";
 
-                                    return sortenbstr;
+                                    return sortbystr;
                                 }
 
                                 cmd.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno=@docno order by b.style";
@@ -246,9 +246,9 @@ namespace renrato.Components.IM
                                 if (docds.Tables[0].Rows.Count == 0)
                                 {
                                     SqlHelper.SqlRollback(cmd);
-                                    sortenbstr = "error:數據文檔信息不存在";
+                                    sortbystr = "error:數據文檔信息不存在";
 
-                                    return sortenbstr;
+                                    return sortbystr;
                                 }
 
                                 cmd.CommandText = "delete aimqualityinfoi where refno=@refno";
@@ -296,15 +296,15 @@ namespace renrato.Components.IM
             switch (sortby)
             {
                 case "0"://按批次排序
-                    sortenbstr = " order by a.batno";
+                    sortbystr = " order by a.batno";
                     break;
 
                 case "1"://按客戶.批次排序
-                    sortenbstr = " order by a.vendno,a.batno";
+                    sortbystr = " order by a.vendno,a.batno";
                     break;
 
                 case "2"://按客戶.批次.款號.成品款號排序
-                    sortenbstr = " order by a.vendno,a.batno,a.partno,a.ppartno";
+                    sortbystr = " order by a.vendno,a.batno,a.partno,a.ppartno";
                     break;
             }
             if (isoutdata.ToLower().Trim() != "true")
@@ -312,13 +312,13 @@ namespace renrato.Components.IM
                 cmd.CommandText = "select a.*,ppartdesc=isnull(b.partdesc,''),psizes=isnull(b.sizes,''),"
                     + "vendname=isnull(case when a.billnotype='OQC' then (select top 1 shortname from aaccust where custno=a.vendno) else (select top 1 shortname from aacvend where vendno=a.vendno) end,'')"
                     + " from aimqualityinfoi a left outer join abaproddocu b on case when a.billnotype='IQC' or a.billnotype='OQC' then a.partno else a.ppartno end=b.partno where a.refno=@refno"
-                    + sortenbstr;
+                    + sortbystr;
             }
             else
             {
                 cmd.CommandText = "select a.*,ppartdesc=a.tmpcol1,psizes=a.tmpcol2,vendname=a.tmpcol3"
                     + " from aimqualityinfoi a  where a.refno=@refno"
-                    + sortenbstr;
+                    + sortbystr;
             }
 
             cmd.CommandType = CommandType.Text;
