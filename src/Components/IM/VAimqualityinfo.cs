@@ -328,15 +328,12 @@ namespace renrato.Components.IM
             tmpda.Fill(ds);
 
             SqlHelper.SqlCommit(cmd);
-            string json = ConvertXml.NodesToAttributes2(ds);
-
-            return json;
+            return ConvertXml.NodesToAttributes2(ds);
         }
         catch (Exception ex)
         {
             SqlHelper.SqlRollback(cmd);
-            string relutstr = "error:" + ex.Message;
-            return relutstr;
+            return "error:" + ex.Message;
 
         }
 
@@ -378,7 +375,7 @@ namespace renrato.Components.IM
                 string apiwebString=string.Empty;
 
                 if (apistr != null)
-                    apiwebString = apistr.ToString().Trim();
+                    apiwebString = apistr.Trim();
 
 
                 if (apiwebString.StartsWith("/"))
