@@ -247,14 +247,14 @@ namespace renrato.Components.IM
                                     sqlCommand.CommandText = "delete aimotqualityinfoi where refno=@refno";
                                     sqlCommand.ExecuteNonQuery();
 
-                                    string strFtpPath = "\\\\" + clsSqlDataSet1.Tables[0].Rows[0][0].ToString() + "/" + clsSqlDataSet1.Tables[0].Rows[0][1].ToString();
+                                    string strSharePath = "\\\\" + clsSqlDataSet1.Tables[0].Rows[0][0].ToString() + "/" + clsSqlDataSet1.Tables[0].Rows[0][1].ToString();
 
                                     string strPath1 = string.Empty;
                                     for (int k = 0; k < clsSqlDataSet2.Tables[0].Rows.Count; k++)
                                     {
                                         if (clsSqlDataSet2.Tables[0].Rows[k][0].ToString() == "0")
                                         {
-                                            strPath1 = System.IO.Path.Combine(strFtpPath, clsSqlDataSet2.Tables[0].Rows[k][1].ToString());
+                                            strPath1 = System.IO.Path.Combine(strSharePath, clsSqlDataSet2.Tables[0].Rows[k][1].ToString());
                                             DataTable blllist = ExcelHelper.Query(strPath1, clsSqlDataSet2.Tables[0].Rows[k][2].ToString());
                                             for (int i = 0; i < blllist.Rows.Count; i++)
                                             {
@@ -359,7 +359,7 @@ namespace renrato.Components.IM
                     string sUrl = string.Empty;
                     if (sub4 != null)
                     {
-                        sUrl = sub4.ToString().Trim();
+                        sUrl = sub4.Trim();
                     }
                     if (sUrl.StartsWith("/"))
                     {
@@ -449,12 +449,12 @@ namespace renrato.Components.IM
                 sqlCommand.CommandText = "delete aimotqualityinfouser where refno=@refno";
                 sqlCommand.ExecuteNonQuery();
 
-                System.Xml.XmlNodeList bomlist = lDom.SelectNodes("//z:row/z:row", _xmlNamespaceManager);
+                System.Xml.XmlNodeList userlist = lDom.SelectNodes("//z:row/z:row", _xmlNamespaceManager);
                 if (clsXmlElement.GetAttribute("editmode") != "3")
                 {
-                    for (int i = 0; i < bomlist.Count; i++)
+                    for (int i = 0; i < userlist.Count; i++)
                     {
-                        clsXmlElement = (System.Xml.XmlElement)bomlist[i];
+                        clsXmlElement = (System.Xml.XmlElement)userlist[i];
                         sqlCommand.Parameters.Clear();
                         sqlCommand.Parameters.AddWithValue("@refno", refno);
                         sqlCommand.Parameters.AddWithValue("@sortno", clsXmlElement.GetAttribute("tmpid"));
