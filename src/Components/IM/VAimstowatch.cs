@@ -523,18 +523,18 @@ namespace renrato.Components.IM
             resultDoc.Load(new StringReader(ConvertXml.initData));
             xnl = xmldoc.SelectNodes("//Table1");
             IEnumerator em = xnl.GetEnumerator();
-            xmlrowset = (XmlElement)resultDoc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
+            xmlrowset = resultDoc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
             while (em.MoveNext())
             {
                 lnode = (XmlNode)em.Current;
                 eln = lnode.GetEnumerator();
-                xmlrow = (XmlElement)resultDoc.CreateElement("z", "row", "#RowsetSchema");
+                xmlrow = resultDoc.CreateElement("z", "row", "#RowsetSchema");
                 while (eln.MoveNext())
                 {
                     lcnode = (XmlNode)eln.Current;
                     xmlrow.SetAttribute(lcnode.Name, lcnode.InnerText);
                 }
-                xmlrowset.AppendChild((XmlNode)xmlrow);
+                xmlrowset.AppendChild(xmlrow);
             }
             resultDoc.DocumentElement.AppendChild(xmlrowset);
             xmldoc = null;
