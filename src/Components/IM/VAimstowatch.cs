@@ -36,7 +36,7 @@ namespace renrato.Components.IM
         private static object islock = new object(); 
         public static string SaveItem(XmlDocument xmldoc, string dbstr )
         {
-            string result = "";
+            string sql = "";
             string fromdate = "";
             string todate = "";
             string refno=""; 
@@ -65,10 +65,10 @@ namespace renrato.Components.IM
                 switch (node.GetAttribute("editmode"))
                 {
                     case "1" :
-                        result = "insert into aststowatch(refno,fvendno,tvendno,fromdate,todate,frompartno,topartno,frommattp,tomattp,fromabc,toabc,remark,createby,lasteditby,times,pagetime,days,histday,sortby,isoutdata,hostno,docno) values(" 
+                        sql = "insert into aststowatch(refno,fvendno,tvendno,fromdate,todate,frompartno,topartno,frommattp,tomattp,fromabc,toabc,remark,createby,lasteditby,times,pagetime,days,histday,sortby,isoutdata,hostno,docno) values(" 
                         + "@refno,@fvendno,@tvendno,@fromdate,@todate,@frompartno,@topartno,@frommattp,@tomattp,@fromabc,@toabc,@remark,@createby,@lasteditby,"
                         + "@times,@pagetime,@days,@histday,@sortby,@isoutdata,@hostno,@docno)";
-                        command.CommandText = result;
+                        command.CommandText = sql;
                         command.Parameters.Clear();
                         command.Parameters.AddWithValue("@refno", node.GetAttribute("refno"));
                         command.Parameters.AddWithValue("@fvendno", node.GetAttribute("fvendno"));
@@ -97,13 +97,13 @@ namespace renrato.Components.IM
                         break;
 
                     case "2":
-                        result = "update aststowatch set fvendno=@fvendno,tvendno=@tvendno,fromdate=@fromdate,todate=@todate"
+                        sql = "update aststowatch set fvendno=@fvendno,tvendno=@tvendno,fromdate=@fromdate,todate=@todate"
                             + ",frompartno=@frompartno,topartno=@topartno,frommattp=@frommattp,tomattp=@tomattp"
                             + ",fromabc=@fromabc,toabc=@toabc,remark=@remark,lasteditby=@lasteditby"
                             + ",times=@times,pagetime=@pagetime,days=@days,sortby = @sortby,histday=@histday"
                             + ",isoutdata=@isoutdata,hostno=@hostno,docno=@docno"
                             + ",lasteditdt=getdate() where refno=@refno";
-                        command.CommandText = result;
+                        command.CommandText = sql;
                         command.Parameters.Clear();
                         command.Parameters.AddWithValue("@fvendno", node.GetAttribute("fvendno"));
                         command.Parameters.AddWithValue("@tvendno", node.GetAttribute("tvendno"));
