@@ -373,16 +373,16 @@ namespace renrato.Components.IM
         public static string SaveUser(XmlDocument lDom, string DBStr)
         {
             XmlElement ele;
-            String resultAppCode = "";
+            String refno = "";
             SqlCommand tmpCmd = SqlHelper.GetTranCommand1(DBStr);
             try
             {
                 tmpCmd.CommandType = System.Data.CommandType.Text;
                 var l_Ns = ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
                 ele = (XmlElement)lDom.SelectSingleNode("//z:row", l_Ns);
-                resultAppCode = ele.GetAttribute("refno");
+                refno = ele.GetAttribute("refno");
                 tmpCmd.Parameters.Clear();
-                tmpCmd.Parameters.AddWithValue("@refno", resultAppCode);
+                tmpCmd.Parameters.AddWithValue("@refno", refno);
                 tmpCmd.CommandText = "delete aimpscapacityuser where refno=@refno";
                 tmpCmd.ExecuteNonQuery();
                 //保存明细
@@ -395,7 +395,7 @@ namespace renrato.Components.IM
                         tmpCmd.CommandText = "insert aimpscapacityuser(refno,sortno,userno,display,lasteditby)"
                             + "values(@refno,@sortno,@userno,@display,@lasteditby)";
                         tmpCmd.Parameters.Clear();
-                        tmpCmd.Parameters.AddWithValue("@refno", resultAppCode);
+                        tmpCmd.Parameters.AddWithValue("@refno", refno);
                         tmpCmd.Parameters.AddWithValue("@sortno", ele.GetAttribute("tmpid"));
                         tmpCmd.Parameters.AddWithValue("@userno", ele.GetAttribute("userno"));
                         tmpCmd.Parameters.AddWithValue("@display", ele.GetAttribute("display"));
@@ -404,7 +404,7 @@ namespace renrato.Components.IM
                     }
                 }
                 SqlHelper.SqlCommit(tmpCmd);
-                return "ok" + ":" + resultAppCode;
+                return "ok" + ":" + refno;
             }
             catch (Exception e1)
             {
