@@ -312,9 +312,8 @@ namespace renrato.Components.IM
                                     {
                                         newrow.SetAttribute("apstype", ele.GetAttribute("apstype"));
                                         newrow.SetAttribute("apsdesc", ele.GetAttribute("apsdesc"));
-                                        targetNode = (XmlNode)xmldoc.SelectSingleNode("//rs:data", ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable));
-                                        XmlNode importNode = null; importNode = xmldoc.ImportNode(newrow, true);
-                                        targetNode.AppendChild(importNode);
+                                        targetNode = xmldoc.SelectSingleNode("//rs:data", ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable));
+                                        targetNode.AppendChild(xmldoc.ImportNode(newrow, true));
                                         newrow = xmldoc.CreateElement("z", "row", "#RowsetSchema");
                                         nn = 1;
                                     }
@@ -328,9 +327,8 @@ namespace renrato.Components.IM
                                     {
                                         newrow.SetAttribute("apstype", dsdist.Tables[0].Rows[m][0].ToString());
                                         newrow.SetAttribute("apsdesc", apsdesc);
-                                        targetNode = (XmlNode)xmldoc.SelectSingleNode("//rs:data", ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable));
-                                        XmlNode importNode = null; importNode = xmldoc.ImportNode(newrow, true);
-                                        targetNode.AppendChild(importNode);
+                                        targetNode = xmldoc.SelectSingleNode("//rs:data", ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable));
+                                        targetNode.AppendChild(xmldoc.ImportNode(newrow, true));
                                         newrow = xmldoc.CreateElement("z", "row", "#RowsetSchema");
                                         nn = 1;
                                     }
