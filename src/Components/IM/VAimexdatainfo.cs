@@ -538,8 +538,8 @@ namespace renrato.Components.IM
             pnode = rsdoc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
 
             //获取XML文档根节点的所有子节点
-            XmlNodeList ienum2 = xmldoc.DocumentElement.ChildNodes;
-            System.Collections.IEnumerator ienum3 = ienum2.GetEnumerator();
+            XmlNodeList nodeList = xmldoc.DocumentElement.ChildNodes;
+            System.Collections.IEnumerator ienum3 = nodeList.GetEnumerator();
             while (ienum3.MoveNext())
             {
                 node = (XmlNode)ienum3.Current; //第一个节点
