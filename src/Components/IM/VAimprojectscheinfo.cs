@@ -48,7 +48,7 @@ namespace renrato.Components.IM
         /// <returns></returns>
         public static string SaveItem(XmlDocument xmldoc, string dbstr)
         {
-            string SQLCmd = "";
+            string strSql = "";
             string fduedt = "";
             string tduedt = "";
             string seqno = "";
@@ -80,7 +80,7 @@ namespace renrato.Components.IM
                 switch (elem.GetAttribute("editmode"))
                 {
                     case "1":
-                        SQLCmd = "insert into aimprojectscheinfoh(refno,fduedt,tduedt,fpartno,tpartno,remark,createby,lasteditby,times,pagetime,days,histday,sortby,isgreen,isblue,isyellow,isred,fbatno,tbatno,cwidth,ranks,ifshowppartno,levs,routetype1,routetype2,pagesize,ifshowpdqty,ifshownoqty,fvendno,tvendno,isdeptdesc) values(N'"
+                        strSql = "insert into aimprojectscheinfoh(refno,fduedt,tduedt,fpartno,tpartno,remark,createby,lasteditby,times,pagetime,days,histday,sortby,isgreen,isblue,isyellow,isred,fbatno,tbatno,cwidth,ranks,ifshowppartno,levs,routetype1,routetype2,pagesize,ifshowpdqty,ifshownoqty,fvendno,tvendno,isdeptdesc) values(N'"
                                         + elem.GetAttribute("refno") + "',N'"
                                         + fduedt + "',N'"
                                         + tduedt + "',N'"
@@ -112,11 +112,11 @@ namespace renrato.Components.IM
                                         + elem.GetAttribute("fvendno") + "','"
                                         + elem.GetAttribute("tvendno") + "',"
                                         + TypeCheck.ToDouble(elem.GetAttribute("isdeptdesc")) + ")";
-                        SqlCmd.CommandText = SQLCmd;
+                        SqlCmd.CommandText = strSql;
                         SqlCmd.ExecuteNonQuery();
                         break;
                     case "2":
-                        SQLCmd = "update aimprojectscheinfoh set fduedt=N'"
+                        strSql = "update aimprojectscheinfoh set fduedt=N'"
                                         + fduedt + "',tduedt=N'"
                                         + tduedt + "',fpartno=N'"
                                         + elem.GetAttribute("fpartno") + "',tpartno=N'"
@@ -147,7 +147,7 @@ namespace renrato.Components.IM
                                         + elem.GetAttribute("tvendno") + "',isdeptdesc="
                                         + TypeCheck.ToDouble(elem.GetAttribute("isdeptdesc")) + ",lasteditdt=getdate() where refno='"
                                         + elem.GetAttribute("refno") + "'";
-                        SqlCmd.CommandText = SQLCmd;
+                        SqlCmd.CommandText = strSql;
                         SqlCmd.ExecuteNonQuery();
                         break;
                     case "3":
