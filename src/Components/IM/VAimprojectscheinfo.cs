@@ -51,7 +51,7 @@ namespace renrato.Components.IM
             string strSql = "";
             string fduedt = "";
             string tduedt = "";
-            string seqno = "";
+            string refno = "";
             string Msg;
             SqlCommand SqlCmd = SqlHelper.GetTranCommand1(dbstr);
             try
@@ -76,7 +76,7 @@ namespace renrato.Components.IM
                 {
                     tduedt = elem.GetAttribute("tduedt");
                 }
-                seqno = elem.GetAttribute("refno");
+                refno = elem.GetAttribute("refno");
                 switch (elem.GetAttribute("editmode"))
                 {
                     case "1":
@@ -164,7 +164,7 @@ namespace renrato.Components.IM
                 }
 
                 SqlHelper.SqlCommit(SqlCmd);
-                Msg = "ok:" + seqno;
+                Msg = "ok:" + refno;
             }
             catch (Exception ex)
             {
