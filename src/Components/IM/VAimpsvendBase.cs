@@ -159,9 +159,9 @@ namespace renrato.Components.IM
                 hCmd.CommandText = "select hostno,docno,times,showdays from apdApsvendBaseh where refno=@refno";
                 hCmd.CommandType = CommandType.Text;
                 hAdapter = new SqlDataAdapter(hCmd);
-                DataSet hset = new DataSet();
-                hAdapter.Fill(hset);
-                DataRow head = hset.Tables[0].Rows[0];
+                DataSet headSet = new DataSet();
+                hAdapter.Fill(headSet);
+                DataRow head = headSet.Tables[0].Rows[0];
 
                 if (!IsCurrent(hCmd, head))
                 {
