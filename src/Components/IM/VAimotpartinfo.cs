@@ -27,11 +27,11 @@ namespace renrato.Components.IM
             try
             {
                
-                DataSet istaff =  SqlHelper.ExecuteDataset(dbstr, 
+                DataSet lds =  SqlHelper.ExecuteDataset(dbstr, 
                     CommandType.Text,  
                     @"select * from aimotpartinfoh where refno=@refno",
                     new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
-                return ConvertXml.NodesToAttributes2(istaff);
+                return ConvertXml.NodesToAttributes2(lds);
         
             }
             catch (Exception ex)
@@ -326,18 +326,18 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
             System.Xml.XmlDocument myDoc = new System.Xml.XmlDocument();
             try
             {
-                string sqlwhere;
-                DataSet myExecCommand;
+                string mysql;
+                DataSet myheadSet;
                 //检查审核人员
-                sqlwhere = "select top 1 refno from aimotpartinfouser where refno=@refno";
-                myExecCommand = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, sqlwhere,
+                mysql = "select top 1 refno from aimotpartinfouser where refno=@refno";
+                myheadSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, mysql,
                     new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
-                sqlwhere = "select a.*,b.lname as username from aimotpartinfouser a left outer join asyuser b on a.userno=b.userno " +
+                mysql = "select a.*,b.lname as username from aimotpartinfouser a left outer join asyuser b on a.userno=b.userno " +
                    " where refno=@refno";
-                DataSet mydataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, sqlwhere,
+                DataSet mydataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, mysql,
                     new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
-                myDoc = ConvertXml.AddChildNodes(myExecCommand, mydataSet);
-                myExecCommand.Dispose();
+                myDoc = ConvertXml.AddChildNodes(myheadSet, mydataSet);
+                myheadSet.Dispose();
                 mydataSet.Dispose();
                 return myDoc.InnerXml;
             }
