@@ -65,7 +65,7 @@ namespace renrato.Components.IM
             string sql = "";
             string fduedt = "";
             string tduedt = "";
-            string tmpnewrefno = "";
+            string refno = "";
             SqlCommand dbcom = SqlHelper.GetTranCommand1(dbstr);
             try
             {
@@ -91,7 +91,7 @@ namespace renrato.Components.IM
                 {
                     tduedt = xe.GetAttribute("tduedt");
                 }
-                tmpnewrefno = xe.GetAttribute("refno");
+                refno = xe.GetAttribute("refno");
 
                 switch (xe.GetAttribute("editmode"))
                 {
@@ -122,7 +122,7 @@ namespace renrato.Components.IM
                         break;
                 }
                 SqlHelper.SqlCommit(dbcom);
-                return "ok:" + tmpnewrefno;
+                return "ok:" + refno;
             }
             catch (Exception e)
             {
