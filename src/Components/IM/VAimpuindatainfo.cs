@@ -137,9 +137,9 @@ namespace renrato.Components.IM
 				thecmd.CommandText = "select hostno,docno,times from aimpuindatainfoh where refno=@refno";
 				thecmd.CommandType = CommandType.Text;
 				thead = new SqlDataAdapter(thecmd);
-				DataSet ch = new DataSet();
-				thead.Fill(ch);
-				times = TypeCheck.ToDouble(ch.Tables[0].Rows[0]["times"]);
+				DataSet headDs = new DataSet();
+				thead.Fill(headDs);
+				times = TypeCheck.ToDouble(headDs.Tables[0].Rows[0]["times"]);
 
 				thecmd.CommandText = "select max(createdt) from  aimpuindatainfoi where refno=@refno";
 				recdt = thecmd.ExecuteScalar();
@@ -183,29 +183,29 @@ namespace renrato.Components.IM
 							else
 							{
 								//以下是读 EXCEL的数据
-								if (ch.Tables[0].Rows.Count > 0 && ch.Tables[0].Rows[0]["hostno"].ToString() == "")
+								if (headDs.Tables[0].Rows.Count > 0 && headDs.Tables[0].Rows[0]["hostno"].ToString() == "")
 								{
 									SqlHelper.SqlRollback(thecmd);
 									str = "請先選擇共享目錄!";
 									return str;
 								}
 
-								if (ch.Tables[0].Rows.Count > 0 && ch.Tables[0].Rows[0]["docno"].ToString() == "")
+								if (headDs.Tables[0].Rows.Count > 0 && headDs.Tables[0].Rows[0]["docno"].ToString() == "")
 								{
 									SqlHelper.SqlRollback(thecmd);
 									str = "請先選擇數據文檔!";
 									return str;
 								}
 
-								if (ch.Tables[0].Rows.Count > 0)
+								if (headDs.Tables[0].Rows.Count > 0)
 								{
 									thecmd.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno=@hostno";
-									thecmd.Parameters.AddWithValue("@hostno", ch.Tables[0].Rows[0]["hostno"]);
+									thecmd.Parameters.AddWithValue("@hostno", headDs.Tables[0].Rows[0]["hostno"]);
 									thecmd.CommandType = CommandType.Text;
 									thead = new SqlDataAdapter(thecmd);
-									DataSet chh = new DataSet();
-									thead.Fill(chh);
-									if (chh.Tables[0].Rows.Count == 0)
+									DataSet hostDs = new DataSet();
+									thead.Fill(hostDs);
+									if (hostDs.Tables[0].Rows.Count == 0)
 									{
 										SqlHelper.SqlRollback(thecmd);
 										str = "共享目錄信息不存在!";
@@ -213,12 +213,12 @@ namespace renrato.Components.IM
 									}
 
 									thecmd.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno=@docno order by b.style";
-									thecmd.Parameters.AddWithValue("@docno", ch.Tables[0].Rows[0]["docno"]);
+									thecmd.Parameters.AddWithValue("@docno", headDs.Tables[0].Rows[0]["docno"]);
 									thecmd.CommandType = CommandType.Text;
 									thead = new SqlDataAdapter(thecmd);
-									DataSet chhs = new DataSet();
-									thead.Fill(chhs);
-									if (chhs.Tables[0].Rows.Count == 0)
+									DataSet docDs = new DataSet();
+									thead.Fill(docDs);
+									if (docDs.Tables[0].Rows.Count == 0)
 									{
 										SqlHelper.SqlRollback(thecmd);
 										str = "數據文檔信息不存在";
@@ -229,18 +229,18 @@ namespace renrato.Components.IM
 									thecmd.CommandText = "delete aimpuindatainfoi where refno=@refno";
 									thecmd.ExecuteNonQuery();
 
-									string tipath = @"\\" + chh.Tables[0].Rows[0][0].ToString() + "/" + chh.Tables[0].Rows[0][1].ToString();
+									string dirpath = @"\\" + hostDs.Tables[0].Rows[0][0].ToString() + "/" + hostDs.Tables[0].Rows[0][1].ToString();
 
 									string filepath = string.Empty;
-									for (int i = 0; i < chhs.Tables[0].Rows.Count; i++)
+									for (int i = 0; i < docDs.Tables[0].Rows.Count; i++)
 									{
-										if (chhs.Tables[0].Rows[i][0].ToString() == "0")
+										if (docDs.Tables[0].Rows[i][0].ToString() == "0")
 										{
-											filepath = Path.Combine(tipath, chhs.Tables[0].Rows[i][1].ToString());
-											DataTable ctn = ExcelHelper.Query(filepath, chhs.Tables[0].Rows[i][2].ToString());
-											for (int dd = 0; dd < ctn.Rows.Count; dd++)
+											filepath = Path.Combine(dirpath, docDs.Tables[0].Rows[i][1].ToString());
+											DataTable dt = ExcelHelper.Query(filepath, docDs.Tables[0].Rows[i][2].ToString());
+											for (int dd = 0; dd < dt.Rows.Count; dd++)
 											{
-												DataRow row = ctn.Rows[dd];
+												DataRow row = dt.Rows[dd];
 												thecmd.CommandText = "insert into aimpuindatainfoi(refno,puno,partno,partdesc,sizes,pudate,puqty,batno,ingetdate,ingetqty,inchkdate,inchkqty,instodate,instoqty,ingettype,inchktype,instotype,shiptoname) values "
 													+ "(@refno,@puno,@partno,@partdesc,@sizes,@pudate,@puqty,@batno,@ingetdate,@ingetqty,@inchkdate,@inchkqty,@instodate,@instoqty,@ingettype,@inchktype,@instotype,@shiptoname)";
 												SqlParameter[] rowpars = {
@@ -303,10 +303,10 @@ namespace renrato.Components.IM
 				thecmd.CommandText = "select a.* from aimpuindatainfoi a where a.refno=@refno" + strsql;
 				thecmd.CommandType = CommandType.Text;
 				thead = new SqlDataAdapter(thecmd);
-				DataSet chss = new DataSet();
-				thead.Fill(chss);
+				DataSet rptDs = new DataSet();
+				thead.Fill(rptDs);
 				SqlHelper.SqlCommit(thecmd);
-				str=ConvertXml.NodesToAttributes2(chss);
+				str=ConvertXml.NodesToAttributes2(rptDs);
 			}
 			catch(Exception er)
 			{
@@ -324,10 +324,10 @@ namespace renrato.Components.IM
 				DataSet pDs = SqlHelper.ExecuteDataset(DBStr,CommandType.Text,"select top 1 refno from aimpuindatainfouser where refno=@refno", new SqlParameter("@refno", refno ?? ""));
 			
 				string Sql = "select a.*,b.lname as username from aimpuindatainfouser a left outer join asyuser b on a.userno=b.userno  where refno=@refno";
-				DataSet ctn = SqlHelper.ExecuteDataset(DBStr,CommandType.Text,Sql, new SqlParameter("@refno", refno ?? ""));
-				pDom = ConvertXml.AddChildNodes(pDs, ctn);  
+				DataSet userDs = SqlHelper.ExecuteDataset(DBStr,CommandType.Text,Sql, new SqlParameter("@refno", refno ?? ""));
+				pDom = ConvertXml.AddChildNodes(pDs, userDs);  
 				pDs.Dispose();
-				ctn.Dispose();
+				userDs.Dispose();
 				return pDom.InnerXml; 
 			}
 			catch
@@ -391,8 +391,8 @@ namespace renrato.Components.IM
 				thecmd.CommandText = "select * from aimpuindatainfouser where refno=@refno and userno=@userno and display=1";
 				thecmd.Parameters.AddWithValue("@refno", refno ?? "");
 				thecmd.Parameters.AddWithValue("@userno", userno);
-				object i = thecmd.ExecuteScalar();
-				if(i==null) return "none";
+				object obj = thecmd.ExecuteScalar();
+				if(obj==null) return "none";
 				else return "one";
 			}
 			catch
