@@ -34,7 +34,7 @@ namespace renrato.Components.IM
 		//生产订单查询记录保存
 		public static string SaveItem(XmlDocument xmldoc,string dbstr)
 		{
-			string pStrResult="";
+			string strsql="";
 			string fduedt="",tduedt="",strrefno="";
 			SqlCommand cmd= SqlHelper.GetTranCommand1(dbstr);
 			try
@@ -62,8 +62,8 @@ namespace renrato.Components.IM
 				switch (ele.GetAttribute("editmode")) 
 				{
 					case "1":
-						pStrResult="insert into aimorderotinfoh(refno,fcustno,tcustno,fduedt,tduedt,fpartno,tpartno,fbatno,tbatno,remark,createby,lasteditby,times,pagetime,histday,days,sortby,isgreen,isblue,isyellow,isred) values(@refno,@fcustno,@tcustno,@fduedt,@tduedt,@fpartno,@tpartno,@fbatno,@tbatno,@remark,@createby,@lasteditby,@times,@pagetime,@histday,@days,@sortby,@isgreen,@isblue,@isyellow,@isred)";
-						cmd.CommandText=pStrResult;
+						strsql="insert into aimorderotinfoh(refno,fcustno,tcustno,fduedt,tduedt,fpartno,tpartno,fbatno,tbatno,remark,createby,lasteditby,times,pagetime,histday,days,sortby,isgreen,isblue,isyellow,isred) values(@refno,@fcustno,@tcustno,@fduedt,@tduedt,@fpartno,@tpartno,@fbatno,@tbatno,@remark,@createby,@lasteditby,@times,@pagetime,@histday,@days,@sortby,@isgreen,@isblue,@isyellow,@isred)";
+						cmd.CommandText=strsql;
 						cmd.Parameters.Clear();
 						cmd.Parameters.Add("@refno",SqlDbType.NVarChar).Value=ele.GetAttribute("refno");
 						cmd.Parameters.Add("@fcustno",SqlDbType.NVarChar).Value=ele.GetAttribute("fcustno");
@@ -89,8 +89,8 @@ namespace renrato.Components.IM
 						cmd.ExecuteNonQuery();
 						break;
 					case "2":
-						pStrResult="update aimorderotinfoh set fcustno=@fcustno,tcustno=@tcustno,fduedt=@fduedt,tduedt=@tduedt,fpartno=@fpartno,tpartno=@tpartno,fbatno=@fbatno,tbatno=@tbatno,remark=@remark,lasteditby=@lasteditby,times=@times,pagetime=@pagetime,histday=@histday,days=@days,sortby = @sortby,isgreen=@isgreen,isblue=@isblue,isyellow=@isyellow,isred=@isred,lasteditdt=getdate() where refno=@refno";
-						cmd.CommandText=pStrResult;
+						strsql="update aimorderotinfoh set fcustno=@fcustno,tcustno=@tcustno,fduedt=@fduedt,tduedt=@tduedt,fpartno=@fpartno,tpartno=@tpartno,fbatno=@fbatno,tbatno=@tbatno,remark=@remark,lasteditby=@lasteditby,times=@times,pagetime=@pagetime,histday=@histday,days=@days,sortby = @sortby,isgreen=@isgreen,isblue=@isblue,isyellow=@isyellow,isred=@isred,lasteditdt=getdate() where refno=@refno";
+						cmd.CommandText=strsql;
 						cmd.Parameters.Clear();
 						cmd.Parameters.Add("@fcustno",SqlDbType.NVarChar).Value=ele.GetAttribute("fcustno");
 						cmd.Parameters.Add("@tcustno",SqlDbType.NVarChar).Value=ele.GetAttribute("tcustno");
@@ -335,17 +335,17 @@ namespace renrato.Components.IM
 		{
 
 			XmlElement lRow;
-			string pStrResult="0";
+			string strrefno="0";
 			SqlCommand cmd=SqlHelper.GetTranCommand1(DBStr);
 			try
 			{
 				cmd.CommandType=CommandType.Text;
 				XmlNamespaceManager nsmgr=ConvertXml.getNamespaceManager_rsz(lDom.NameTable);
 				lRow= (XmlElement)lDom.SelectSingleNode("//z:row",nsmgr);
-				pStrResult=lRow.GetAttribute("refno");
+				strrefno=lRow.GetAttribute("refno");
 				cmd.CommandText="delete aimorderotinfohuser where refno=@refno";
 				cmd.Parameters.Clear();
-				cmd.Parameters.Add("@refno",SqlDbType.VarChar).Value=pStrResult;
+				cmd.Parameters.Add("@refno",SqlDbType.VarChar).Value=strrefno;
 				cmd.ExecuteNonQuery();
 				XmlNodeList nd=lDom.SelectNodes("//z:row/z:row",nsmgr);
 				if (lRow.GetAttribute("editmode")!="3")
@@ -355,7 +355,7 @@ namespace renrato.Components.IM
 						lRow=(XmlElement)nd[i];
 						cmd.CommandText="insert aimorderotinfohuser(refno,sortno,userno,display,lasteditby)"+ "values( @refno,@sortno,@userno,@display,@lasteditby)";
 						cmd.Parameters.Clear();
-						cmd.Parameters.Add("@refno",SqlDbType.VarChar).Value=pStrResult;
+						cmd.Parameters.Add("@refno",SqlDbType.VarChar).Value=strrefno;
 						cmd.Parameters.Add("@sortno",SqlDbType.NVarChar).Value=lRow.GetAttribute("tmpid");
 						cmd.Parameters.Add("@userno",SqlDbType.NVarChar).Value=lRow.GetAttribute("userno");
 						cmd.Parameters.Add("@display",SqlDbType.Float).Value=TypeCheck.ToDouble(lRow.GetAttribute("display"));
@@ -364,7 +364,7 @@ namespace renrato.Components.IM
 					}
 				}
 				SqlHelper.SqlCommit(cmd);
-				return "ok:"+pStrResult;
+				return "ok:"+strrefno;
 			}
 			catch (Exception)
 			{
