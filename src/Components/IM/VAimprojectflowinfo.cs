@@ -39,8 +39,8 @@ namespace renrato.Components.IM
         public static string SaveItem(System.Xml.XmlDocument xmldoc,string dbstr)
         {
             string strsql="";
-            string oldduedt = "";
-            string duedt="";
+            string fduedt = "";
+            string tduedt="";
             string strrefno="";
             SqlCommand cmd = com.midarex.elvavan.DataAccessLayer.SqlHelper.GetTranCommand1(dbstr);
             try
@@ -54,19 +54,19 @@ namespace renrato.Components.IM
                 // date part. Shorter values pass through unchanged.
                 if (rowln.GetAttribute("fduedt").Length > 10)
                 {
-                    oldduedt = rowln.GetAttribute("fduedt").Substring(0, 10);
+                    fduedt = rowln.GetAttribute("fduedt").Substring(0, 10);
                 }
                 else
                 {
-                    oldduedt = rowln.GetAttribute("fduedt");
+                    fduedt = rowln.GetAttribute("fduedt");
                 }
                 if (rowln.GetAttribute("tduedt").Length > 10)
                 {
-                    duedt = rowln.GetAttribute("tduedt").Substring(0, 10);
+                    tduedt = rowln.GetAttribute("tduedt").Substring(0, 10);
                 }
                 else
                 {
-                    duedt = rowln.GetAttribute("tduedt");
+                    tduedt = rowln.GetAttribute("tduedt");
                 }
                 strrefno = rowln.GetAttribute("refno");
 
@@ -77,8 +77,8 @@ namespace renrato.Components.IM
                         cmd.CommandText = strsql;
                         cmd.Parameters.Clear();
                         cmd.Parameters.AddWithValue("@refno", rowln.GetAttribute("refno"));
-                        cmd.Parameters.AddWithValue("@fduedt", oldduedt);
-                        cmd.Parameters.AddWithValue("@tduedt", duedt);
+                        cmd.Parameters.AddWithValue("@fduedt", fduedt);
+                        cmd.Parameters.AddWithValue("@tduedt", tduedt);
                         cmd.Parameters.AddWithValue("@fpartno", rowln.GetAttribute("fpartno"));
                         cmd.Parameters.AddWithValue("@tpartno", rowln.GetAttribute("tpartno"));
                         cmd.Parameters.AddWithValue("@fbatno", rowln.GetAttribute("fbatno"));
@@ -106,8 +106,8 @@ namespace renrato.Components.IM
                         + ",lasteditdt=getdate() where refno=@refno";
                         cmd.CommandText = strsql;
                         cmd.Parameters.Clear();
-                        cmd.Parameters.AddWithValue("@fduedt", oldduedt);
-                        cmd.Parameters.AddWithValue("@tduedt", duedt);
+                        cmd.Parameters.AddWithValue("@fduedt", fduedt);
+                        cmd.Parameters.AddWithValue("@tduedt", tduedt);
                         cmd.Parameters.AddWithValue("@fpartno", rowln.GetAttribute("fpartno"));
                         cmd.Parameters.AddWithValue("@tpartno", rowln.GetAttribute("tpartno"));
                         cmd.Parameters.AddWithValue("@fbatno", rowln.GetAttribute("fbatno"));
