@@ -166,7 +166,7 @@ namespace renrato.Components.IM
             myadapter = new SqlDataAdapter(myCommand);
             ds = new DataSet();
             myadapter.Fill(ds);            
-            rptXml = (XmlDocument)ConvertXml.NodesToAttributes(ds);
+            rptXml = ConvertXml.NodesToAttributes(ds);
             #endregion
             #region 圖表標題-最大/最小值等
 
@@ -175,7 +175,7 @@ namespace renrato.Components.IM
             myadapter = new SqlDataAdapter(myCommand);
             ds = new DataSet();
             myadapter.Fill(ds);
-            backDocPartno = (XmlDocument)ConvertXml.NodesToAttributes(ds);
+            backDocPartno = ConvertXml.NodesToAttributes(ds);
             #endregion
             #region 均值
             myCommand.CommandText = "select convert(varchar(10),chkdate,121) as chkdt,* from aimpdabilityinfoi where refno=@refno order by partno,ppartno,chkdesc,chkdate";
@@ -183,7 +183,7 @@ namespace renrato.Components.IM
             myadapter = new SqlDataAdapter(myCommand);
             ds = new DataSet();
             myadapter.Fill(ds);            
-            backDocAvg = (XmlDocument)ConvertXml.NodesToAttributes(ds);            
+            backDocAvg = ConvertXml.NodesToAttributes(ds);            
             #endregion
 
             #region 先填充料號
