@@ -34,7 +34,7 @@ namespace renrato.Components.IM
 			{
 				if(hostip != null)
 				{
-					ls_wsdl = hostip.ToString().Trim();
+					ls_wsdl = hostip.Trim();
 				}
 				
 				if(ls_wsdl.StartsWith("/"))
