@@ -191,7 +191,7 @@ namespace renrato.Components.IM
 			try
 			{
 				XmlElement xmlelem,xmlelemp,xmlelemx,xmlelemi,xmlelemii;
-				XmlNode xnode,xnode2;
+				XmlNode xnode;
 				XmlNodeList xnl,xnlseriesname,xnlchild;
 				DateTime currentdt=new DateTime();
 				object oscalar;
@@ -199,7 +199,6 @@ namespace renrato.Components.IM
 				int i,j,k,n,ix,iy;
 				DataSet ds2;
 				int y,z;
-				XmlNode importednode;
 				//取得选择模式，检验模式，统计分钟数，统计样品数，并将@refno的fchkdate，tchkdate的值和前台传入的检验日期一致
 				cmd.CommandText="select selectmode,chkmode,analysistype,numsheets from aimcpkinfoh where refno=@refno";
 				cmd.CommandType=CommandType.Text;
@@ -382,16 +381,12 @@ namespace renrato.Components.IM
 						}
 
 						//加图表
-						xnode2=null;
 						// The chart belongs to s_xmldsetchild and must be imported before it can
 						// join the item row; the item row is then imported again into s_rst under
 						// its column row.
-						xnode2=s_xmldap.ImportNode(xnode,true);
-						xmlelemx.AppendChild(xnode2);
+						xmlelemx.AppendChild(s_xmldap.ImportNode(xnode,true));
 						//将图表数据加载到分栏中去
-						importednode=null;
-						importednode=s_rst.ImportNode(xmlelemx,true);
-						xmlelem.AppendChild(importednode);
+						xmlelem.AppendChild(s_rst.ImportNode(xmlelemx,true));
 					}
 				}
 				// The date update and the procedure's writes are only kept when the whole report
