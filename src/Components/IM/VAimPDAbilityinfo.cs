@@ -127,7 +127,7 @@ namespace renrato.Components.IM
         System.Data.SqlClient.SqlDataAdapter myadapter = null;
         DataSet ds = new DataSet();
         XmlElement ele,ele2, ele3, ele4e, ele5e;
-        XmlNode graphNode, graphNode2;
+        XmlNode graphNode;
         XmlNodeList cpknodes, valuenodes, valuenodes2;
 
         SqlCommand myCommand = SqlHelper.GetTranCommand1(dbstr);
@@ -265,13 +265,9 @@ namespace renrato.Components.IM
                         ele.AppendChild(ele2);                       
                     }
                     //把chartDocXml的node轉入xmldoc並串在一起
-                    graphNode2 = null;
-                    graphNode2 = backDocPartno.ImportNode(graphNode, true);
-                    ele5e.AppendChild(graphNode2);
+                    ele5e.AppendChild(backDocPartno.ImportNode(graphNode, true));
 
-                    XmlNode xn = null;
-                    xn = rptXml.ImportNode(ele5e, true);
-                    ele4e.AppendChild(xn);
+                    ele4e.AppendChild(rptXml.ImportNode(ele5e, true));
                 }    
             }
             #endregion                     
