@@ -122,8 +122,7 @@ namespace renrato.Components.IM
 				conn.Dispose();
 				throw;
 			}
-			OleDbCommand cmd = conn.CreateCommand();
-			return cmd;
+			return conn.CreateCommand();
 		}
 
 		/// <summary>Closes the connection of a command from GetCommand.</summary>
