@@ -241,7 +241,7 @@ namespace renrato.Components.IM
 
                 objDataAdapter = new SqlDataAdapter(TranCommad);
                 DataSet dsh = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(dsh);
+                objDataAdapter.Fill(dsh);
 
                 if (analysistype == "0")
                 {
@@ -278,7 +278,7 @@ namespace renrato.Components.IM
                         TranCommad.CommandType = CommandType.Text;
                         objDataAdapter = new SqlDataAdapter(TranCommad);
                         DataSet dsh1 = new DataSet();
-                        ((DataAdapter)objDataAdapter).Fill(dsh1);
+                        objDataAdapter.Fill(dsh1);
                         if (dsh1.Tables[0].Rows.Count == 0)
                         {
                             SqlHelper.SqlRollback(TranCommad);
@@ -289,7 +289,7 @@ namespace renrato.Components.IM
                         TranCommad.CommandType = CommandType.Text;
                         objDataAdapter = new SqlDataAdapter(TranCommad);
                         DataSet dso = new DataSet();
-                        ((DataAdapter)objDataAdapter).Fill(dso);
+                        objDataAdapter.Fill(dso);
                         if (dso.Tables[0].Rows.Count == 0)
                         {
                             SqlHelper.SqlRollback(TranCommad);
@@ -393,7 +393,7 @@ namespace renrato.Components.IM
 
                 objDataAdapter = new SqlDataAdapter(TranCommad);
                 DataSet dsp = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(dsp);
+                objDataAdapter.Fill(dsp);
                 bool needanalysis = true;
                 if (dsp.Tables[0].Rows.Count > 0 && !Convert.IsDBNull(dsp.Tables[0].Rows[0]["maxdt"]))
                 {
@@ -438,7 +438,7 @@ namespace renrato.Components.IM
 
                 objDataAdapter = new SqlDataAdapter(TranCommad);
                 DataSet ds2 = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(ds2);
+                objDataAdapter.Fill(ds2);
                 XmlDoc = ConvertXml.NodesToAttributes(ds2);
 
                 XmlNodeList nodelist = XmlDoc.SelectNodes("//rs:data/z:row", ConvertXml.getNamespaceManager_rsz(XmlDoc.NameTable));
@@ -449,7 +449,7 @@ namespace renrato.Components.IM
 
                 objDataAdapter = new SqlDataAdapter(TranCommad);
                 DataSet ds1 = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(ds1);
+                objDataAdapter.Fill(ds1);
                 XmlDoc1 = ConvertXml.NodesToAttributes(ds1);
                 for (int i = 0; i < nodelist.Count; i++)
                 {
@@ -535,7 +535,7 @@ namespace renrato.Components.IM
                     }
                 }
 
-                ele1 = (XmlElement)XmlDoc.CreateElement("pageinfo");
+                ele1 = XmlDoc.CreateElement("pageinfo");
                 ele1.SetAttribute("pageno", Convert.ToString(pageno));
                 ele1.SetAttribute("recordcount", Convert.ToString(resultobj));
                 XmlDoc.DocumentElement.AppendChild(ele1);
@@ -578,7 +578,7 @@ namespace renrato.Components.IM
                 objCommand.CommandType = CommandType.Text;
                 objDataAdapter = new SqlDataAdapter(objCommand);
                 DataSet ds2 = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(ds2);
+                objDataAdapter.Fill(ds2);
                 XmlDoc = ConvertXml.NodesToAttributes(ds2);
                 rootnode = XmlDoc.SelectSingleNode("//rs:data", ConvertXml.getNamespaceManager_rsz(XmlDoc.NameTable));
                 XmlNodeList nodelist = XmlDoc.SelectNodes("//rs:data/z:row", ConvertXml.getNamespaceManager_rsz(XmlDoc.NameTable));
@@ -586,7 +586,7 @@ namespace renrato.Components.IM
                 objCommand.CommandType = CommandType.Text;
                 objDataAdapter.SelectCommand = objCommand;
                 DataSet dsh = new DataSet();
-                ((DataAdapter)objDataAdapter).Fill(dsh);
+                objDataAdapter.Fill(dsh);
 
                 objCommand.CommandText = "select count(*) from apdProcessInfoii where refno=@refno and oseqno=@oseqno";
                 Object resultobj = objCommand.ExecuteScalar();
@@ -607,7 +607,7 @@ namespace renrato.Components.IM
                     objCommand.CommandType = CommandType.Text;
                     objDataAdapter = new SqlDataAdapter(objCommand);
                     ds = new DataSet();
-                    ((DataAdapter)objDataAdapter).Fill(ds);
+                    objDataAdapter.Fill(ds);
                     XmlDoc1 = ConvertXml.NodesToAttributes(ds);
                     //取行次
                     nodelistr1 = XmlDoc1.SelectNodes("//z:row", ConvertXml.getNamespaceManager_rsz(XmlDoc1.NameTable));
