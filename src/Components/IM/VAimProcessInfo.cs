@@ -712,7 +712,7 @@ namespace renrato.Components.IM
             {
                 if (strurl != null)
                 {
-                    strservice  = strurl.ToString().Trim();
+                    strservice  = strurl.Trim();
                 }
                 if (strservice.StartsWith("/"))
                 {

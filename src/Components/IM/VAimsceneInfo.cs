@@ -496,7 +496,7 @@ namespace renrato.Components.IM
                     string tWebUrl = string.Empty;
 
                     if (webUrl != null)
-                        tWebUrl = webUrl.ToString().Trim();
+                        tWebUrl = webUrl.Trim();
                     if (tWebUrl.StartsWith("/"))
                         tWebUrl = tWebUrl.Substring(1);
                     if (tWebUrl.ToLower().StartsWith("http://") == false && tWebUrl.ToLower().StartsWith("https://") == false)
