@@ -863,13 +863,13 @@ namespace renrato.Components.IM
 
                 DataSet ds = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, strSql, new SqlParameter[] { new SqlParameter("@pdseqno", pdseqno ?? "") });
 
-                XmlDocument csffDom = new XmlDocument();
+                XmlDocument xmldoc = new XmlDocument();
 
-                csffDom.LoadXml(ConvertXml.NodesToAttributes2(ds));
+                xmldoc.LoadXml(ConvertXml.NodesToAttributes2(ds));
 
-                XmlNamespaceManager xmlNamespaceMgr = ConvertXml.getNamespaceManager_rsz(csffDom.NameTable);
+                XmlNamespaceManager xmlNamespaceMgr = ConvertXml.getNamespaceManager_rsz(xmldoc.NameTable);
 
-                XmlNodeList xmlNodes = csffDom.SelectNodes("//z:row", xmlNamespaceMgr);
+                XmlNodeList xmlNodes = xmldoc.SelectNodes("//z:row", xmlNamespaceMgr);
 
                 XmlElement row = null;
                 for (int i = 0; i < xmlNodes.Count; i++)
@@ -923,7 +923,7 @@ namespace renrato.Components.IM
 
                 ds.Dispose();
 
-                return csffDom.InnerXml;
+                return xmldoc.InnerXml;
             }
             catch (Exception e)
             {
