@@ -808,8 +808,7 @@ namespace renrato.Components.IM
 
         private static XmlDocument NodesToAttributes(DataSet ds)
         {
-            System.Xml.XmlDataDocument xmldoc = new System.Xml.XmlDataDocument(ds);
-            return NodesToAttributes(xmldoc);
+            return NodesToAttributes(new System.Xml.XmlDataDocument(ds));
         }
 
 
