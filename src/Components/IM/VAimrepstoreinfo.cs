@@ -607,26 +607,26 @@ namespace renrato.Components.IM
             XmlNode s = null;
             IEnumerator ilist = null;
             XmlElement ele = null;
-            XmlElement err = null;
+            XmlElement row = null;
 
             XmlDocument newxmldoc = new XmlDocument();
             newxmldoc.Load(new StringReader(ConvertXml.initData));
             //改资料结构
             XmlNodeList xmlnodelist = xmldoc.SelectNodes("//Table1");
             IEnumerator xmlnodelistenum = xmlnodelist.GetEnumerator();
-            ele = (XmlElement)newxmldoc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
+            ele = newxmldoc.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset");
             while (xmlnodelistenum.MoveNext())
             {
                 ss = (XmlNode)xmlnodelistenum.Current;
                 ilist = ss.GetEnumerator();
-                err = (XmlElement)newxmldoc.CreateElement("z", "row", "#RowsetSchema");
+                row = newxmldoc.CreateElement("z", "row", "#RowsetSchema");
                 while (ilist.MoveNext())
                 {
                     s = (XmlNode)ilist.Current;
-                    err.SetAttribute(s.Name, s.InnerText);
+                    row.SetAttribute(s.Name, s.InnerText);
 
                 }
-                ele.AppendChild(err);
+                ele.AppendChild(row);
             }
             newxmldoc.DocumentElement.AppendChild(ele);
             xmldoc = null;
