@@ -121,7 +121,7 @@ namespace renrato.Components.IM
         public static string GetRpt(string refno, string fvendno, string tvendno,string sortby,string isoutdata, int pageno, int pagesize,string analysistype, string dbstr)
         {
             XmlDocument Xmldoc = new XmlDocument();
-            SqlDataAdapter cmd = null;
+            SqlDataAdapter adapter = null;
             DataSet ds = new DataSet();
             double times = 0;
             DateTime maxdt=Convert.ToDateTime("1900-01-01");
@@ -132,9 +132,9 @@ namespace renrato.Components.IM
                 cmd1.CommandText = "select hostno,docno,times,isoutdata from apdrepstoreinfoh where refno=@refno";
                 cmd1.CommandType = CommandType.Text;
                 ResetParameters(cmd1, refno);
-                cmd = new SqlDataAdapter(cmd1);
+                adapter = new SqlDataAdapter(cmd1);
                 DataSet dshost = new DataSet();
-                cmd.Fill(dshost);
+                adapter.Fill(dshost);
                 if (analysistype == "0")
                 {
                     if (!System.Convert.ToBoolean(dshost.Tables[0].Rows[0]["isoutdata"]))
@@ -162,9 +162,9 @@ namespace renrato.Components.IM
                         cmd1.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno=@hostno";
                         cmd1.CommandType = CommandType.Text;
                         cmd1.Parameters.Add(Param("@hostno", Convert.ToString(dshost.Tables[0].Rows[0]["hostno"])));
-                        cmd = new SqlDataAdapter(cmd1);
+                        adapter = new SqlDataAdapter(cmd1);
                         DataSet dscomp = new DataSet();
-                        cmd.Fill(dscomp);
+                        adapter.Fill(dscomp);
                         if (dscomp.Tables[0].Rows.Count == 0)
                         {
                             SqlHelper.SqlRollback(cmd1);
@@ -174,9 +174,9 @@ namespace renrato.Components.IM
                         cmd1.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno=@docno order by b.style";
                         cmd1.CommandType = CommandType.Text;
                         cmd1.Parameters.Add(Param("@docno", Convert.ToString(dshost.Tables[0].Rows[0]["docno"])));
-                        cmd = new SqlDataAdapter(cmd1);
+                        adapter = new SqlDataAdapter(cmd1);
                         DataSet ds2dc = new DataSet();
-                        cmd.Fill(ds2dc);
+                        adapter.Fill(ds2dc);
                         if (ds2dc.Tables[0].Rows.Count == 0)
                         {
                             SqlHelper.SqlRollback(cmd1);
@@ -238,9 +238,9 @@ namespace renrato.Components.IM
                 cmd1.CommandText = "select maxdt=max(createdt),mindt=min(createdt) from  apdrepstoreinfoi where refno=@refno and sortno>" + pageno * pagesize + " and sortno<=" + (pageno + 1) * pagesize;
                 cmd1.CommandType = CommandType.Text;
                 ResetParameters(cmd1, refno);
-                cmd = new SqlDataAdapter(cmd1);
+                adapter = new SqlDataAdapter(cmd1);
                 DataSet dsmaxdt = new DataSet();
-                cmd.Fill(dsmaxdt);
+                adapter.Fill(dsmaxdt);
                 bool isCached = false;
                 if (dsmaxdt.Tables[0].Rows.Count > 0 && !Convert.IsDBNull(dsmaxdt.Tables[0].Rows[0]["maxdt"]))
                 {
@@ -283,9 +283,9 @@ namespace renrato.Components.IM
                     cmd1.CommandText = "select a.*,ppartdesc=a.tmpcol1,psizes=a.tmpcol2,vendname=a.tmpcol3 from apdrepstoreinfoi a where a.refno=@refno and a.sortno>" + pageno * pagesize + " and a.sortno<=" + (pageno + 1) * pagesize + " order by a.sortno";
                 }
                 cmd1.CommandType = CommandType.Text;
-                cmd = new SqlDataAdapter(cmd1);
+                adapter = new SqlDataAdapter(cmd1);
                 ds = new DataSet();
-                cmd.Fill(ds);
+                adapter.Fill(ds);
                 Xmldoc = ConvertXml.NodesToAttributes(ds);
                 XmlElement te = Xmldoc.CreateElement("pageinfo");
                 te.SetAttribute("pageno", Convert.ToString(pageno));
@@ -304,7 +304,7 @@ namespace renrato.Components.IM
 
         public static string GetMatList(string refno,string seqno,string dbstr)
         {
-            SqlDataAdapter cmd = null;
+            SqlDataAdapter adapter = null;
             SqlCommand cmd1 = SqlHelper.GetTranCommand1(dbstr);
 
             try
@@ -313,10 +313,10 @@ namespace renrato.Components.IM
                 cmd1.CommandText = "apdrepstoremat_sp";
                 cmd1.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
                 cmd1.Parameters.Add("@seqno", SqlDbType.VarChar, 39).Value = seqno;
-                cmd = new SqlDataAdapter();
+                adapter = new SqlDataAdapter();
                 DataSet ds = new DataSet();
-                cmd.SelectCommand = cmd1;
-                cmd.Fill(ds);
+                adapter.SelectCommand = cmd1;
+                adapter.Fill(ds);
                 cmd1.CommandType = CommandType.Text;
                 cmd1.Parameters.Clear();
 
@@ -640,7 +640,7 @@ namespace renrato.Components.IM
             string fdate, string tdate, string fduedt, string tduedt, string ppartno, string dbstr)
         {
             XmlDocument Xmldoc = new XmlDocument();
-            SqlDataAdapter cmd = null;
+            SqlDataAdapter adapter = null;
             DataSet ds = new DataSet();
             string swhere = "";
             SqlCommand cmd1 = SqlHelper.GetTranCommand1(dbstr);
@@ -724,9 +724,9 @@ namespace renrato.Components.IM
                     cmd1.CommandText = "select a.*,ppartdesc=a.tmpcol1,psizes=a.tmpcol2,vendname=a.tmpcol3 from apdrepstoreinfoi a where a.refno=@refno and a.sortno>" + pageno * pagesize + " and a.sortno<=" + (pageno + 1) * pagesize + " order by a.sortno";
                 }
                 cmd1.CommandType = CommandType.Text;
-                cmd = new SqlDataAdapter(cmd1);
+                adapter = new SqlDataAdapter(cmd1);
                 ds = new DataSet();
-                cmd.Fill(ds);
+                adapter.Fill(ds);
                 Xmldoc = ConvertXml.NodesToAttributes(ds);
                 XmlElement te = Xmldoc.CreateElement("pageinfo");
                 te.SetAttribute("pageno", Convert.ToString(pageno));
