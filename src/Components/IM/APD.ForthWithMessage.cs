@@ -278,8 +278,7 @@ namespace renrato.Components.IM
                                 dt = ExcelHelper.Query(fname, mydataset2.Tables[0].Rows[i][2].ToString());
                                 for (int j = 0; j < dt.Rows.Count; j++)
                                 {
-                                    Guid oseqno = Guid.NewGuid();
-                                    string cseqno = oseqno.ToString();
+                                    string cseqno = Guid.NewGuid().ToString();
                                     mySqlCommand.CommandText = "insert into apdforthwithmesssagei(refno,custno,odno,planno,batno,partno,ordqty,planqty,duedt,sttype,battype,pdtype,putype,iqctype,gttype,pqctype,oqctype,ottype,gptype,custname,partdesc,seqno) values (@refno,@custno,@odno,@planno,@batno,@partno,@ordqty,@planqty,@duedt,@sttype,@battype,@pdtype,@putype,@iqctype,@gttype,@pqctype,@oqctype,@ottype,@gptype,@custname,@partdesc,'" + cseqno + "')";
                                     mySqlCommand.Parameters.AddWithValue("@custno", dt.Rows[j]["custno"].ToString());
                                     mySqlCommand.Parameters.AddWithValue("@odno", dt.Rows[j]["odno"].ToString());
