@@ -55,7 +55,7 @@ namespace renrato.alroto.IM
         Session["DBStr"] = VAimProcessInfo.DesDecrypt(Request.QueryString["dbstr1"].Replace("'", "+"));
         Session.Timeout = 90;
       }
-      DataSet ds = SqlHelper.ExecuteDataset((string)Session["DBStr"],CommandType.Text,"select times,pagetime,days,histday,fromdate,todate,fromduedt,toduedt,sortby,cwidth,ranks,ifshowppartno,pagesize,isgreen,isblue,isyellow,isred,ifshowpdqty,ifshownoqty,iscustname,isodref,isoutdata from apdProcessInfoh where refno=@refno", new SqlParameter("@refno", (object)refno ?? string.Empty));
+      DataSet ds = SqlHelper.ExecuteDataset((string)Session["DBStr"],CommandType.Text,"select times,pagetime,days,histday,fromdate,todate,fromduedt,toduedt,sortby,cwidth,ranks,ifshowppartno,pagesize,isgreen,isblue,isyellow,isred,ifshowpdqty,ifshownoqty,iscustname,isodref,isoutdata from apdProcessInfoh where refno=@refno", new SqlParameter("@refno", refno ?? string.Empty));
       if(ds.Tables[0].Rows.Count>0)
       {
         timess = ds.Tables[0].Rows[0]["times"].ToString();
