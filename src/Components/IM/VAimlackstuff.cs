@@ -105,9 +105,9 @@ namespace renrato.Components.IM
 				thecmd.Parameters.AddWithValue("@refno", refno ?? "");
 				thecmd.CommandText = "select hostno,docno,times,isoutdata from apdpdlackstuffh where refno=@refno";
 				thead = new SqlDataAdapter(thecmd);
-				DataSet ch = new DataSet();
-				thead.Fill(ch);
-				double times = TypeCheck.ToDouble(ch.Tables[0].Rows[0]["times"]);
+				DataSet headDs = new DataSet();
+				thead.Fill(headDs);
+				double times = TypeCheck.ToDouble(headDs.Tables[0].Rows[0]["times"]);
 
 				lock (islock)
 				{
@@ -123,7 +123,7 @@ namespace renrato.Components.IM
 						thecmd.ExecuteNonQuery();
 						thecmd.Parameters.Clear();
 
-						if (ch.Tables[0].Rows[0]["isoutdata"] == DBNull.Value || !Convert.ToBoolean(ch.Tables[0].Rows[0]["isoutdata"]))
+						if (headDs.Tables[0].Rows[0]["isoutdata"] == DBNull.Value || !Convert.ToBoolean(headDs.Tables[0].Rows[0]["isoutdata"]))
 						{
 							thecmd.CommandType = CommandType.StoredProcedure;
 							thecmd.CommandText = "aimpdlackstuff_sp";
@@ -134,30 +134,30 @@ namespace renrato.Components.IM
 						else
 						{
 							//以下是读 EXCEL的数据
-							if (ch.Tables[0].Rows[0]["hostno"].ToString() == "")
+							if (headDs.Tables[0].Rows[0]["hostno"].ToString() == "")
 							{
 								SqlHelper.SqlRollback(thecmd);
 								return "error:請先選擇共享目錄!";
 							}
-							if (ch.Tables[0].Rows[0]["docno"].ToString() == "")
+							if (headDs.Tables[0].Rows[0]["docno"].ToString() == "")
 							{
 								SqlHelper.SqlRollback(thecmd);
 								return "error:請先選擇數據文檔!";
 							}
 							thecmd.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno=@hostno";
-							thecmd.Parameters.AddWithValue("@hostno", ch.Tables[0].Rows[0]["hostno"]);
-							DataSet chh = new DataSet();
-							new SqlDataAdapter(thecmd).Fill(chh);
-							if (chh.Tables[0].Rows.Count == 0)
+							thecmd.Parameters.AddWithValue("@hostno", headDs.Tables[0].Rows[0]["hostno"]);
+							DataSet hostDs = new DataSet();
+							new SqlDataAdapter(thecmd).Fill(hostDs);
+							if (hostDs.Tables[0].Rows.Count == 0)
 							{
 								SqlHelper.SqlRollback(thecmd);
 								return "error:共享目錄信息不存在!";
 							}
 							thecmd.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno=@docno order by b.style";
-							thecmd.Parameters.AddWithValue("@docno", ch.Tables[0].Rows[0]["docno"]);
-							DataSet chhs = new DataSet();
-							new SqlDataAdapter(thecmd).Fill(chhs);
-							if (chhs.Tables[0].Rows.Count == 0)
+							thecmd.Parameters.AddWithValue("@docno", headDs.Tables[0].Rows[0]["docno"]);
+							DataSet docDs = new DataSet();
+							new SqlDataAdapter(thecmd).Fill(docDs);
+							if (docDs.Tables[0].Rows.Count == 0)
 							{
 								SqlHelper.SqlRollback(thecmd);
 								return "error:數據文檔信息不存在";
@@ -167,15 +167,15 @@ namespace renrato.Components.IM
 							thecmd.Parameters.AddWithValue("@refno", refno);
 							thecmd.CommandText = "delete apdpdlackstuffi where refno=@refno";
 							thecmd.ExecuteNonQuery();
-							string tipath = @"\\" + chh.Tables[0].Rows[0][0].ToString() + "/" + chh.Tables[0].Rows[0][1].ToString();
-							for (int i = 0; i < chhs.Tables[0].Rows.Count; i++)
+							string dirpath = @"\\" + hostDs.Tables[0].Rows[0][0].ToString() + "/" + hostDs.Tables[0].Rows[0][1].ToString();
+							for (int i = 0; i < docDs.Tables[0].Rows.Count; i++)
 							{
-								if (chhs.Tables[0].Rows[i][0].ToString() != "0")
+								if (docDs.Tables[0].Rows[i][0].ToString() != "0")
 									continue;
-								DataTable ctn = ExcelHelper.Query(Path.Combine(tipath, chhs.Tables[0].Rows[i][1].ToString()), chhs.Tables[0].Rows[i][2].ToString());
+								DataTable dt = ExcelHelper.Query(Path.Combine(dirpath, docDs.Tables[0].Rows[i][1].ToString()), docDs.Tables[0].Rows[i][2].ToString());
 								thecmd.CommandText = "insert into apdpdlackstuffi(refno,pdno,batno,vendno,duedt,ppartno,partno,partdesc,sizes,reqqty,recqty,lackqty,style,createdt) "
 									+ "values(@refno,@pdno,@batno,@vendno,@duedt,@ppartno,@partno,@partdesc,@sizes,@reqqty,@recqty,@lackqty,@style,getdate())";
-								foreach (DataRow row in ctn.Rows)
+								foreach (DataRow row in dt.Rows)
 								{
 									thecmd.Parameters.Clear();
 									thecmd.Parameters.AddWithValue("@refno", refno);
@@ -208,10 +208,10 @@ namespace renrato.Components.IM
 				thecmd.Parameters.AddWithValue("@refno", refno ?? "");
 				thecmd.CommandText = "select a.*,vendname=isnull(b.shortname,'') from apdpdlackstuffi a left outer join aacvend b on a.vendno=b.vendno where a.refno=@refno" + strsql;
 				thead = new SqlDataAdapter(thecmd);
-				DataSet chss = new DataSet();
-				thead.Fill(chss);
+				DataSet rptDs = new DataSet();
+				thead.Fill(rptDs);
 				SqlHelper.SqlCommit(thecmd);
-				str = ConvertXml.NodesToAttributes2(chss);
+				str = ConvertXml.NodesToAttributes2(rptDs);
 			}
 			catch (Exception er)
 			{
