@@ -30,7 +30,7 @@ namespace renrato.Components.IM
                 DataSet lds =  SqlHelper.ExecuteDataset(dbstr, 
                     CommandType.Text,  
                     @"select * from aimotpartinfoh where refno=@refno",
-                    new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
+                    new SqlParameter[] { new SqlParameter("@refno", refno ?? "") });
                 return ConvertXml.NodesToAttributes2(lds);
         
             }
@@ -155,7 +155,7 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
             SqlCommand lcm = SqlHelper.GetTranCommand1(dbstr);
             try
             {
-                lcm.Parameters.AddWithValue("@refno", (object)refno ?? "");
+                lcm.Parameters.AddWithValue("@refno", refno ?? "");
                 lcm.CommandText = "select isoutdata,times,days,histday from aimotpartinfoh where refno=@refno";
                 lcm.CommandType = CommandType.Text;
                 ltda = new SqlDataAdapter(lcm);
@@ -252,7 +252,7 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
                                     {
                                         SqlCommand icm = new SqlCommand("insert into aimotpartinfoi(refno,custno,custname,partno,partdesc,sizes,otnoteno,senddate,odno,batno,qty,unitdesc,flowstate,flowdate,comment,note,remark,goodqty,bafilename,odfilename,pdfilename,pdpicname) values (@refno,@custno,@custname,@partno,@partdesc,@sizes,@otnoteno,@senddate,@odno,@batno,@qty,@unitdesc,@flowstate,@flowdate,@comment,@note,@remark,@goodqty,@bafilename,@odfilename,@pdfilename,@pdpicname)", lcm.Connection, lcm.Transaction);
                                         icm.CommandType = CommandType.Text;
-                                        icm.Parameters.AddWithValue("@refno", (object)refno ?? "");
+                                        icm.Parameters.AddWithValue("@refno", refno ?? "");
                                         icm.Parameters.AddWithValue("@custno", dt.Rows[j]["custno"].ToString());
                                         icm.Parameters.AddWithValue("@custname", dt.Rows[j]["custname"].ToString());
                                         icm.Parameters.AddWithValue("@partno", dt.Rows[j]["partno"].ToString());
@@ -331,11 +331,11 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
                 //检查审核人员
                 mysql = "select top 1 refno from aimotpartinfouser where refno=@refno";
                 myheadSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, mysql,
-                    new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
+                    new SqlParameter[] { new SqlParameter("@refno", refno ?? "") });
                 mysql = "select a.*,b.lname as username from aimotpartinfouser a left outer join asyuser b on a.userno=b.userno " +
                    " where refno=@refno";
                 DataSet mydataSet = SqlHelper.ExecuteDataset(DBStr, CommandType.Text, mysql,
-                    new SqlParameter[] { new SqlParameter("@refno", (object)refno ?? "") });
+                    new SqlParameter[] { new SqlParameter("@refno", refno ?? "") });
                 myDoc = ConvertXml.AddChildNodes(myheadSet, mydataSet);
                 myheadSet.Dispose();
                 mydataSet.Dispose();
@@ -398,7 +398,7 @@ picno=@picno,cwidth=@cwidth,pagesize=@pagesize,lasteditdt=getdate()
                     return "one";
                 else
                 {
-                    myCommand.Parameters.AddWithValue("@refno", (object)refno ?? "");
+                    myCommand.Parameters.AddWithValue("@refno", refno ?? "");
                     myCommand.Parameters.AddWithValue("@userno", userno);
                     myCommand.CommandText = "select * from aimotpartinfouser where refno=@refno and userno=@userno and display=1";
                     if (myCommand.ExecuteScalar() == null)
