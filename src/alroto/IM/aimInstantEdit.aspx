@@ -19,7 +19,7 @@
 <td><input name="lockdate<%=n%>" type="date"></td>
 <td><% if (n != 7) { %><input name="vendno<%=n%>" size="10"><% } %></td>
 <td><% if (n == 3) { %><%=Tag("storerange")%> <input name="fstoreno3" size="8"> <%=Tag("to")%> <input name="tstoreno3" size="8">
-	<%=Tag("storetype")%> <select name="storetype"><option value=""></option><asp:Literal id="ltVendtype" runat="server" /></select><% } %>
+	<%=Tag("storetype")%> <select name="storetype"><option value=""></option><asp:Literal id="ltStoretype" runat="server" /></select><% } %>
 <% if (n == 7) { %><%=Tag("ctrange")%> <input name="fctno7" size="10"> <%=Tag("to")%> <input name="tctno7" size="10"><% } %></td></tr>
 <% } %>
 </table>

@@ -14,7 +14,7 @@ namespace renrato.alroto.IM
 	{
 		protected string refno="";
 	
-		protected System.Web.UI.WebControls.Literal ltVendtype;
+		protected System.Web.UI.WebControls.Literal ltStoretype;
 
 		private void Page_Load(object sender, System.EventArgs e)
 		{
@@ -24,12 +24,12 @@ namespace renrato.alroto.IM
 			Page_Load();
 			DataSet rs = com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteDataset(this.DBStr,System.Data.CommandType.Text,"select storetpno=ltrim(rtrim(storetpno)),storetpdesc from aststoretype");
 			
-			string vendtypeStr="";
+			string storetypeStr="";
 
 			for(int i=0;i<rs.Tables[0].Rows.Count;i++)
-				vendtypeStr+="<option value=\""+rs.Tables[0].Rows[i][0]+"\">"+rs.Tables[0].Rows[i][1]+"</option>";
+				storetypeStr+="<option value=\""+rs.Tables[0].Rows[i][0]+"\">"+rs.Tables[0].Rows[i][1]+"</option>";
 
-			ltVendtype.Text=vendtypeStr;
+			ltStoretype.Text=storetypeStr;
 			
 			LoadLanguageTags("IM");
 		}
