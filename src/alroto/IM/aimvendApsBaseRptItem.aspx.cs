@@ -18,13 +18,11 @@ namespace renrato.alroto.IM
 	public class aimvendApsBaseRptItem : System.Web.UI.Page
 	{
 
-		// Fields
 		protected string refno = "";
 		protected string fromdate = "";
 		protected string todate = "";
 		protected string selectmode = "";
 		protected string isoutdata = "";
-		// Methods
 		private void Page_Load(object sender, EventArgs e)
 		{
 			this.refno = base.Request.QueryString["refno"];
