@@ -232,75 +232,75 @@ namespace renrato.Components.IM
             Object resultobj = null;
             string lrefno = SqlStr(refno);
 
-            SqlCommand TranCommad = SqlHelper.GetTranCommand1(dbstr);
+            SqlCommand TranCommand = SqlHelper.GetTranCommand1(dbstr);
             try
             {
                 //讀取參數
-                TranCommad.CommandText = "select hostseqno,docno,times,ranks,isgreen,isblue,isyellow,isred,isoutdata,sortby from apdProcessInfoh where refno='" + lrefno + "'";
-                TranCommad.CommandType = CommandType.Text;
+                TranCommand.CommandText = "select hostseqno,docno,times,ranks,isgreen,isblue,isyellow,isred,isoutdata,sortby from apdProcessInfoh where refno='" + lrefno + "'";
+                TranCommand.CommandType = CommandType.Text;
 
-                objDataAdapter = new SqlDataAdapter(TranCommad);
+                objDataAdapter = new SqlDataAdapter(TranCommand);
                 DataSet dsh = new DataSet();
                 objDataAdapter.Fill(dsh);
 
                 if (analysistype == "0")
                 {
-                    TranCommad.CommandText = "update apdProcessInfoh set fromdate='" + SqlStr(fromdate)
+                    TranCommand.CommandText = "update apdProcessInfoh set fromdate='" + SqlStr(fromdate)
                         + "',fromduedt='" + SqlStr(fromduedt)
                         + "',todate='" + SqlStr(todate)
                         + "',toduedt='" + SqlStr(toduedt)
                         + "'  where refno='" + lrefno + "'";
-                    TranCommad.ExecuteNonQuery();
+                    TranCommand.ExecuteNonQuery();
 
                     if (Convert.ToBoolean(dsh.Tables[0].Rows[0]["isoutdata"]) == false)
                     {
-                        TranCommad.CommandType = CommandType.StoredProcedure;
-                        TranCommad.CommandText = "aimProcessInfo_sp";
-                        TranCommad.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
-                        TranCommad.ExecuteNonQuery();
-                        TranCommad.CommandType = CommandType.Text;
-                        TranCommad.Parameters.Clear();
+                        TranCommand.CommandType = CommandType.StoredProcedure;
+                        TranCommand.CommandText = "aimProcessInfo_sp";
+                        TranCommand.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
+                        TranCommand.ExecuteNonQuery();
+                        TranCommand.CommandType = CommandType.Text;
+                        TranCommand.Parameters.Clear();
                     }
                     else
                     {
                         if (dsh.Tables[0].Rows.Count > 0 && dsh.Tables[0].Rows[0]["hostseqno"].ToString() == "")
                         {
-                            SqlHelper.SqlRollback(TranCommad);
+                            SqlHelper.SqlRollback(TranCommand);
                             return "請先選擇共享目錄!";
                         }
                         if (dsh.Tables[0].Rows.Count > 0 && dsh.Tables[0].Rows[0]["docno"].ToString() == "")
                         {
-                            SqlHelper.SqlRollback(TranCommad);
+                            SqlHelper.SqlRollback(TranCommand);
                             return "請先選擇數據文檔!";
                         }
 
-                        TranCommad.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno='" + dsh.Tables[0].Rows[0]["hostseqno"] + "'";
-                        TranCommad.CommandType = CommandType.Text;
-                        objDataAdapter = new SqlDataAdapter(TranCommad);
+                        TranCommand.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno='" + dsh.Tables[0].Rows[0]["hostseqno"] + "'";
+                        TranCommand.CommandType = CommandType.Text;
+                        objDataAdapter = new SqlDataAdapter(TranCommand);
                         DataSet dsh1 = new DataSet();
                         objDataAdapter.Fill(dsh1);
                         if (dsh1.Tables[0].Rows.Count == 0)
                         {
-                            SqlHelper.SqlRollback(TranCommad);
+                            SqlHelper.SqlRollback(TranCommand);
                             return "共享目錄信息不存在!";
                         }
 
-                        TranCommad.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno='" + dsh.Tables[0].Rows[0]["docno"] + "' order by b.style";
-                        TranCommad.CommandType = CommandType.Text;
-                        objDataAdapter = new SqlDataAdapter(TranCommad);
+                        TranCommand.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno='" + dsh.Tables[0].Rows[0]["docno"] + "' order by b.style";
+                        TranCommand.CommandType = CommandType.Text;
+                        objDataAdapter = new SqlDataAdapter(TranCommand);
                         DataSet dso = new DataSet();
                         objDataAdapter.Fill(dso);
                         if (dso.Tables[0].Rows.Count == 0)
                         {
-                            SqlHelper.SqlRollback(TranCommad);
+                            SqlHelper.SqlRollback(TranCommand);
                             return "數據文檔信息不存在";
                         }
 
-                        TranCommad.CommandText = "delete apdProcessInfoi where refno='" + lrefno + "'";
-                        TranCommad.ExecuteNonQuery();
+                        TranCommand.CommandText = "delete apdProcessInfoi where refno='" + lrefno + "'";
+                        TranCommand.ExecuteNonQuery();
 
-                        TranCommad.CommandText = "delete apdProcessInfoii where refno='" + lrefno + "'";
-                        TranCommad.ExecuteNonQuery();
+                        TranCommand.CommandText = "delete apdProcessInfoii where refno='" + lrefno + "'";
+                        TranCommand.ExecuteNonQuery();
 
                         //開始插入數據
                         string gs_glServerName, tabstr, markstr;
@@ -320,22 +320,22 @@ namespace renrato.Components.IM
                                     System.Guid seqno = System.Guid.NewGuid();
                                     string seqnostr = seqno.ToString();
 
-                                    TranCommad.CommandText = "insert into apdProcessInfoi(refno,custno,odno,batno,partno,ordqty,duedt,odref,seqno,custname,partdesc,sizes) values (@refno,@custno,@odno,@batno,@partno,@ordqty,@duedt,@odref,@seqno,@custname,@partdesc,@sizes)";
-                                    TranCommad.Parameters.Clear();
-                                    TranCommad.Parameters.AddWithValue("@refno", refno ?? "");
-                                    TranCommad.Parameters.AddWithValue("@custno", ordwt1.Rows[j]["custno"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@odno", ordwt1.Rows[j]["odno"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@batno", ordwt1.Rows[j]["batno"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@partno", ordwt1.Rows[j]["partno"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@ordqty", TypeCheck.ToDouble(ordwt1.Rows[j]["ordqty"]));
-                                    TranCommad.Parameters.AddWithValue("@duedt", Convert.ToDateTime(ordwt1.Rows[j]["duedt"]).ToString("yyyy-MM-dd"));
-                                    TranCommad.Parameters.AddWithValue("@odref", ordwt1.Rows[j]["odref"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@seqno", seqnostr);
-                                    TranCommad.Parameters.AddWithValue("@custname", ordwt1.Rows[j]["custname"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@partdesc", ordwt1.Rows[j]["partdesc"].ToString());
-                                    TranCommad.Parameters.AddWithValue("@sizes", ordwt1.Rows[j]["sizes"].ToString());
-                                    TranCommad.ExecuteNonQuery();
-                                    TranCommad.Parameters.Clear();
+                                    TranCommand.CommandText = "insert into apdProcessInfoi(refno,custno,odno,batno,partno,ordqty,duedt,odref,seqno,custname,partdesc,sizes) values (@refno,@custno,@odno,@batno,@partno,@ordqty,@duedt,@odref,@seqno,@custname,@partdesc,@sizes)";
+                                    TranCommand.Parameters.Clear();
+                                    TranCommand.Parameters.AddWithValue("@refno", refno ?? "");
+                                    TranCommand.Parameters.AddWithValue("@custno", ordwt1.Rows[j]["custno"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@odno", ordwt1.Rows[j]["odno"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@batno", ordwt1.Rows[j]["batno"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@partno", ordwt1.Rows[j]["partno"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@ordqty", TypeCheck.ToDouble(ordwt1.Rows[j]["ordqty"]));
+                                    TranCommand.Parameters.AddWithValue("@duedt", Convert.ToDateTime(ordwt1.Rows[j]["duedt"]).ToString("yyyy-MM-dd"));
+                                    TranCommand.Parameters.AddWithValue("@odref", ordwt1.Rows[j]["odref"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@seqno", seqnostr);
+                                    TranCommand.Parameters.AddWithValue("@custname", ordwt1.Rows[j]["custname"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@partdesc", ordwt1.Rows[j]["partdesc"].ToString());
+                                    TranCommand.Parameters.AddWithValue("@sizes", ordwt1.Rows[j]["sizes"].ToString());
+                                    TranCommand.ExecuteNonQuery();
+                                    TranCommand.Parameters.Clear();
 
                                     ht.Add(ordwt1.Rows[j]["seqno"], seqnostr);
                                 }
@@ -353,45 +353,45 @@ namespace renrato.Components.IM
                                 {
                                     if (ht.ContainsKey(bomwt2.Rows[j]["oseqno"]))
                                     {
-                                        TranCommad.CommandText = "insert into apdProcessInfoii(refno,sortno,curlevel,ppartno,cpartno,cpartdesc,routetype,oseqno,duedt,qty,style,dook,pdqty) values (@refno,@sortno,@curlevel,@ppartno,@cpartno,@cpartdesc,@routetype,@oseqno,@duedt,@qty,@style,@dook,@pdqty)";
-                                        TranCommad.Parameters.Clear();
-                                        TranCommad.Parameters.AddWithValue("@refno", refno ?? "");
-                                        TranCommad.Parameters.AddWithValue("@sortno", bomwt2.Rows[j]["sortno"]);
-                                        TranCommad.Parameters.AddWithValue("@curlevel", bomwt2.Rows[j]["curlevel"]);
-                                        TranCommad.Parameters.AddWithValue("@ppartno", bomwt2.Rows[j]["ppartno"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@cpartno", bomwt2.Rows[j]["cpartno"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@cpartdesc", bomwt2.Rows[j]["cpartdesc"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@routetype", bomwt2.Rows[j]["routetype"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@oseqno", TypeCheck.ChkSeqno(ht[bomwt2.Rows[j]["oseqno"]].ToString()) ?? "");
-                                        TranCommad.Parameters.AddWithValue("@duedt", Convert.ToDateTime(bomwt2.Rows[j]["duedt"]).ToString("yyyy-MM-dd"));
-                                        TranCommad.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(bomwt2.Rows[j]["qty"]));
-                                        TranCommad.Parameters.AddWithValue("@style", bomwt2.Rows[j]["style"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@dook", bomwt2.Rows[j]["dook"].ToString());
-                                        TranCommad.Parameters.AddWithValue("@pdqty", TypeCheck.ToDouble(bomwt2.Rows[j]["pdqty"]));
-                                        TranCommad.ExecuteNonQuery();
-                                        TranCommad.Parameters.Clear();
+                                        TranCommand.CommandText = "insert into apdProcessInfoii(refno,sortno,curlevel,ppartno,cpartno,cpartdesc,routetype,oseqno,duedt,qty,style,dook,pdqty) values (@refno,@sortno,@curlevel,@ppartno,@cpartno,@cpartdesc,@routetype,@oseqno,@duedt,@qty,@style,@dook,@pdqty)";
+                                        TranCommand.Parameters.Clear();
+                                        TranCommand.Parameters.AddWithValue("@refno", refno ?? "");
+                                        TranCommand.Parameters.AddWithValue("@sortno", bomwt2.Rows[j]["sortno"]);
+                                        TranCommand.Parameters.AddWithValue("@curlevel", bomwt2.Rows[j]["curlevel"]);
+                                        TranCommand.Parameters.AddWithValue("@ppartno", bomwt2.Rows[j]["ppartno"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@cpartno", bomwt2.Rows[j]["cpartno"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@cpartdesc", bomwt2.Rows[j]["cpartdesc"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@routetype", bomwt2.Rows[j]["routetype"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@oseqno", TypeCheck.ChkSeqno(ht[bomwt2.Rows[j]["oseqno"]].ToString()) ?? "");
+                                        TranCommand.Parameters.AddWithValue("@duedt", Convert.ToDateTime(bomwt2.Rows[j]["duedt"]).ToString("yyyy-MM-dd"));
+                                        TranCommand.Parameters.AddWithValue("@qty", TypeCheck.ToDouble(bomwt2.Rows[j]["qty"]));
+                                        TranCommand.Parameters.AddWithValue("@style", bomwt2.Rows[j]["style"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@dook", bomwt2.Rows[j]["dook"].ToString());
+                                        TranCommand.Parameters.AddWithValue("@pdqty", TypeCheck.ToDouble(bomwt2.Rows[j]["pdqty"]));
+                                        TranCommand.ExecuteNonQuery();
+                                        TranCommand.Parameters.Clear();
                                     }
                                 }
                             }
                         }
 
-                        TranCommad.CommandType = CommandType.StoredProcedure;
-                        TranCommad.CommandText = "aimProcessInfosort_sp";
-                        TranCommad.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
-                        TranCommad.Parameters.Add("@sortby", SqlDbType.SmallInt).Value = Convert.ToInt16( dsh.Tables[0].Rows[0]["sortby"]);
-                        TranCommad.Parameters.Add("@sortno", SqlDbType.Int).Value = 0;
-                        TranCommad.ExecuteNonQuery();
-                        TranCommad.CommandType = CommandType.Text;
-                        TranCommad.Parameters.Clear();
+                        TranCommand.CommandType = CommandType.StoredProcedure;
+                        TranCommand.CommandText = "aimProcessInfosort_sp";
+                        TranCommand.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
+                        TranCommand.Parameters.Add("@sortby", SqlDbType.SmallInt).Value = Convert.ToInt16( dsh.Tables[0].Rows[0]["sortby"]);
+                        TranCommand.Parameters.Add("@sortno", SqlDbType.Int).Value = 0;
+                        TranCommand.ExecuteNonQuery();
+                        TranCommand.CommandType = CommandType.Text;
+                        TranCommand.Parameters.Clear();
                     }
                 }
 
                 times = TypeCheck.ToDouble(dsh.Tables[0].Rows[0]["times"]);
-                TranCommad.CommandText = "select maxdt=max(createdt),mindt=min(createdt) from  apdProcessInfoi where refno='" + lrefno + "'"
+                TranCommand.CommandText = "select maxdt=max(createdt),mindt=min(createdt) from  apdProcessInfoi where refno='" + lrefno + "'"
                     + " and sortno>" + (pageno * pagesize) + " and sortno<=" + ((pageno + 1) * pagesize);
-                TranCommad.CommandType = CommandType.Text;
+                TranCommand.CommandType = CommandType.Text;
 
-                objDataAdapter = new SqlDataAdapter(TranCommad);
+                objDataAdapter = new SqlDataAdapter(TranCommand);
                 DataSet dsp = new DataSet();
                 objDataAdapter.Fill(dsp);
                 bool needanalysis = true;
@@ -405,49 +405,49 @@ namespace renrato.Components.IM
                 }
                 if (needanalysis && Convert.ToBoolean(dsh.Tables[0].Rows[0]["isoutdata"]) == false)
                 {
-                    TranCommad.CommandType = CommandType.StoredProcedure;
-                    TranCommad.CommandText = "aimProcessanalysis_sp";
-                    TranCommad.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
-                    TranCommad.Parameters.Add("@pageno", SqlDbType.Int).Value = pageno;
-                    TranCommad.Parameters.Add("@pagesize", SqlDbType.Int).Value = pagesize;
-                    TranCommad.ExecuteNonQuery();
-                    TranCommad.CommandType = CommandType.Text;
-                    TranCommad.Parameters.Clear();
+                    TranCommand.CommandType = CommandType.StoredProcedure;
+                    TranCommand.CommandText = "aimProcessanalysis_sp";
+                    TranCommand.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
+                    TranCommand.Parameters.Add("@pageno", SqlDbType.Int).Value = pageno;
+                    TranCommand.Parameters.Add("@pagesize", SqlDbType.Int).Value = pagesize;
+                    TranCommand.ExecuteNonQuery();
+                    TranCommand.CommandType = CommandType.Text;
+                    TranCommand.Parameters.Clear();
                 }
 
-                TranCommad.CommandText = "select count(*) from apdProcessInfoi where refno='" + lrefno + "'";
-                resultobj = TranCommad.ExecuteScalar();
+                TranCommand.CommandText = "select count(*) from apdProcessInfoi where refno='" + lrefno + "'";
+                resultobj = TranCommand.ExecuteScalar();
                 while (pageno >= (Convert.ToInt32(resultobj) - 1) / pagesize + 1)
                 {
                     pageno = (Convert.ToInt32(resultobj) - 1) / pagesize;
-                    TranCommad.CommandType = CommandType.StoredProcedure;
-                    TranCommad.CommandText = "aimProcessanalysis_sp";
-                    TranCommad.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
-                    TranCommad.Parameters.Add("@pageno", SqlDbType.Int).Value = pageno;
-                    TranCommad.Parameters.Add("@pagesize", SqlDbType.Int).Value = pagesize;
-                    TranCommad.ExecuteNonQuery();
-                    TranCommad.CommandType = CommandType.Text;
-                    TranCommad.Parameters.Clear();
-                    TranCommad.CommandText = "select count(*) from apdProcessInfoi where refno='" + lrefno + "'";
-                    resultobj = TranCommad.ExecuteScalar();
+                    TranCommand.CommandType = CommandType.StoredProcedure;
+                    TranCommand.CommandText = "aimProcessanalysis_sp";
+                    TranCommand.Parameters.Add("@refno", SqlDbType.VarChar, 20).Value = refno;
+                    TranCommand.Parameters.Add("@pageno", SqlDbType.Int).Value = pageno;
+                    TranCommand.Parameters.Add("@pagesize", SqlDbType.Int).Value = pagesize;
+                    TranCommand.ExecuteNonQuery();
+                    TranCommand.CommandType = CommandType.Text;
+                    TranCommand.Parameters.Clear();
+                    TranCommand.CommandText = "select count(*) from apdProcessInfoi where refno='" + lrefno + "'";
+                    resultobj = TranCommand.ExecuteScalar();
                 }
 
-                TranCommad.CommandText = "select a.* from apdProcessInfoi a where a.refno='" + lrefno + "'"
+                TranCommand.CommandText = "select a.* from apdProcessInfoi a where a.refno='" + lrefno + "'"
                     + " and a.sortno>" + (pageno * pagesize) + " and a.sortno<=" + ((pageno + 1) * pagesize) + " order by a.sortno";
-                TranCommad.CommandType = CommandType.Text;
+                TranCommand.CommandType = CommandType.Text;
 
-                objDataAdapter = new SqlDataAdapter(TranCommad);
+                objDataAdapter = new SqlDataAdapter(TranCommand);
                 DataSet ds2 = new DataSet();
                 objDataAdapter.Fill(ds2);
                 XmlDoc = ConvertXml.NodesToAttributes(ds2);
 
                 XmlNodeList nodelist = XmlDoc.SelectNodes("//rs:data/z:row", ConvertXml.getNamespaceManager_rsz(XmlDoc.NameTable));
-                TranCommad.CommandText = "select sortno,curlevel,ppartno,cpartno,cpartdesc,duedt,qty,style,pdqty,oseqno from apdProcessInfoii a where a.refno='" + lrefno + "' and a.dook<>0"
+                TranCommand.CommandText = "select sortno,curlevel,ppartno,cpartno,cpartdesc,duedt,qty,style,pdqty,oseqno from apdProcessInfoii a where a.refno='" + lrefno + "' and a.dook<>0"
                     + " and exists(select seqno from apdProcessInfoi where refno='" + lrefno + "' and sortno>" + (pageno * pagesize) + " and sortno<=" + ((pageno + 1) * pagesize)
                     + " and '{'+convert(varchar(39),seqno)+'}'=a.oseqno) order by a.oseqno,a.sortno";
-                TranCommad.CommandType = CommandType.Text;
+                TranCommand.CommandType = CommandType.Text;
 
-                objDataAdapter = new SqlDataAdapter(TranCommad);
+                objDataAdapter = new SqlDataAdapter(TranCommand);
                 DataSet ds1 = new DataSet();
                 objDataAdapter.Fill(ds1);
                 XmlDoc1 = ConvertXml.NodesToAttributes(ds1);
@@ -540,12 +540,12 @@ namespace renrato.Components.IM
                 ele1.SetAttribute("recordcount", Convert.ToString(resultobj));
                 XmlDoc.DocumentElement.AppendChild(ele1);
 
-                SqlHelper.SqlCommit(TranCommad);
+                SqlHelper.SqlCommit(TranCommand);
                 return XmlDoc.InnerXml;
             }
             catch (Exception err)
             {
-                SqlHelper.SqlRollback(TranCommad);
+                SqlHelper.SqlRollback(TranCommand);
                 return "error:" + err.Message;
             }
         }
