@@ -126,7 +126,7 @@ namespace renrato.Components.IM
         XmlDocument chartDocXml = new XmlDocument();//暫存圖表
         System.Data.SqlClient.SqlDataAdapter myadapter = null;
         DataSet ds = new DataSet();
-        XmlElement ele,ele2, ele3, ele4e, ele5e;
+        XmlElement ele,ele2, ele3, ele4, ele5;
         XmlNode graphNode;
         XmlNodeList cpknodes, valuenodes, valuenodes2;
 
@@ -191,15 +191,15 @@ namespace renrato.Components.IM
             k1 = 0;
             for (k2 = 0; k2 < cpknodes.Count; k2++)//依料號作圖表
             {
-                ele4e = (XmlElement)cpknodes[k2];
+                ele4 = (XmlElement)cpknodes[k2];
                 k1 = k2 + 1;
-                ele4e.SetAttribute("sortno", k1.ToString());
+                ele4.SetAttribute("sortno", k1.ToString());
                 //多圖表
-                valuenodes = backDocPartno.SelectNodes("//rs:data/z:row[@partno=" + ConvertXml.XPathStr(ele4e.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele4e.GetAttribute("ppartno")) + "]", ConvertXml.getNamespaceManager_rsz(backDocPartno.NameTable));//搜尋行數，依料號
+                valuenodes = backDocPartno.SelectNodes("//rs:data/z:row[@partno=" + ConvertXml.XPathStr(ele4.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele4.GetAttribute("ppartno")) + "]", ConvertXml.getNamespaceManager_rsz(backDocPartno.NameTable));//搜尋行數，依料號
                 for (k3 = 0; k3 < valuenodes.Count; k3++)//多圖表
                 {
-                    ele5e = (XmlElement)valuenodes[k3];
-                    chartDocXml.LoadXml("<graph caption=\"" + System.Security.SecurityElement.Escape(ele5e.GetAttribute("chkdesc")) + "\" yaxisminvalue=\"" + ele5e.GetAttribute("minvalue") + "\" yaxismaxvalue=\"" + ele5e.GetAttribute("maxvalue") + "\" />");
+                    ele5 = (XmlElement)valuenodes[k3];
+                    chartDocXml.LoadXml("<graph caption=\"" + System.Security.SecurityElement.Escape(ele5.GetAttribute("chkdesc")) + "\" yaxisminvalue=\"" + ele5.GetAttribute("minvalue") + "\" yaxismaxvalue=\"" + ele5.GetAttribute("maxvalue") + "\" />");
                 
                     //建立 category 節點
                     ele = chartDocXml.CreateElement("categories");
@@ -208,9 +208,9 @@ namespace renrato.Components.IM
                     graphNode = chartDocXml.SelectSingleNode("//graph/categories");
                     myCommand.Parameters.Clear();
                     myCommand.Parameters.AddWithValue("@refno", refno ?? "");
-                    myCommand.Parameters.AddWithValue("@partno", ele5e.GetAttribute("partno"));
-                    myCommand.Parameters.AddWithValue("@ppartno", ele5e.GetAttribute("ppartno"));
-                    myCommand.Parameters.AddWithValue("@chkdesc", ele5e.GetAttribute("chkdesc"));
+                    myCommand.Parameters.AddWithValue("@partno", ele5.GetAttribute("partno"));
+                    myCommand.Parameters.AddWithValue("@ppartno", ele5.GetAttribute("ppartno"));
+                    myCommand.Parameters.AddWithValue("@chkdesc", ele5.GetAttribute("chkdesc"));
                     myCommand.CommandText = "select distinct convert(varchar(10),chkdate,121) as chkdate from aimpdabilityinfoi where refno=@refno and partno=@partno and ppartno=@ppartno and chkdesc=@chkdesc";
                     myCommand.CommandType = CommandType.Text;
                     myadapter = new SqlDataAdapter(myCommand);
@@ -233,7 +233,7 @@ namespace renrato.Components.IM
                     for (k1 = 0; k1 < ds3.Tables[0].Rows.Count; k1++)
                     {
                         ele2 = chartDocXml.CreateElement("set");
-                        ele2.SetAttribute("value", ele5e.GetAttribute("dvalue"));
+                        ele2.SetAttribute("value", ele5.GetAttribute("dvalue"));
                         ele.AppendChild(ele2);
                     }
                     //建立規格上限值 dataset
@@ -246,7 +246,7 @@ namespace renrato.Components.IM
                     for (k1 = 0; k1 < ds3.Tables[0].Rows.Count; k1++)
                     {
                         ele2 = chartDocXml.CreateElement("set");
-                        ele2.SetAttribute("value", ele5e.GetAttribute("uvalue"));
+                        ele2.SetAttribute("value", ele5.GetAttribute("uvalue"));
                         ele.AppendChild(ele2);
                     }
                     //建立avg值 dataset
@@ -256,7 +256,7 @@ namespace renrato.Components.IM
                     ele.SetAttribute("color", "");//均值顏色
                     ele.SetAttribute("anchorBorderColor", "");//均值顏色
                     graphNode.AppendChild(ele);
-                    valuenodes2 = backDocAvg.SelectNodes("//z:row[@partno=" + ConvertXml.XPathStr(ele5e.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele5e.GetAttribute("ppartno")) + " and @chkdesc=" + ConvertXml.XPathStr(ele5e.GetAttribute("chkdesc")) + "]", ConvertXml.getNamespaceManager_rsz(backDocAvg.NameTable));//搜尋行數，依料號
+                    valuenodes2 = backDocAvg.SelectNodes("//z:row[@partno=" + ConvertXml.XPathStr(ele5.GetAttribute("partno")) + " and @ppartno=" + ConvertXml.XPathStr(ele5.GetAttribute("ppartno")) + " and @chkdesc=" + ConvertXml.XPathStr(ele5.GetAttribute("chkdesc")) + "]", ConvertXml.getNamespaceManager_rsz(backDocAvg.NameTable));//搜尋行數，依料號
                     for (k1 = 0; k1 < valuenodes2.Count; k1++)
                     {
                         ele3 = (XmlElement)valuenodes2[k1];
@@ -265,9 +265,9 @@ namespace renrato.Components.IM
                         ele.AppendChild(ele2);                       
                     }
                     //把chartDocXml的node轉入xmldoc並串在一起
-                    ele5e.AppendChild(backDocPartno.ImportNode(graphNode, true));
+                    ele5.AppendChild(backDocPartno.ImportNode(graphNode, true));
 
-                    ele4e.AppendChild(rptXml.ImportNode(ele5e, true));
+                    ele4.AppendChild(rptXml.ImportNode(ele5, true));
                 }    
             }
             #endregion                     
