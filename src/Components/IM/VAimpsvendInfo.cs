@@ -130,11 +130,11 @@ namespace renrato.Components.IM
 
                             strSql = "insert into apdApsvendInfoh" +
                                    "(refno,fromdate,todate,fduedt,tduedt,fdodt,tdodt,remark,createby,lasteditby,times,pagetime,cwidth,pagesize,selectmode,showdays,fvendno,tvendno,isbadamount,isoutdata,hostno,docno)" +
-                                   " values(N'" + dom.GetAttribute("refno").ToString()
+                                   " values(N'" + dom.GetAttribute("refno")
                                    + "',N'" + vfromdate + "',N'" + vtodate
                                    + "',N'" + vfduedt + "',N'" + vtduedt
-                                   + "',N'" + vfdodt + "',N'" + vtdodt + "',N'" + dom.GetAttribute("remark").ToString() + "',N'"
-                                   + dom.GetAttribute("createby").ToString() + "',N'" + dom.GetAttribute("lasteditby").ToString() + "',"
+                                   + "',N'" + vfdodt + "',N'" + vtdodt + "',N'" + dom.GetAttribute("remark") + "',N'"
+                                   + dom.GetAttribute("createby") + "',N'" + dom.GetAttribute("lasteditby") + "',"
                                    + TypeCheck.ToDouble(dom.GetAttribute("times")) + "," + TypeCheck.ToDouble(dom.GetAttribute("pagetime")) + "," + TypeCheck.ToDouble(dom.GetAttribute("cwidth")) + "," + TypeCheck.ToDouble(dom.GetAttribute("pagesize")) + ",'"
                                    + dom.GetAttribute("selectmode") + "'," + TypeCheck.ToDouble(dom.GetAttribute("showdays")) + ",'" + dom.GetAttribute("fvendno") + "','" + dom.GetAttribute("tvendno") + "','" +
                                    dom.GetAttribute("isbadamount") + "','" + dom.GetAttribute("isoutdata") + "','" + dom.GetAttribute("hostno") + "','" + dom.GetAttribute("docno") + "')";
@@ -147,13 +147,13 @@ namespace renrato.Components.IM
 
                             strSql = "update apdApsvendInfoh set fromdate=N'" + vfromdate + "',todate=N'" + vtodate
                                    + "',fduedt=N'" + vfduedt + "',tduedt=N'" + vtduedt
-                                   + "',fdodt=N'" + vfdodt + "',tdodt=N'" + vtdodt + "',fvendno=N'" + dom.GetAttribute("fvendno").ToString() + "',tvendno='" + dom.GetAttribute("tvendno").ToString() + "',remark=N'" + dom.GetAttribute("remark").ToString() + "',lasteditby=N'"
-                                   + dom.GetAttribute("lasteditby").ToString() + "',times=" + TypeCheck.ToDouble(dom.GetAttribute("times")) + ",pagetime=" + TypeCheck.ToDouble(dom.GetAttribute("pagetime")) + ",cwidth=" + TypeCheck.ToDouble(dom.GetAttribute("cwidth")) + ",selectmode = '" + dom.GetAttribute("selectmode") + "',pagesize=" + TypeCheck.ToDouble(dom.GetAttribute("pagesize")) + ",showdays=" + TypeCheck.ToDouble(dom.GetAttribute("showdays")) + ",isbadamount='" + dom.GetAttribute("isbadamount")
-                                   + "',isoutdata='" + dom.GetAttribute("isoutdata") + "',hostno='" + dom.GetAttribute("hostno") + "',docno='" + dom.GetAttribute("docno") + "',lasteditdt=getdate() where refno='" + dom.GetAttribute("refno").ToString() + "'";
+                                   + "',fdodt=N'" + vfdodt + "',tdodt=N'" + vtdodt + "',fvendno=N'" + dom.GetAttribute("fvendno") + "',tvendno='" + dom.GetAttribute("tvendno") + "',remark=N'" + dom.GetAttribute("remark") + "',lasteditby=N'"
+                                   + dom.GetAttribute("lasteditby") + "',times=" + TypeCheck.ToDouble(dom.GetAttribute("times")) + ",pagetime=" + TypeCheck.ToDouble(dom.GetAttribute("pagetime")) + ",cwidth=" + TypeCheck.ToDouble(dom.GetAttribute("cwidth")) + ",selectmode = '" + dom.GetAttribute("selectmode") + "',pagesize=" + TypeCheck.ToDouble(dom.GetAttribute("pagesize")) + ",showdays=" + TypeCheck.ToDouble(dom.GetAttribute("showdays")) + ",isbadamount='" + dom.GetAttribute("isbadamount")
+                                   + "',isoutdata='" + dom.GetAttribute("isoutdata") + "',hostno='" + dom.GetAttribute("hostno") + "',docno='" + dom.GetAttribute("docno") + "',lasteditdt=getdate() where refno='" + dom.GetAttribute("refno") + "'";
                             hCmd.CommandText = strSql;
                             hCmd.ExecuteNonQuery();
 
-                            hCmd.CommandText = "update apdApsvendInfoi set createdt='1900-01-01' where refno='" + dom.GetAttribute("refno").ToString() + "'";
+                            hCmd.CommandText = "update apdApsvendInfoi set createdt='1900-01-01' where refno='" + dom.GetAttribute("refno") + "'";
                             hCmd.ExecuteNonQuery();
 
                             break;
@@ -161,11 +161,11 @@ namespace renrato.Components.IM
                     case "3": //删除
                         {
 
-                            hCmd.CommandText = "delete apdApsvendInfoh where refno='" + dom.GetAttribute("refno").ToString() + "'";
+                            hCmd.CommandText = "delete apdApsvendInfoh where refno='" + dom.GetAttribute("refno") + "'";
                             hCmd.ExecuteNonQuery();
-                            hCmd.CommandText = "delete apdApsvendInfoi where refno='" + dom.GetAttribute("refno").ToString() + "'";
+                            hCmd.CommandText = "delete apdApsvendInfoi where refno='" + dom.GetAttribute("refno") + "'";
                             hCmd.ExecuteNonQuery();
-                            hCmd.CommandText = "delete aimviewuserinfo where refno='" + dom.GetAttribute("refno").ToString() + "' and funcno='IM_MANAGE_APSVENDINFO'";
+                            hCmd.CommandText = "delete aimviewuserinfo where refno='" + dom.GetAttribute("refno") + "' and funcno='IM_MANAGE_APSVENDINFO'";
                             hCmd.ExecuteNonQuery();
 
                             break;
