@@ -221,9 +221,9 @@ namespace renrato.Components.IM
                 hCmd.CommandText = "select hostno,docno,times from apdApsvendInfoh where refno=@refno";
                 hCmd.CommandType = CommandType.Text;
                 hAdapter = new SqlDataAdapter(hCmd);
-                DataSet hset = new DataSet();
-                hAdapter.Fill(hset);
-                mytime = TypeCheck.ToDouble(hset.Tables[0].Rows[0]["times"]);
+                DataSet headSet = new DataSet();
+                hAdapter.Fill(headSet);
+                mytime = TypeCheck.ToDouble(headSet.Tables[0].Rows[0]["times"]);
 
 
                 hCmd.CommandText = "select max(createdt) from  apdApsvendInfoi where refno=@refno";
@@ -243,7 +243,7 @@ namespace renrato.Components.IM
                     lock (islock)
                     {
                         scalarResult = null;
-                        mytime = TypeCheck.ToDouble(hset.Tables[0].Rows[0]["times"]);
+                        mytime = TypeCheck.ToDouble(headSet.Tables[0].Rows[0]["times"]);
                         hCmd.CommandText = "select max(createdt) from  apdApsvendInfoi where refno=@refno";
                         scalarResult = hCmd.ExecuteScalar();
 
@@ -288,20 +288,20 @@ namespace renrato.Components.IM
                             //从共享目錄的數據文檔读取数据
                             else
                             {
-                                if (hset.Tables[0].Rows.Count > 0 && hset.Tables[0].Rows[0]["hostno"].ToString() == "")
+                                if (headSet.Tables[0].Rows.Count > 0 && headSet.Tables[0].Rows[0]["hostno"].ToString() == "")
                                 {
                                     SqlHelper.SqlRollback(hCmd);
                                     return "error:請先選擇共享目錄!";
                                 }
 
-                                if (hset.Tables[0].Rows.Count > 0 && hset.Tables[0].Rows[0]["docno"].ToString() == "")
+                                if (headSet.Tables[0].Rows.Count > 0 && headSet.Tables[0].Rows[0]["docno"].ToString() == "")
                                 {
                                     SqlHelper.SqlRollback(hCmd);
                                     return "error:請先選擇數據文檔!";
                                 }
-                                if (hset.Tables[0].Rows.Count > 0)
+                                if (headSet.Tables[0].Rows.Count > 0)
                                 {
-                                    hCmd.Parameters.AddWithValue("@hostno", hset.Tables[0].Rows[0]["hostno"].ToString());
+                                    hCmd.Parameters.AddWithValue("@hostno", headSet.Tables[0].Rows[0]["hostno"].ToString());
                                     hCmd.CommandText = "select hostname,directorydesc from aimdirsharedh where directoryno=@hostno";
                                     hCmd.CommandType = CommandType.Text;
                                     hAdapter = new SqlDataAdapter(hCmd);
@@ -312,7 +312,7 @@ namespace renrato.Components.IM
                                         SqlHelper.SqlRollback(hCmd);
                                         return "error:共享目錄信息不存在!";
                                     }
-                                    hCmd.Parameters.AddWithValue("@docno", hset.Tables[0].Rows[0]["docno"].ToString());
+                                    hCmd.Parameters.AddWithValue("@docno", headSet.Tables[0].Rows[0]["docno"].ToString());
                                     hCmd.CommandText = "select b.style,b.filename,b.workbook from aimdatadocseth a inner join aimdatadocseti b on a.docno=b.docno where a.docno=@docno order by b.style";
                                     hCmd.CommandType = CommandType.Text;
                                     hAdapter = new SqlDataAdapter(hCmd);
