@@ -206,8 +206,8 @@ namespace renrato.Components.IM
             XmlDocument xmllist = new XmlDocument();
             XmlElement dom;
             XmlElement dom1;
-            XmlNodeList poiTb;
-            XmlNode poi;
+            XmlNodeList rowlist;
+            XmlNode rownode;
             double mytime = 0;
             DateTime dt;
             dt = new DateTime();
@@ -389,17 +389,17 @@ namespace renrato.Components.IM
                 {
 
 
-                    DataTable WebDt = SelectDistinct(hSet, "vendno");
-                    DataSet WebSet = new DataSet();
-                    WebSet.Tables.Add(WebDt);
-                    xmllist = NodesToAttributes(WebSet);
+                    DataTable vendDt = SelectDistinct(hSet, "vendno");
+                    DataSet vendSet = new DataSet();
+                    vendSet.Tables.Add(vendDt);
+                    xmllist = NodesToAttributes(vendSet);
                     i = 1;
-                    poiTb = xmllist.SelectNodes("//z:row", ConvertXml.getNamespaceManager_rsz(xmllist.NameTable));
-                    for (int j = 0; j < poiTb.Count; j++)
+                    rowlist = xmllist.SelectNodes("//z:row", ConvertXml.getNamespaceManager_rsz(xmllist.NameTable));
+                    for (int j = 0; j < rowlist.Count; j++)
                     {
-                        dom = (XmlElement)poiTb[j];
-                        poi = HXmlDoc.SelectSingleNode("//rs:data/z:row[@vendno='" + dom.GetAttribute("vendno") + "']", ConvertXml.getNamespaceManager_rsz(HXmlDoc.NameTable));
-                        dom1 = (XmlElement)poi;
+                        dom = (XmlElement)rowlist[j];
+                        rownode = HXmlDoc.SelectSingleNode("//rs:data/z:row[@vendno='" + dom.GetAttribute("vendno") + "']", ConvertXml.getNamespaceManager_rsz(HXmlDoc.NameTable));
+                        dom1 = (XmlElement)rownode;
                         dom.SetAttribute("vendname", dom1.GetAttribute("vendname"));
                         dom.SetAttribute("sumapsqty", dom1.GetAttribute("sumapsqty"));
                         dom.SetAttribute("sumallocationqty", dom1.GetAttribute("sumallocationqty"));
@@ -426,9 +426,9 @@ namespace renrato.Components.IM
                         i = 1;
                         while (dt <= tt)
                         {
-                            poi = HXmlDoc.SelectSingleNode("//rs:data/z:row[@vendno='" + dom.GetAttribute("vendno") + "' and @dodt='" + dt.ToString("yyyy-MM-dd") + "']", ConvertXml.getNamespaceManager_rsz(HXmlDoc.NameTable));
-                            dom1 = (XmlElement)poi;
-                            if (poi != null)
+                            rownode = HXmlDoc.SelectSingleNode("//rs:data/z:row[@vendno='" + dom.GetAttribute("vendno") + "' and @dodt='" + dt.ToString("yyyy-MM-dd") + "']", ConvertXml.getNamespaceManager_rsz(HXmlDoc.NameTable));
+                            dom1 = (XmlElement)rownode;
+                            if (rownode != null)
                             {
                                 dom.SetAttribute("dodt_" + i, Convert.ToDateTime(dom1.GetAttribute("dodt")).ToString("yyyy-MM-dd"));
                                 dom.SetAttribute("apsqty_" + i, dom1.GetAttribute("apsqty"));
@@ -468,9 +468,9 @@ namespace renrato.Components.IM
                         int len = 0;
                         if (i > (int)scalarResult)
                         {
-                            for (int j = 0; j < poiTb.Count; j++)
+                            for (int j = 0; j < rowlist.Count; j++)
                             {
-                                dom = (XmlElement)poiTb[j];
+                                dom = (XmlElement)rowlist[j];
                                 len = i - (int)scalarResult;
                                 for (int k = 1; k < len; k++)
                                 {
@@ -545,14 +545,14 @@ namespace renrato.Components.IM
                 refno = dom.GetAttribute("refno");
                 hCmd.CommandText = "delete apdApsvendInfouser where refno='" + refno + "'";
                 hCmd.ExecuteNonQuery();
-                XmlNodeList poiTb;
-                poiTb = lDom.SelectNodes("//z:row/z:row", nms);
+                XmlNodeList rowlist;
+                rowlist = lDom.SelectNodes("//z:row/z:row", nms);
                 if (dom.GetAttribute("editmode") != "3")
                 {
 
-                    for (int i = 0; i < poiTb.Count; i++)
+                    for (int i = 0; i < rowlist.Count; i++)
                     {
-                        dom = (XmlElement)poiTb[i];
+                        dom = (XmlElement)rowlist[i];
                         hCmd.Parameters.Clear();
                         hCmd.Parameters.AddWithValue("@display", dom.GetAttribute("display"));
                         hCmd.CommandText = "insert apdApsvendInfouser" +
