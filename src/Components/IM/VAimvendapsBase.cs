@@ -32,9 +32,7 @@ namespace renrato.Components.IM
 			{
 				string SQL = "select * from apdvendApsBaseh where refno=@refno";
 				DataSet ds3 = SqlHelper.ExecuteDataset(dbstr,CommandType.Text, SQL, new SqlParameter[]{new SqlParameter("@refno", refno ?? "")}); 	
-				string reStr = renrato.Components.common.ConvertXml.NodesToAttributes2(ds3);
-
-				return reStr;
+				return renrato.Components.common.ConvertXml.NodesToAttributes2(ds3);
 			}
 			catch(Exception ex)
 			{
