@@ -156,7 +156,7 @@ namespace renrato.Components.IM
 			SqlDataAdapter da=null;
 			DataSet ds =new DataSet();
 			XmlDocument xml = new XmlDocument();
-			XmlDocument vendner_xml = new XmlDocument();
+			XmlDocument vend_xml = new XmlDocument();
 			
 			XmlElement tmp_ele1,tmp_ele2 ;
 			XmlNodeList tmp_nodelist = null;
@@ -336,7 +336,7 @@ namespace renrato.Components.IM
 				da.Fill(ds); 
 
 				
-				vendner_xml=renrato.Components.common.ConvertXml.NodesToAttributes(ds);
+				vend_xml=renrato.Components.common.ConvertXml.NodesToAttributes(ds);
 
 				//加載日期，製作列數據
 				if( ds!=null  && ds.Tables[0].Rows.Count > 0 ) 
@@ -354,7 +354,7 @@ namespace renrato.Components.IM
 					for(int x=0;x<tmp_nodelist.Count;x++)
 					{
 						tmp_ele1=(XmlElement)tmp_nodelist[x];
-						tmp_node1 = vendner_xml.SelectSingleNode("//rs:data/z:row[@vendno='"+tmp_ele1.GetAttribute("vendno")+"']",renrato.Components.common.ConvertXml.getNamespaceManager_rsz(vendner_xml.NameTable));
+						tmp_node1 = vend_xml.SelectSingleNode("//rs:data/z:row[@vendno='"+tmp_ele1.GetAttribute("vendno")+"']",renrato.Components.common.ConvertXml.getNamespaceManager_rsz(vend_xml.NameTable));
 
 						tmp_ele2=(XmlElement)tmp_node1;
 
@@ -391,7 +391,7 @@ namespace renrato.Components.IM
 						{
 
 							//取對應這個供應商、這個日期的差異率
-							tmp_node1 = vendner_xml.SelectSingleNode("//rs:data/z:row[@vendno='"+tmp_ele1.GetAttribute("vendno")+"' and @dodt='"+startdt.ToString("yyyy-MM-dd")+"']",renrato.Components.common.ConvertXml.getNamespaceManager_rsz(vendner_xml.NameTable));
+							tmp_node1 = vend_xml.SelectSingleNode("//rs:data/z:row[@vendno='"+tmp_ele1.GetAttribute("vendno")+"' and @dodt='"+startdt.ToString("yyyy-MM-dd")+"']",renrato.Components.common.ConvertXml.getNamespaceManager_rsz(vend_xml.NameTable));
 
 							tmp_ele2=(XmlElement)tmp_node1;
 							if(tmp_node1!=null)
@@ -435,15 +435,15 @@ namespace renrato.Components.IM
 						{
 							 scalar = lcmd.ExecuteScalar();
 						}
-						int isshow =0;
+						int hidecount =0;
 						if(colindex>(int)scalar)
 						{
 							
 							for(int x=0;x<tmp_nodelist.Count;x++)
 							{
 								tmp_ele1=(XmlElement)tmp_nodelist[x];
-								isshow = colindex-(int)scalar;
-								for (int i=1;i<isshow;i++)
+								hidecount = colindex-(int)scalar;
+								for (int i=1;i<hidecount;i++)
 								{
 
 									tmp_ele1.SetAttribute("isshow_"+i,"0");
@@ -702,17 +702,17 @@ namespace renrato.Components.IM
 			System.Collections.IEnumerator childIenum = null;
 			XmlElement pparent=null;			
 			XmlElement newnode=null;
-			System.Xml.XmlDocument child21Doc=new System.Xml.XmlDocument();
-			child21Doc.Load(new System.IO.StringReader(renrato.Components.common.ConvertXml.initData));
+			System.Xml.XmlDocument newdoc=new System.Xml.XmlDocument();
+			newdoc.Load(new System.IO.StringReader(renrato.Components.common.ConvertXml.initData));
 			XmlNodeList nodelist=xmldoc.SelectNodes("//Table1");
 
-			System.Collections.IEnumerator old= nodelist.GetEnumerator();
-			pparent=child21Doc.CreateElement("rs","data","urn:schemas-microsoft-com:rowset");			
-			while(old.MoveNext())
+			System.Collections.IEnumerator nodeIenum= nodelist.GetEnumerator();
+			pparent=newdoc.CreateElement("rs","data","urn:schemas-microsoft-com:rowset");			
+			while(nodeIenum.MoveNext())
 			{
-				child = (XmlNode)old.Current; 
+				child = (XmlNode)nodeIenum.Current; 
 				childIenum = child.GetEnumerator(); 
-				newnode=child21Doc.CreateElement("z","row","#RowsetSchema");				
+				newnode=newdoc.CreateElement("z","row","#RowsetSchema");				
 				while(childIenum.MoveNext())
 				{
 					cchild = (XmlNode)childIenum.Current;					
@@ -720,11 +720,11 @@ namespace renrato.Components.IM
 				}
 				pparent.AppendChild(newnode);
 			}
-			child21Doc.DocumentElement.AppendChild(pparent);		
+			newdoc.DocumentElement.AppendChild(pparent);		
 	
 			xmldoc=null;
 
-			return child21Doc;
+			return newdoc;
 		}
 		#endregion
 	}
