@@ -316,13 +316,13 @@ namespace renrato.Components.IM
                         #endregion
 
                         #region 讀取數據文檔
-                        string str1 = @"\\" + lDs2.Tables[0].Rows[0][0].ToString() + @"/" + lDs2.Tables[0].Rows[0][1].ToString();
+                        string lDirectory = @"\\" + lDs2.Tables[0].Rows[0][0].ToString() + @"/" + lDs2.Tables[0].Rows[0][1].ToString();
                         string lFileFullName = string.Empty;
                         for (int i = 0; i < lDs3.Tables[0].Rows.Count;i++)
                         {
                             if (lDs3.Tables[0].Rows[i][0].ToString() == "0")
                             {
-                                lFileFullName = Path.Combine(str1, lDs3.Tables[0].Rows[i][1].ToString());
+                                lFileFullName = Path.Combine(lDirectory, lDs3.Tables[0].Rows[i][1].ToString());
                                 DataTable dt = ExcelHelper.Query(lFileFullName,lDs3.Tables[0].Rows[i][2].ToString());
                                 for (int j = 0; j < dt.Rows.Count; j++)
                                 {
@@ -451,20 +451,20 @@ namespace renrato.Components.IM
                     if (selectmode == "0")
                     {
                         sqlCmd.CommandText = "select showdays from apdvendApsInfoh where refno=@refno";
-                        object m_dec = 0;
+                        object lShowdays = 0;
                         if(sqlCmd.ExecuteScalar() != null)
                         {
-                          m_dec=  sqlCmd.ExecuteScalar();
+                          lShowdays=  sqlCmd.ExecuteScalar();
                         }
                              
                         //需要隱藏的天數
                         int iCount1=0;
-                        if (iCount > (int)m_dec)
+                        if (iCount > (int)lShowdays)
                         {
                             for (int i = 0; i < list.Count; i++)
                             {
                                 l_ele = (XmlElement)list[i];
-                                iCount1 = iCount - (int)m_dec;
+                                iCount1 = iCount - (int)lShowdays;
                                 for (int j = 1; j < iCount1; j++)
                                 {
                                     l_ele.SetAttribute("isshow_" + j.ToString(), "0");
@@ -520,32 +520,32 @@ namespace renrato.Components.IM
            }
            private static XmlDocument NodesToAttributes(XmlDocument xmldoc)
            {
-               XmlNode ldoce;
+               XmlNode lrow;
                XmlNode ls;
                IEnumerator ienum;
                IEnumerator ienumld;
-               XmlElement myelemente;
-               XmlElement myelemente1=null;
+               XmlElement myelement;
+               XmlElement myelement1=null;
 
                XmlDocument xmldata = new XmlDocument();
                xmldata.Load(new System.IO.StringReader(renrato.Components.common.ConvertXml.initData));
 
                XmlNodeList nodelist = xmldoc.SelectNodes("//Table1");
                ienum = nodelist.GetEnumerator();
-               myelemente = xmldata.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset"); 
+               myelement = xmldata.CreateElement("rs", "data", "urn:schemas-microsoft-com:rowset"); 
                while (ienum.MoveNext())
                {
-                   ldoce = (XmlNode)ienum.Current;
-                   ienumld = ldoce.GetEnumerator();
-                   myelemente1 = xmldata.CreateElement("z", "row", "#RowsetSchema"); 
+                   lrow = (XmlNode)ienum.Current;
+                   ienumld = lrow.GetEnumerator();
+                   myelement1 = xmldata.CreateElement("z", "row", "#RowsetSchema"); 
                    while (ienumld.MoveNext())
                    {
                        ls = (XmlNode)ienumld.Current;
-                       myelemente1.SetAttribute(ls.Name,ls.InnerText);
+                       myelement1.SetAttribute(ls.Name,ls.InnerText);
                    }
-                   myelemente.AppendChild(myelemente1);
+                   myelement.AppendChild(myelement1);
                }
-               xmldata.DocumentElement.AppendChild(myelemente);
+               xmldata.DocumentElement.AppendChild(myelement);
                xmldoc = null;
                return xmldata;
            }
