@@ -698,8 +698,7 @@ namespace renrato.Components.IM
 
         private static XmlDocument NodesToAttributes(DataSet ds)
         {
-            XmlDataDocument xmlDataDocument = new XmlDataDocument(ds);
-            return NodesToAttributes(xmlDataDocument);
+            return NodesToAttributes(new XmlDataDocument(ds));
         }
 
         private static XmlDocument NodesToAttributes(XmlDocument xmldoc)

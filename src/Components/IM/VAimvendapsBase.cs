@@ -691,8 +691,7 @@ namespace renrato.Components.IM
 		/// <param name="ds">數據集</param>
 		private static XmlDocument NodesToAttributes(DataSet ds)
 		{
-			System.Xml.XmlDataDocument x = new XmlDataDocument(ds);
-			return NodesToAttributes(x);
+			return NodesToAttributes(new XmlDataDocument(ds));
 		}
 
 		private static XmlDocument NodesToAttributes(XmlDocument xmldoc)

@@ -514,9 +514,7 @@ namespace renrato.Components.IM
            }
            private static XmlDocument NodesToAttributes(DataSet ds)
            {
-               XmlDataDocument xmldata;
-               xmldata = new XmlDataDocument(ds);
-               return NodesToAttributes(xmldata);
+               return NodesToAttributes(new XmlDataDocument(ds));
            }
            private static XmlDocument NodesToAttributes(XmlDocument xmldoc)
            {
