@@ -785,7 +785,7 @@ namespace renrato.Components.IM
     {
         string EncryptKey = ConfigurationManager.AppSettings["VAimmessage.DesKey"];
 
-        byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        byte[] rgbIV = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         try
         {
 
@@ -803,7 +803,7 @@ namespace renrato.Components.IM
             System.IO.MemoryStream mStream = new System.IO.MemoryStream();
 
             //create a CryptoStream to link the memorystream and DES encrption algorithm. 
-            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, descsp.CreateEncryptor(rgbKey, Keys), System.Security.Cryptography.CryptoStreamMode.Write);
+            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, descsp.CreateEncryptor(rgbKey, rgbIV), System.Security.Cryptography.CryptoStreamMode.Write);
 
             cStream.Write(inputByteArray, 0, inputByteArray.Length);
 
@@ -829,7 +829,7 @@ namespace renrato.Components.IM
         {
             string EncryptKey = ConfigurationManager.AppSettings["VAimmessage.DesKey"];
 
-            byte[] Keys = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+            byte[] rgbIV = { 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
 
             byte[] byEnStr = new byte[strText.Length];
 
@@ -844,7 +844,7 @@ namespace renrato.Components.IM
             //Initial MemoryStream and CryptoStream
             System.IO.MemoryStream mStream = new System.IO.MemoryStream();
 
-            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, descsp.CreateDecryptor(rgbKey, Keys), System.Security.Cryptography.CryptoStreamMode.Write);
+            System.Security.Cryptography.CryptoStream cStream = new System.Security.Cryptography.CryptoStream(mStream, descsp.CreateDecryptor(rgbKey, rgbIV), System.Security.Cryptography.CryptoStreamMode.Write);
 
             cStream.Write(byEnStr, 0, byEnStr.Length);
 

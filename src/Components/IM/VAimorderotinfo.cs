@@ -412,11 +412,10 @@ namespace renrato.Components.IM
 		public static string DesEncrypt(string strText)
 		{
 			string KEY_64 = ConfigurationManager.AppSettings["VAimorderotinfo.DesKey"];
-			byte[] EncryptKey_64 = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+			byte[] rgbIV = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
 			try
 			{
 				byte[] rgbKey = System.Text.Encoding.UTF8.GetBytes(KEY_64.PadLeft(8));
-				byte[] rgbIV = EncryptKey_64;
 				DESCryptoServiceProvider dCSP = new DESCryptoServiceProvider();
 				byte[] inputByteArray = System.Text.Encoding.UTF8.GetBytes(strText);
 				System.IO.MemoryStream mStream = new System.IO.MemoryStream();
@@ -435,11 +434,10 @@ namespace renrato.Components.IM
 			try
 			{
 				string KEY_64 = ConfigurationManager.AppSettings["VAimorderotinfo.DesKey"];
-				byte[] EncryptKey_64 = {0x01,0x02,0x03,0x04,0x05,0x06,0x07,0x08};
+				byte[] rgbIV = {0x01,0x02,0x03,0x04,0x05,0x06,0x07,0x08};
 				byte[] inputByteArray=new byte[strText.Length];
 
 				byte[] rgbKey = System.Text.Encoding.UTF8.GetBytes(KEY_64.PadLeft(8));
-				byte[] rgbIV = EncryptKey_64;
 				DESCryptoServiceProvider DCSP=new DESCryptoServiceProvider();
 				inputByteArray=Convert.FromBase64String(strText);
 				System.IO.MemoryStream mStream=new System.IO.MemoryStream();

@@ -407,7 +407,7 @@ namespace renrato.Components.IM
 
 		static public string DesEncrypt(string strText)
 		{
-			byte[] temKey = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+			byte[] IV = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 			string encrypt_key = ConfigurationManager.AppSettings["VAimpuindatainfo.DesKey"];//加密所用的密钥
 			try
 			{
@@ -415,7 +415,7 @@ namespace renrato.Components.IM
 				DESCryptoServiceProvider des = new DESCryptoServiceProvider(); 
 				byte[] inputByteArray = Encoding.UTF8.GetBytes(strText);
 				MemoryStream ms = new MemoryStream(); 
-				CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(byKey, temKey), CryptoStreamMode.Write); 
+				CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(byKey, IV), CryptoStreamMode.Write); 
 				cs.Write(inputByteArray, 0, inputByteArray.Length); 
 				cs.FlushFinalBlock();
 				return Convert.ToBase64String(ms.ToArray()); 
@@ -429,7 +429,7 @@ namespace renrato.Components.IM
 		static public string DesDecrypt(string strText)
 		{
 			string encrypt_key = ConfigurationManager.AppSettings["VAimpuindatainfo.DesKey"];
-			byte[] temKey = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+			byte[] IV = {0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 
 			try 
 			{
@@ -439,7 +439,7 @@ namespace renrato.Components.IM
 				DESCryptoServiceProvider des = new DESCryptoServiceProvider(); 
 				inputByteArray=Convert.FromBase64String(strText); 
 				MemoryStream ms=new MemoryStream(); 
-				CryptoStream cs=new CryptoStream(ms,des.CreateDecryptor(byKey,temKey),CryptoStreamMode.Write); 
+				CryptoStream cs=new CryptoStream(ms,des.CreateDecryptor(byKey,IV),CryptoStreamMode.Write); 
 				cs.Write(inputByteArray,0,inputByteArray.Length); 
 				cs.FlushFinalBlock(); 
 				return System.Text.Encoding.UTF8.GetString(ms.ToArray()); 

@@ -516,14 +516,14 @@ namespace renrato.Components.IM
     public static string DesEncrypt(string strText)
     {
         string k = ConfigurationManager.AppSettings["VAimqualityinfo.DesKey"];
-        byte[] _key ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+        byte[] iv ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
         try
         {
             byte[] key = Encoding.UTF8.GetBytes(k.PadLeft(8));
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             byte[] inputByteArray = Encoding.UTF8.GetBytes(strText);
             MemoryStream ms = new MemoryStream();
-            CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, _key), CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, iv), CryptoStreamMode.Write);
             cs.Write(inputByteArray, 0, inputByteArray.Length);
             cs.FlushFinalBlock();
             return Convert.ToBase64String(ms.ToArray());
@@ -541,7 +541,7 @@ namespace renrato.Components.IM
         try
         {
             string k = ConfigurationManager.AppSettings["VAimqualityinfo.DesKey"];
-            byte[] _key ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
+            byte[] iv ={ 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00, 0x00 };
             byte[] s_Byte;
 
             byte[] Final_Byte = new byte[strText.Length];
@@ -549,7 +549,7 @@ namespace renrato.Components.IM
             DESCryptoServiceProvider des = new DESCryptoServiceProvider();
             s_Byte = Convert.FromBase64String(strText);
             MemoryStream ms = new MemoryStream();
-            CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, _key), CryptoStreamMode.Write);
+            CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, iv), CryptoStreamMode.Write);
             cs.Write(s_Byte, 0, s_Byte.Length);
             cs.FlushFinalBlock();
             return System.Text.Encoding.UTF8.GetString(ms.ToArray());

@@ -525,14 +525,14 @@ namespace renrato.Components.IM
         public static string DesEncrypt(string strText)
         {
             string strEncrKey = ConfigurationManager.AppSettings["VAimrepstoreinfo.DesKey"];
-            byte[] byKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+            byte[] iv = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
             try
             {
                 byte[] key = Encoding.UTF8.GetBytes(strEncrKey.PadLeft(8));
                 DESCryptoServiceProvider des = new DESCryptoServiceProvider();
                 byte[] inputByteArray = Encoding.UTF8.GetBytes(strText);
                 MemoryStream ms = new MemoryStream();
-                CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, byKey), CryptoStreamMode.Write);
+                CryptoStream cs = new CryptoStream(ms, des.CreateEncryptor(key, iv), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
                 return Convert.ToBase64String(ms.ToArray());
@@ -550,13 +550,13 @@ namespace renrato.Components.IM
             try
             {
                 string strEncrKey = ConfigurationManager.AppSettings["VAimrepstoreinfo.DesKey"];
-                byte[] byKey = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
+                byte[] iv = { 0x01, 0x02, 0x03, 0x04, 0x05, 0x06, 0x07, 0x08 };
                 byte[] inputByteArray = new byte[strText.Length];
                 byte[] key = Encoding.UTF8.GetBytes(strEncrKey.PadLeft(8));
                 DESCryptoServiceProvider des = new DESCryptoServiceProvider();
                 inputByteArray = Convert.FromBase64String(strText);
                 MemoryStream ms = new MemoryStream();
-                CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, byKey), CryptoStreamMode.Write);
+                CryptoStream cs = new CryptoStream(ms, des.CreateDecryptor(key, iv), CryptoStreamMode.Write);
                 cs.Write(inputByteArray, 0, inputByteArray.Length);
                 cs.FlushFinalBlock();
                 return Encoding.UTF8.GetString(ms.ToArray());

@@ -603,7 +603,7 @@ namespace renrato.Components.IM
 		public static string DesEncrypt(string strText) 
 		{ 
 			string m_strEncrKey=ConfigurationManager.AppSettings["VAimvendapsBase.DesKey"];
-			byte[] m_arrbyKey={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+			byte[] IV={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 			try 
 			{ 
 				byte[] byKey;		//byKey 用来存储密钥
@@ -611,7 +611,7 @@ namespace renrato.Components.IM
 				DESCryptoServiceProvider des=new DESCryptoServiceProvider();
 				byte[] inputByteArray=Encoding.UTF8.GetBytes(strText);
 				MemoryStream ms=new MemoryStream();
-				CryptoStream cs=new CryptoStream(ms,des.CreateEncryptor(byKey,m_arrbyKey),CryptoStreamMode.Write);
+				CryptoStream cs=new CryptoStream(ms,des.CreateEncryptor(byKey,IV),CryptoStreamMode.Write);
 				cs.Write(inputByteArray,0,inputByteArray.Length);
 				cs.FlushFinalBlock();
 				
@@ -629,7 +629,7 @@ namespace renrato.Components.IM
 			try 
 			{ 
 				string m_strEncrKey=ConfigurationManager.AppSettings["VAimvendapsBase.DesKey"];
-				byte[] m_arrbyKey={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
+				byte[] IV={0x00,0x00,0x00,0x00,0x00,0x00,0x00,0x00};
 				byte[] byKey;		//byKey 用来存储密钥
 				byte[] inputByteArray;
 				inputByteArray=new byte[strText.Length];  
@@ -637,7 +637,7 @@ namespace renrato.Components.IM
 				DESCryptoServiceProvider des=new DESCryptoServiceProvider();
 				inputByteArray=Convert.FromBase64String(strText);
 				MemoryStream ms=new MemoryStream();
-				CryptoStream cs=new CryptoStream(ms,des.CreateDecryptor(byKey,m_arrbyKey),CryptoStreamMode.Write);
+				CryptoStream cs=new CryptoStream(ms,des.CreateDecryptor(byKey,IV),CryptoStreamMode.Write);
 				
 				cs.Write(inputByteArray,0,inputByteArray.Length);
 				cs.FlushFinalBlock();                       
