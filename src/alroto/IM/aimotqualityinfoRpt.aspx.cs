@@ -49,9 +49,9 @@ namespace renrato.alroto.IM
             {
                 isdms = "True";
                 dmsurl = CurDs.Tables[0].Rows[0][0].ToString();
-                object pwdx = com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteScalar((string)Session["DBStr"], System.Data.CommandType.Text, "select password from asyuser where userno=@userno",
+                object obj = com.midarex.elvavan.DataAccessLayer.SqlHelper.ExecuteScalar((string)Session["DBStr"], System.Data.CommandType.Text, "select password from asyuser where userno=@userno",
                     new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@userno", (string)Session["userno"] ?? "") });
-                pwd = Convert.ToString(pwdx);
+                pwd = Convert.ToString(obj);
                 pwd = renrato.Components.common.ConvertXml.DeCode(pwd);
             }
 			if(!Page.IsPostBack)

@@ -81,8 +81,8 @@ namespace renrato.alroto.IM
 			{
 				isdms="True";
 				dmsurl=objDSitemJS.Tables[0].Rows[0][0].ToString();
-                object obj_sj = SqlHelper.ExecuteScalar((string)Session["DBStr"], CommandType.Text, "select password from asyuser where userno=@userno", new SqlParameter("@userno", (object)(string)Session["userno"] ?? DBNull.Value));
-				pwd=Convert.ToString(obj_sj) ;
+                object obj = SqlHelper.ExecuteScalar((string)Session["DBStr"], CommandType.Text, "select password from asyuser where userno=@userno", new SqlParameter("@userno", (object)(string)Session["userno"] ?? DBNull.Value));
+				pwd=Convert.ToString(obj) ;
 				pwd=ConvertXml.DeCode(pwd);
 			}
 

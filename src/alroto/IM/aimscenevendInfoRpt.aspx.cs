@@ -78,8 +78,8 @@ namespace renrato.alroto.IM
 				isdms="True";
 				dmsurl=ds.Tables[0].Rows[0][0].ToString();
 				string userno=(string)this.Session["userno"];
-				object obj1=SqlHelper.ExecuteScalar((string)this.Session["DBStr"],CommandType.Text,"select password from asyuser where userno=@userno",new SqlParameter("@userno",userno==null?"":userno));
-				pwd=Convert.ToString(obj1);
+				object obj=SqlHelper.ExecuteScalar((string)this.Session["DBStr"],CommandType.Text,"select password from asyuser where userno=@userno",new SqlParameter("@userno",userno==null?"":userno));
+				pwd=Convert.ToString(obj);
 				pwd=renrato.Components.common.ConvertXml.DeCode(pwd);
 			}
 
